@@ -495,13 +495,13 @@ namespace AkaneTheKunoichi {
 
         public void DrawSpriteCropped(int id, float target_x, float target_y, float target_w, float target_h,
                                                 int source_x, int source_y, int source_w, int source_h,
-                                                uint color_rgba, float angle, int flag) {
+                                                uint color_rgba, float angle = 0, int flag = 0) {
             DrawSpriteCropped(id, target_x, target_y, target_w, target_h,
                                                 source_x, source_y, source_w, source_h,
                                                 color_rgba, angle, flag,ref VectOrigin);
         }
 
-        public void DrawSprite(int id, float x, float y, float width, float height, uint color_rgba, int flag) {
+        public void DrawSprite(int id, float x, float y, float width, float height, uint color_rgba, int flag = 0) {
             DrawSpriteCropped(id, x, y, width, height, -1, -1, -1, -1, color_rgba, 0.0f, flag);
         }
 

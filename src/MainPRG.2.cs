@@ -11,7 +11,7 @@ namespace AkaneTheKunoichi {
 		void RMS_DeleteSavedData() {
 			// if we don't have any storage device connected (or it has been removed) then we warn the user and exit from this function
 			if (Cx.storage_device == null || !Cx.storage_device.IsConnected) {
-				SetInfoText(language[13], Cx.CurrentTime(), 2000, true);
+				SetInfoText(language.Item(13), Cx.CurrentTime(), 2000, true);
 				return;
 			}
 			// connect to storage system
@@ -786,7 +786,7 @@ namespace AkaneTheKunoichi {
 				// time ran out.
 				if ((current_time - e.start_time) > 4000 && game_phase != 4) {
 					SetGamePhase(4, current_time);
-					SetInfoText(language[(LevelTimeLeft(current_time) == 0) ? 18 : 17], current_time, 4000, true);
+					SetInfoText(language.Item((LevelTimeLeft(current_time) == 0) ? 18 : 17), current_time, 4000, true);
 				}
 			}
 

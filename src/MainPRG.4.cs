@@ -34,7 +34,7 @@ namespace AkaneTheKunoichi
             // alone.
             if (game_phase_counter == 1)
             {
-                e.set_status(Entity.STATUS_LOOKING_UP, current_time);
+                e.set_status(ENTITY_STATUS_STANDING, current_time);
 
                 e.vx = 0;
                 e.vy = 0;
@@ -88,7 +88,7 @@ namespace AkaneTheKunoichi
             // Placement happens on the first step only, as in the other boss intros.
             if (game_phase_counter == 1)
             {
-                e.set_status(Entity.STATUS_LOOKING_UP, current_time);
+                e.set_status(ENTITY_STATUS_STANDING, current_time);
 
                 e.vx = 0;
                 e.vy = 0;
@@ -135,7 +135,7 @@ namespace AkaneTheKunoichi
             // Placement happens on the first step only.
             if (game_phase_counter == 1)
             {
-                e.set_status(Entity.STATUS_LOOKING_UP, current_time);
+                e.set_status(ENTITY_STATUS_STANDING, current_time);
 
                 e.vx = 0;
                 e.vy = 0;
@@ -199,14 +199,14 @@ namespace AkaneTheKunoichi
         private void UpdateCutScene_5_3_2_RemoveAllExtraEntities()
         {
             int j;
-            for (j = 0; j < MAX_ENTITY; j++)
+            for (j = 0; j < MAX_ENTITIES; j++)
                 if ((entity[j].type & 8698) != 0)
                     entity[j].type = 0;
         }
 
         private void GenerateFloatingHearts(float x, float y, long current_time)
         {
-            GenerateEntityGeneric(ENTITY_TYPE_BONUS, Entity.BONUS_TYPE_HEART, x, y, 0, -2, id_heart, 0, 0, current_time);
+            GenerateEntityGeneric(ENTITY_TYPE_BONUS, BONUS_HEART, x, y, 0, -2, id_heart, 0, 0, current_time);
             sound.PlaySoundFX(sound.SFX_BONUS_TAKEN);
         }
 
@@ -217,13 +217,13 @@ namespace AkaneTheKunoichi
         private void UpdateHeartsAndKimonoPieces(long current_time)
         {
             int j;
-            for (j = 0; j < MAX_ENTITY; j++)
+            for (j = 0; j < MAX_ENTITIES; j++)
             {
                 entity[j].status_counter++;
 
                 switch(entity[j].type)
                 {
-                    case ENTITY_TYPE_STATIC_OBJECT: UpdateStaticEntity(j, current_time);
+                    case ENTITY_TYPE_KIMONO_PIECE: UpdateStaticEntity(j, current_time);
                         break;
 
                     case ENTITY_TYPE_BONUS: UpdateBonus(j, current_time);
@@ -293,7 +293,7 @@ namespace AkaneTheKunoichi
             // Akane is moved to the ending spot.
             if (game_phase_counter == 320)
             {
-                e.set_status(Entity.STATUS_LOOKING_UP, current_time);
+                e.set_status(ENTITY_STATUS_STANDING, current_time);
                 e.firing_start_time = -1;
                 e.vx = 0;
                 e.vy = 0;
@@ -303,7 +303,7 @@ namespace AkaneTheKunoichi
 
                 e.isLeftFacing = false;
 
-                e_boss.type = ENTITY_TYPE_NOTHING;
+                e_boss.type = ENTITY_TYPE_NULL;
 
                 UpdateCutScene_5_3_2_RemoveAllExtraEntities();
             }
@@ -334,7 +334,7 @@ namespace AkaneTheKunoichi
                 e_goro.vx = -1;
                 e_goro.vy = 0;
                 e_goro.subtype = Entity.SUBTYPE_GORO_BLOCK_THE_PATH;
-                e_goro.set_status(Entity.STATUS_WOUNDED, current_time);
+                e_goro.set_status(ENTITY_STATUS_CROUCHING, current_time);
             }
             
             // Goro is driven by hand for 160 steps, walking left with vx = -1.
@@ -347,7 +347,7 @@ namespace AkaneTheKunoichi
             if (game_phase_counter == 800)
             {
                 e.vx = 2;
-                e.set_status(Entity.STATUS_WOUNDED, current_time);
+                e.set_status(ENTITY_STATUS_CROUCHING, current_time);
             }
             
             // Akane walks right with vx = 2 for 150 steps, then stops at 950.
@@ -422,7 +422,7 @@ namespace AkaneTheKunoichi
                 if (game_phase_counter == 1800)
                 {
                     e.vx = 1;
-                    e.set_status(Entity.STATUS_WOUNDED, current_time);
+                    e.set_status(ENTITY_STATUS_CROUCHING, current_time);
                 }
 
                 if (game_phase_counter >= 1800 && game_phase_counter < 1880)
@@ -547,12 +547,12 @@ namespace AkaneTheKunoichi
         private void ResetEnemyShots()
         {
             //Update enemy shots
-            for (int i = 0; i < MAX_ENTITY; i++)
+            for (int i = 0; i < MAX_ENTITIES; i++)
             {
                 Entity ef = entity[i];
-                if ((ef.type & (ENTITY_TYPE_PARTICLE_SHOT | ENTITY_TYPE_KUNAI)) != 0)
+                if ((ef.type & (ENTITY_TYPE_MONK_HAT | ENTITY_TYPE_ENEMY_KUNAI)) != 0)
                 {
-                    ef.type = ENTITY_TYPE_NOTHING;
+                    ef.type = ENTITY_TYPE_NULL;
                     // -1 marks a shot with no owner. Any other value indexes entity[].
                     if (ef.father != -1)
                     {
@@ -568,7 +568,7 @@ namespace AkaneTheKunoichi
         /// </summary>
         private void SetLevelCompleted(long current_time)
         {
-            SetGamePhase(GAME_PHASE_LEVEL_COMPLETED, current_time);
+            SetGamePhase(GAME_LEVEL_COMPLETED, current_time);
 
             SetLevelCompletedOnSave();
 
@@ -598,18 +598,18 @@ namespace AkaneTheKunoichi
             // example INTRO to GAME.
             game_phase_counter++;
 
-            if (game_phase == GAME_PHASE_LEVEL_INTRO)
+            if (game_phase == GAME_LEVEL_INTRO)
             {
                 delta = (int)(current_time - game_phase_start_time);
 
                 // The intro lasts 4000 ms of wall-clock time, not a number of frames.
                 if (delta > 4000)
                 {
-                    SetGamePhase(GAME_PHASE_GAME, current_time);
+                    SetGamePhase(GAME_LEVEL_MIDDLE, current_time);
                 }
             }
 
-            if (game_phase == GAME_PHASE_GAME)
+            if (game_phase == GAME_LEVEL_MIDDLE)
             {
 
                 // While that text is shown, its start time is pushed back to 1000 ms before now on
@@ -634,12 +634,12 @@ namespace AkaneTheKunoichi
                             DrawAkaneNinjutsu_isAkaneOnTheLeft = false;
 
 
-                        SetGamePhase(GAME_PHASE_NINJUTSU, current_time);
+                        SetGamePhase(GAME_NINJUTSU, current_time);
                     }
                 }
             }
 
-            if (game_phase == GAME_PHASE_NINJUTSU)
+            if (game_phase == GAME_NINJUTSU)
             {
                 delta = (int)(current_time - game_phase_start_time);
                 if (game_phase_counter == id_object_background)
@@ -670,19 +670,19 @@ namespace AkaneTheKunoichi
                 //runs NUNJUTSU's clock: see ninjutsu definition
                 if (delta > 2000)
                 {
-                    SetGamePhase(GAME_PHASE_GAME, current_time);
+                    SetGamePhase(GAME_LEVEL_MIDDLE, current_time);
                     ResetEnemyShots();
                 }
             }
 
-            if (game_phase == GAME_PHASE_LEVEL_EXECUTION)
+            if (game_phase == GAME_CUTSCENE)
             {
                 if (!UpdateCutScene(false, current_time))
                 {
                     // Stage 0 is the prologue. It leads into stage 1 through a fresh BeginGame,
                     // and returning at once skips the rest of this frame.
                     if (actual_stage != 0)
-                        SetGamePhase(GAME_PHASE_GAME, current_time);
+                        SetGamePhase(GAME_LEVEL_MIDDLE, current_time);
                     else
                     {
                         actual_stage++;
@@ -692,7 +692,7 @@ namespace AkaneTheKunoichi
                 }
             }
 
-            if (game_phase == MainPRG.GAME_PHASE_LEVEL_SUCCESS)
+            if (game_phase == MainPRG.GAME_LEVEL_EXITING)
             {
                 // SetTrophyWin is called on every frame of this phase, not just once.
                 if (flawless_stage) SetTrophyWin(2, current_time);
@@ -709,7 +709,7 @@ namespace AkaneTheKunoichi
                 }
             }
 
-            if (game_phase == MainPRG.GAME_PHASE_LEVEL_COMPLETED)
+            if (game_phase == MainPRG.GAME_LEVEL_COMPLETED)
             {
                 delta = (int)(current_time - game_phase_start_time);
 
@@ -734,7 +734,7 @@ namespace AkaneTheKunoichi
                 }
             }
 
-            if (game_phase == GAME_PHASE_GAME_OVER_FALSE)
+            if (game_phase == GAME_LEVEL_FAILED)
             {
                 delta = (int)(current_time - game_phase_start_time);
 
@@ -745,14 +745,14 @@ namespace AkaneTheKunoichi
                 }
             }
 
-            if (game_phase == GAME_PHASE_GAME_EXIT)
+            if (game_phase == GAME_OVER)
             {
                 return false;
             }
 
             // Outside normal play only particles move, so enemies and Akane hold still during
             // intros, ninjutsu and endings.
-            if (game_phase == GAME_PHASE_GAME)
+            if (game_phase == GAME_LEVEL_MIDDLE)
             {
                 UpdateEntities(current_time);
             }
@@ -1051,16 +1051,16 @@ namespace AkaneTheKunoichi
             LoadInfoBar();
 
             //Mitavan
-            Cx.LoadTexture(id_level_intro_back, "image/mitavan");
+            Cx.LoadTexture(id_mitavan_logo, "image/mitavan");
 
             //Menus
-            Cx.LoadTexture(id_menu_centerbackdrop, "image/title");
+            Cx.LoadTexture(id_title, "image/title");
             Cx.LoadTexture(id_intro_bk_A, "image/intro_bk_A");
             Cx.LoadTexture(id_intro_bk_B, "image/intro_bk_B");
             Cx.LoadTexture(id_intro_bk_C, "image/intro_bk_C");
             Cx.LoadTexture(id_intro_akane, "image/intro_akane");
             Cx.LoadTexture(id_menu_border, "image/menu_border");
-            Cx.LoadTexture(id_base, "image/base_tile");
+            Cx.LoadTexture(id_base_tile, "image/base_tile");
             Cx.LoadTexture(id_kimono_piece, "image/kimono_piece");
             Cx.LoadTexture(id_star, "image/star");
             Cx.LoadTexture(id_select_level_plate, "image/select_level_plate");
@@ -1086,7 +1086,7 @@ namespace AkaneTheKunoichi
 
             LoadSounds();
 
-            SetMenuPhase(MENU_PHASE_PROLOGUE);
+            SetMenuPhase(MENU_LOAD_SAVE);
 
             // The device is cleared before the selector opens. The selector returns asynchronously
             // through GetDeviceCallback with this state object.
@@ -1158,7 +1158,7 @@ namespace AkaneTheKunoichi
             //Update Pause Status
             if (Cx.Pause == true)
             {
-                if (isActActivated(MainPRG.ACT_SELECT, true))
+                if (isActActivated(MainPRG.ACT_PAUSE, true))
                 {
                     Cx.DeActivatePause();
                     sound.ResumeMusic();
@@ -1166,7 +1166,7 @@ namespace AkaneTheKunoichi
             }
             else
             {
-                if (isActActivated(MainPRG.ACT_SELECT, true) || !IsActive)
+                if (isActActivated(MainPRG.ACT_PAUSE, true) || !IsActive)
                 {
                     Cx.ActivatePause();
                     sound.PauseMusic();
@@ -1190,7 +1190,7 @@ namespace AkaneTheKunoichi
             if (!isDemoMode || !isPlayerAllowedToPurchaseContent())
             {
                 MenuMain_SetItem();
-                SetMenuPhase(MENU_PHASE_INTRO_EXIT);
+                SetMenuPhase(MENU_MAIN);
             }
 
             //Update menu blending

@@ -128,7 +128,7 @@ namespace AkaneTheKunoichi
             if (menu_blend == MAX_MENU_BLEND)
             {
                 MenuMain_ProcessInput();
-                if (isActActivated(act_escape, true))
+                if (isActActivated(ACT_BACK, true))
                 {
                     sound.PlaySoundFX(4);
                     SetMenuExitCode(1);
@@ -145,7 +145,7 @@ namespace AkaneTheKunoichi
             
                 if (menu_blend == 0)
                 {
-                    SetMenuPhase(MenuMain);
+                    SetMenuPhase(MENU_MAIN);
                     // -1 stops the trophy from being drawn once the menu is left.
                     DrawTrophy_n = -1;
                     MenuMain_SetItem();
@@ -162,7 +162,7 @@ namespace AkaneTheKunoichi
             if (menu_blend == MAX_MENU_BLEND)
             {
                 MenuMain_ProcessInput();
-                if (isActActivated(act_escape, true))
+                if (isActActivated(ACT_BACK, true))
                 {
                     sound.PlaySoundFX(4);
                     SetMenuExitCode(1);
@@ -175,7 +175,7 @@ namespace AkaneTheKunoichi
 
                 if (menu_blend == 0.0f)
                 {
-                    SetMenuPhase(MenuMain);
+                    SetMenuPhase(MENU_MAIN);
                     MenuMain_SetItem();
                 }
             }
@@ -197,12 +197,12 @@ namespace AkaneTheKunoichi
             {
                 case 92:
                     MenuGraphics_SetItem(current_time);
-                    SetMenuPhase(MenuGraphics);
+                    SetMenuPhase(MENU_GRAPHICS);
                     break;
 
                 case 93:
                     MenuControls_SetItem();
-                    SetMenuPhase(MenuControls);
+                    SetMenuPhase(MENU_CONTROLS);
                     break;
             }
 
@@ -215,7 +215,7 @@ namespace AkaneTheKunoichi
             if (menu_blend == MAX_MENU_BLEND)
             {
                 MenuMain_ProcessInput();
-                if (isActActivated(act_confirm, true))
+                if (isActActivated(ACT_OK, true))
                 {
 
                     // Rows 0 and 1 toggle music and sound in place; any other row leaves the menu
@@ -226,7 +226,7 @@ namespace AkaneTheKunoichi
                             SetMusicStatus(!sound.isPlayMusicAllowed);
                             if (sound.isPlayMusicAllowed)
                             {
-                                sound.PlayMusic(IDSONG_MENU, true);
+                                sound.PlayMusic(id_start_music, true);
                             }
                             else
                             {
@@ -240,14 +240,14 @@ namespace AkaneTheKunoichi
                             break;
 
                         default:
-                            sound.PlaySoundFX(IDSND_GENERIC_CONFIRM);
+                            sound.PlaySoundFX(id_menu_OK_sound);
                             SetMenuExitCode(1);
                             break;
                     }
                    
                 }
   
-                if (isActActivated(act_escape, true))
+                if (isActActivated(ACT_BACK, true))
                 { 
                     sound.PlaySoundFX(4);                    
                     SetMenuExitCode(2);
@@ -265,7 +265,7 @@ namespace AkaneTheKunoichi
                 }
                 else
                 {
-                    SetMenuPhase(MenuMain);
+                    SetMenuPhase(MENU_MAIN);
                     MenuMain_SetItem();
                 }
             }
@@ -277,7 +277,7 @@ namespace AkaneTheKunoichi
             UpdateMenuBlend();
             if (menu_blend == MAX_MENU_BLEND)
             {
-                if (isActActivated(act_confirm, true))
+                if (isActActivated(ACT_OK, true))
                 {
                     // Confirm stores what is now on screen, so a later revert restores this
                     // choice.
@@ -287,12 +287,12 @@ namespace AkaneTheKunoichi
                         MenuGraphics_isFullscreen,
                         MenuGraphics_isFiltered
                     );
-                    sound.PlaySoundFX(IDSND_GENERIC_CONFIRM);
+                    sound.PlaySoundFX(id_menu_OK_sound);
                     SetMenuExitCode(1);
                 }
                 // With no answer after 600 phase frames, about ten seconds, the saved settings are
                 // restored, as on cancel.
-                if (isActActivated(act_escape, true) || menu_phase_counter > 600)
+                if (isActActivated(ACT_BACK, true) || menu_phase_counter > 600)
                 {
                     ApplyScreenSettingsFromSave();
 
@@ -309,12 +309,12 @@ namespace AkaneTheKunoichi
                 // restored device state.
                 if (menu_exit_code == 2)
                 {
-                    SetMenuPhase(MenuGraphics);
+                    SetMenuPhase(MENU_GRAPHICS);
                     MenuGraphics_SetItem(current_time);
                 }
                 else
                 {
-                    SetMenuPhase(MenuOptions);
+                    SetMenuPhase(MENU_OPTIONS);
                     MenuOptions_SetItem(current_time);
                 }
             }
@@ -368,17 +368,17 @@ namespace AkaneTheKunoichi
             if (menu_blend == MAX_MENU_BLEND)
             {
                 MenuMain_ProcessInput();
-                if (isActActivated(act_confirm, true))
+                if (isActActivated(ACT_OK, true))
                 {
                     if (MenuGraphics_ProcessCommand())
                     {
-                        sound.PlaySoundFX(IDSND_GENERIC_CONFIRM);
+                        sound.PlaySoundFX(id_menu_OK_sound);
                         SetMenuExitCode(1);
                     }
 
                 }
 
-                if (isActActivated(act_escape, true))
+                if (isActActivated(ACT_BACK, true))
                 {
                     sound.PlaySoundFX(4);
 
@@ -392,12 +392,12 @@ namespace AkaneTheKunoichi
             {
                 if (menu_exit_code == 1) //validate choice
                 {
-                    SetMenuPhase(MenuApplyConfirm);                 
+                    SetMenuPhase(MENU_APPLY_CONFIRM);                 
                 }
                 else //cancel
                 {
                     //back to menu
-                    SetMenuPhase(MenuOptions);
+                    SetMenuPhase(MENU_OPTIONS);
                     MenuOptions_SetItem(current_time);
                 }
             }
@@ -407,22 +407,22 @@ namespace AkaneTheKunoichi
         private void MenuControls_ProcessInput()
         {
             
-            if (isActActivated(act_down, true))
+            if (isActActivated(ACT_DOWN, true))
             {
                 menu_item_selected = (menu_item_selected + 1) % menu_n_item;
-                sound.PlaySoundFX(IDSND_GENERIC_MOVE);
+                sound.PlaySoundFX(id_menu_move_sound);
                 return;
             }
             
-            if (isActActivated(act_up, true))
+            if (isActActivated(ACT_UP, true))
             {
                 menu_item_selected = ((menu_item_selected > 0)? menu_item_selected : menu_n_item) - 1;
-                sound.PlaySoundFX(IDSND_GENERIC_MOVE);
+                sound.PlaySoundFX(id_menu_move_sound);
                 return;
             }
             
-            if (isActActivated(act_left, true)
-                || isActActivated(act_right, true))
+            if (isActActivated(ACT_LEFT, true)
+                || isActActivated(ACT_RIGHT, true))
             {
                 // Left or right switches which column, keyboard or joystick, the next binding
                 // applies to.
@@ -542,7 +542,7 @@ namespace AkaneTheKunoichi
                     }
 
                     MenuControls_ProcessInput();
-                    if (isActActivated(act_confirm, true))
+                    if (isActActivated(ACT_OK, true))
                     {
                         // Restoring defaults only fills the temporary maps; nothing reaches the
                         // live maps until the last row validates them.
@@ -581,7 +581,7 @@ namespace AkaneTheKunoichi
 
                     }
 
-                    if (isActActivated(act_escape, true))
+                    if (isActActivated(ACT_BACK, true))
                     {
                         sound.PlaySoundFX(4);
 
@@ -650,7 +650,7 @@ namespace AkaneTheKunoichi
             if (menu_exit_counter > 0 && menu_blend == 0.0f)
             {
                 //back to menu
-                SetMenuPhase(MenuOptions);
+                SetMenuPhase(MENU_OPTIONS);
                 MenuOptions_SetItem(current_time);
             }
         }
@@ -691,7 +691,7 @@ namespace AkaneTheKunoichi
                     // other ending returns to level select.
                     if (!UpdateGamePhases(current_time))
                     {
-                        if (game_phase == id_game_play)
+                        if (game_phase == GAME_LEVEL_FAILED)
                         {
                             // A failed save is swallowed so the session can go on.
                             try
@@ -725,8 +725,8 @@ namespace AkaneTheKunoichi
                     //for the trial
                     if (actual_stage < 1) actual_stage = 1;
 
-                    SetGamePhase(ID_GAME_ABORTED, current_time);
-                    SetMenuPhase(MenuSelectLevel);
+                    SetGamePhase(NO_GAME, current_time);
+                    SetMenuPhase(MENU_SELECT_LEVEL);
                     // The background is reloaded for the world shown in level select.
                     LoadMapBackground();
                     try
@@ -737,11 +737,11 @@ namespace AkaneTheKunoichi
                     {
                     }
                     sound.StopMusic();
-                    sound.StopSoundFX(IDSND_NINJA_SWORD_FLY);
+                    sound.StopSoundFX(id_shuriken_launch_sound);
                     // In-game music runs at its own volume target, so the menu track is reset to
                     // full volume.
                     sound.SetVolumeMusic(1.0f);
-                    sound.PlayMusic(IDSONG_MENU, true);
+                    sound.PlayMusic(id_start_music, true);
                     DrawCurtain_value = 0;
                     DrawCurtain_target = 0;
                 }
@@ -759,57 +759,57 @@ namespace AkaneTheKunoichi
                 }
 
                 //updating item menu
-                if (menu_phase == MenuLogoIntro)
+                if (menu_phase == MENU_SHOW_LOGO)
                 {
                     UpdateLogoIntro(current_time);
                 }
                 else
-                    if (menu_phase == MenuIntro)
+                    if (menu_phase == MENU_INTRO)
                     {
                         UpdateIntro(current_time);
                     }
                     else
-                        if (menu_phase == MenuMain)
+                        if (menu_phase == MENU_MAIN)
                         {
                             MenuMain_Update(current_time);
                         }
                         else
-                            if (menu_phase == MenuSelectLevel)
+                            if (menu_phase == MENU_SELECT_LEVEL)
                             {
                                 MenuSelectLevel_Update(current_time);
                             }
                             else
-                                if (menu_phase == MenuTrialPromo)
+                                if (menu_phase == MENU_TRIAL_PROMO)
                                 {
                                     MenuTrialPromo_Update(current_time);
                                 }
                                 else
-                                    if (menu_phase == MenuShowTrophies)
+                                    if (menu_phase == MENU_SHOW_TROPHIES)
                                     {
                                         MenuShowTrophies_Update(current_time);
                                     }
                                     else
-                                        if (menu_phase == MenuGraphics)
+                                        if (menu_phase == MENU_GRAPHICS)
                                         {
                                             MenuGraphics_Update(current_time);
                                         }
                                         else
-                                            if (menu_phase == MenuApplyConfirm)
+                                            if (menu_phase == MENU_APPLY_CONFIRM)
                                             {
                                                 MenuApplyConfirm_Update(current_time);
                                             }
                                             else
-                                                if (menu_phase == MenuOptions)
+                                                if (menu_phase == MENU_OPTIONS)
                                                 {
                                                     MenuOptions_Update(current_time);
                                                 }
                                                 else
-                                                    if (menu_phase == MenuControls)
+                                                    if (menu_phase == MENU_CONTROLS)
                                                     {
                                                         MenuControls_Update(current_time);
                                                     }
                                                     else
-                                                        if (menu_phase == MenuShowGeneric)
+                                                        if (menu_phase == MENU_SHOW_CREDITS)
                                                         {
                                                             MenuShowGeneric_Update(current_time);
                                                         }
@@ -842,7 +842,7 @@ namespace AkaneTheKunoichi
                 SetInfoText(language.Item(13), Cx.CurrentTime(), 2000, true);
             }
 
-            SetMenuPhase(MenuLogoIntro);
+            SetMenuPhase(MENU_SHOW_LOGO);
         }
 
         private bool isPlayerAllowedToPurchaseContent()
@@ -878,12 +878,12 @@ namespace AkaneTheKunoichi
             int current_time_msec = (int)(menu_phase_counter * 1000.0f / 60.0f);
 
             //first half is played at 0 sec... 
-            PlayVoiceOverSecondHalf(id_sound_2ND_VOICEOVERED_LOGO, current_time_msec > 1600);
+            PlayVoiceOverSecondHalf(id_mitavan_sound, current_time_msec > 1600);
 
             if (current_time_msec > SHOW_LOGO_DELAY)
             {
-                sound.PlayMusic(IDSONG_MENU, true);
-                SetMenuPhase(MenuIntro);
+                sound.PlayMusic(id_start_music, true);
+                SetMenuPhase(MENU_INTRO);
                 // The intro opens at full blend rather than fading in.
                 menu_blend = MAX_MENU_BLEND; //don't blend for it
             }
@@ -916,7 +916,7 @@ namespace AkaneTheKunoichi
 
             if (isAnyInputEntered())
             {
-                SetMenuPhase(MenuMain);
+                SetMenuPhase(MENU_MAIN);
                 // Achievements are synced once, when the intro is left for the main menu.
                 SyncAchievementsWithSteam();
                 MenuMain_SetItem();
@@ -945,20 +945,20 @@ namespace AkaneTheKunoichi
         /// </summary>
         private bool MenuMain_ProcessInput()
         {
-            if (isActActivated(act_down, true)
-                || (isActActivated(act_right, true))
+            if (isActActivated(ACT_DOWN, true)
+                || (isActActivated(ACT_RIGHT, true))
                 )
             {
                 menu_item_selected = (menu_item_selected + 1) % menu_n_item;
-                sound.PlaySoundFX(IDSND_GENERIC_MOVE);
+                sound.PlaySoundFX(id_menu_move_sound);
                 return true;
             }
-            if (isActActivated(act_up, true)
-                || (isActActivated(act_left, true))
+            if (isActActivated(ACT_UP, true)
+                || (isActActivated(ACT_LEFT, true))
                 )
             {
                 menu_item_selected = ((menu_item_selected > 0) ? menu_item_selected : menu_n_item) - 1;
-                sound.PlaySoundFX(IDSND_GENERIC_MOVE);
+                sound.PlaySoundFX(id_menu_move_sound);
                 return true;
             }
 
@@ -1074,22 +1074,22 @@ namespace AkaneTheKunoichi
 
             // Every slot is marked unused first, so the Generate calls below reuse slots from the
             // previous session.
-            for (i = 0; i < MAX_ENTITY; i++)
+            for (i = 0; i < MAX_ENTITIES; i++)
             {
-                entity[i].type = ENTITY_TYPE_UNUSED;
+                entity[i].type = ENTITY_TYPE_NULL;
             }
 
             //ninja building
             i = 0;
-            entity[i].init(ENTITY_TYPE_NINJA, 0, 0, 0, 0, 30, 4, NINJA_IDLE_1, -1);
+            entity[i].init(ENTITY_TYPE_AKANE, 0, 0, 0, 0, 30, 4, NINJA_IDLE_1, -1);
             entity[i].set_cbox(-14, -60, 14, 0);
-            entity[i].set_status(ENTITY_STATUS_VISIBLE, current_time);
+            entity[i].set_status(ENTITY_STATUS_STANDING, current_time);
             i++;
 
             //ninja tail building
             for (; i < 17; i++)
             {
-                entity[i].init(ENTITY_TYPE_NINJA_TAIL, 0, 0, 0, 0, id_mantle, 0, 0, i - 1);
+                entity[i].init(ENTITY_TYPE_AKANE_MANTLE, 0, 0, 0, 0, id_mantle, 0, 0, i - 1);
                 entity[i].set_cbox(-NINJA_TAIL_WIDTH, NO_MENU, NINJA_TAIL_WIDTH, 0);
             }
 
@@ -1202,12 +1202,12 @@ namespace AkaneTheKunoichi
             SetLevelParameters(current_time);
 
             sound.StopMusic();
-            sound.PlayMusic(actual_stage == 0 ? IDSONG_INTROMAP : IDSONG_INGAME, true);
+            sound.PlayMusic(actual_stage == 0 ? id_intro_music : id_ingame_music, true);
             sound.SetVolumeMusicTarget(ingame_music_volume_max);
 
             //init time reference for game session
             current_time = Cx.CurrentTime();
-            SetGamePhase(ID_GAME_RUNNING, current_time);
+            SetGamePhase(GAME_LEVEL_INTRO, current_time);
             level_start_time = current_time;
 
             // Stage 0 is the intro map. It goes straight to the wait phase with one phase update
@@ -1215,7 +1215,7 @@ namespace AkaneTheKunoichi
             // first regular frame.
             if (actual_stage == 0)
             {
-                SetGamePhase(ID_GAME_WAIT_INTERRO, current_time);
+                SetGamePhase(GAME_CUTSCENE, current_time);
                 flash_request = 1.0f;
                 UpdateGamePhases(current_time);
                 flash_request = 1.0f;
@@ -1243,21 +1243,21 @@ namespace AkaneTheKunoichi
                 actual_world = 1;
                 actual_stage = 1;
                 LoadMapBackground();
-                SetMenuPhase(MenuSelectLevel);
+                SetMenuPhase(MENU_SELECT_LEVEL);
                 return;
             }
 
             //credits
             if (command_id == 4)
             {
-                SetMenuPhase(MenuShowGeneric);
+                SetMenuPhase(MENU_SHOW_CREDITS);
                 return;
             }
             //controls
             if (command_id == 5)
             {
                 MenuControls_SetItem();
-                SetMenuPhase(MenuControls);
+                SetMenuPhase(MENU_CONTROLS);
                 return;
             }
 
@@ -1265,14 +1265,14 @@ namespace AkaneTheKunoichi
             if (command_id == 8)
             {
                 MenuShowTrophies_SetItem(current_time);
-                SetMenuPhase(MenuShowTrophies);
+                SetMenuPhase(MENU_SHOW_TROPHIES);
                 return;
             }
 
             if (command_id == id_goro)
             {
                 MenuOptions_SetItem(current_time);
-                SetMenuPhase(MenuOptions);
+                SetMenuPhase(MENU_OPTIONS);
                 return;
             }
 
@@ -1280,7 +1280,7 @@ namespace AkaneTheKunoichi
             {
                 if (isDemoMode && isPlayerAllowedToPurchaseContent())
                 {
-                        SetMenuPhase(MenuTrialPromo);
+                        SetMenuPhase(MENU_TRIAL_PROMO);
                         
                     return;
                 }
@@ -1299,9 +1299,9 @@ namespace AkaneTheKunoichi
             {
                 MenuMain_ProcessInput();
 
-                if (isActActivated(act_confirm, true))
+                if (isActActivated(ACT_OK, true))
                 {
-                    sound.PlaySoundFX(IDSND_GENERIC_CONFIRM);
+                    sound.PlaySoundFX(id_menu_OK_sound);
                     SetMenuExitCode(1);
                 }
             }
@@ -1323,37 +1323,37 @@ namespace AkaneTheKunoichi
             bool is_level_changed = false;
             bool is_world_changed = false;
                  
-            if (isActActivated(act_left, true))
+            if (isActActivated(ACT_LEFT, true))
             {
-                // Stages wrap between LEVEL_1 and LEVEL_3, and worlds between WORLD_1 and WORLD_5.
+                // Stages wrap between LEVEL_1 and MAX_STAGES, and worlds between WORLD_1 and MAX_WORLDS.
                 actual_stage
                    = actual_stage == LEVEL_1
-                   ? LEVEL_3
+                   ? MAX_STAGES
                    : actual_stage - 1;
                 is_level_changed = true;
             }
 
-            if (isActActivated(act_right, true))
+            if (isActActivated(ACT_RIGHT, true))
             {
                 actual_stage
-                   = actual_stage == LEVEL_3
+                   = actual_stage == MAX_STAGES
                    ? LEVEL_1
                    : actual_stage + 1;
                 is_level_changed = true;
             }
 
-            if (isActActivated(act_up, true))
+            if (isActActivated(ACT_UP, true))
             {
                 actual_world = actual_world == WORLD_1 
-                    ? WORLD_5 
+                    ? MAX_WORLDS 
                     : actual_world - 1;
                 DrawMenuSelectLevel_world_start_time = current_time;
                 is_world_changed = true;
             }
 
-            if (isActActivated(act_down, true))
+            if (isActActivated(ACT_DOWN, true))
             {
-                actual_world = actual_world == WORLD_5
+                actual_world = actual_world == MAX_WORLDS
                     ? WORLD_1
                     : actual_world + 1;
                 DrawMenuSelectLevel_world_start_time = current_time;
@@ -1365,22 +1365,22 @@ namespace AkaneTheKunoichi
                 LoadMapBackground();
             }
 
-            if (isActActivated(act_confirm, true))
+            if (isActActivated(ACT_OK, true))
             {
                 if (isLevelUnlocked(actual_world, actual_stage))
                 {
-                    sound.PlaySoundFX(IDSND_GENERIC_CONFIRM);
+                    sound.PlaySoundFX(id_menu_OK_sound);
                     SetMenuExitCode(1);
                 }
                 else
                 {
-                    sound.PlaySoundFX(IDSND_NOT_ALLOWED);
+                    sound.PlaySoundFX(id_menu_LOCKED_sound);
                     // A locked choice counts as a change, so the move sound and the trial notice
                     // play again.
                     is_level_changed = true;
                 }
             }
-            if (isActActivated(act_escape, true))
+            if (isActActivated(ACT_BACK, true))
             {
                 sound.PlaySoundFX(4);
                 SetMenuExitCode(2);
@@ -1390,7 +1390,7 @@ namespace AkaneTheKunoichi
             if ((is_world_changed || is_level_changed))
             {
                 SetNotAvailableInTrialInfoText(actual_world > 1, current_time);
-                sound.PlaySoundFX(IDSND_GENERIC_MOVE);
+                sound.PlaySoundFX(id_menu_move_sound);
             }
         }
 
@@ -1416,7 +1416,7 @@ namespace AkaneTheKunoichi
                 {
                     //back to menu
                     MenuMain_SetItem();
-                    SetMenuPhase(MenuMain);
+                    SetMenuPhase(MENU_MAIN);
                 }
             }
 
@@ -1447,7 +1447,7 @@ namespace AkaneTheKunoichi
             Cx.Text(nfont, text, x, y, 0, DrawTextWithBlackBorder_color, angle);
 
         }
-        private void DrawMenuItem(int nfont, string text, float y, int k, int flag, int angle)
+        private void DrawMenuItem(int nfont, string text, float y, int k, int flag, int angle = 0)
         {
             const float x = 96.0f;
 
@@ -1477,7 +1477,7 @@ namespace AkaneTheKunoichi
             {
                 // Over the first 100 steps of k the panel slides in from off screen, then stays.
                 key_x = blend(-240 * 4.0f, -205 * 4.0f + w + 96 * 1.0f, Math.Min(100, k));
-                Cx.DrawSprite(id_INGAMEPAD_GONE, key_x, y, 960, 45, c, 0);
+                Cx.DrawSprite(id_info_bar, key_x, y, 960, 45, c, 0);
 
                 DrawTextWithBlackBorder(id_FONT_WHITE, text, key_x + 240 * 4 - w - 140, y, color, 0);
             }
@@ -1485,7 +1485,7 @@ namespace AkaneTheKunoichi
             {
 
                 key_x = blend(240 * 4.0f, 205 * 4.0f - w - 96 * 1.0f, Math.Min(100, k));
-                Cx.DrawSprite(id_INGAMEPAD_GONE, key_x, y, 960, 45, c, 1);
+                Cx.DrawSprite(id_info_bar, key_x, y, 960, 45, c, 1);
 
                 DrawTextWithBlackBorder(id_FONT_WHITE, text, key_x + 140, y, color, 0);
             }

@@ -130,7 +130,6 @@ namespace AkaneTheKunoichi
         /// The camera values are copied into this field before UpdateCutScene and read back after
         /// it. Whatever that call leaves in the vector becomes the cutscene camera.
         /// </summary>
-        Microsoft.Xna.Framework.Vector3 Update2dCamera_CutScene_vector = new Microsoft.Xna.Framework.Vector3();
 
         void Update2dCamera_CutScene(ref float cx, ref float cy, ref float s, long current_time)
         {
@@ -159,16 +158,16 @@ namespace AkaneTheKunoichi
             s = 1;
             if (game_phase == 0) { // fade / zoom in effect          
                 // percent stays 0 for the first 1000 ms, reaches 100 at 5000 ms, and is capped
-                // there by Cx.Min.
+                // there by Math.Min.
                 float percent = Math.Max(((current_time - game_phase_start_time - 1000)) * 100 / 4000f, 0);                
-                s = blend(2, 1, Cx.Min(percent, 100));
+                s = blend(2, 1, Math.Min(percent, 100));
                 cx = c.x + 128;
             }
             else if (game_phase == 2) // swing Akane Pt.1
             {
                 // Starts after 1500 ms and reaches 100 at 2000 ms.
                 float percent = Math.Max(((current_time - game_phase_start_time - 1500) / 5f), 0);
-                s = blend(2, 1, Cx.Min(percent, 100));
+                s = blend(2, 1, Math.Min(percent, 100));
                 cx = c.x + (DrawAkaneNinjutsu_isAkaneOnTheLeft ? 32:-32);
             } else if (game_phase == 3) // cutscene
             {
@@ -680,7 +679,6 @@ namespace AkaneTheKunoichi
             }
         }
 
-        float DrawCurtain_value = 0, DrawCurtain_target = 0;
         void DrawCurtain()
         {
             // manage opening

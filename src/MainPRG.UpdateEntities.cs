@@ -10,23 +10,12 @@ namespace AkaneTheKunoichi
 		/// </summary>
 		private const int ENTITIES_COUNTER_MAX = 2000;
 		// entity types
-		private const int ENTITY_TYPE_NULL = 0;
-		private const int ENTITY_TYPE_AKANE = 1;
-		private const int ENTITY_TYPE_AKANE_KUNAI = 2;
-		private const int ENTITY_TYPE_AKANE_MANTLE = 4;
-		private const int ENTITY_TYPE_ENEMY_KUNAI = 8;
 		private const int ENTITY_TYPE_ENEMY_NINJA_WALKING = 16;
 		private const int ENTITY_TYPE_ENEMY_SHOOTING_NINJA = 32;
 		private const int ENTITY_TYPE_ENEMY_MONK = 64;
 		private const int ENTITY_TYPE_MONKHAT = 128;
-		private const int ENTITY_TYPE_STALACTITE = 512;
-		private const int ENTITY_TYPE_BONUS = 16384;
-		private const int ENTITY_TYPE_MOVING_PLATFORM = 131072;
 		private const int ENTITY_TYPE_MOVING_PLATFORM_8 = 262144;
 		private const int ENTITY_TYPE_MOVING_PLATFORM_16 = 524288;
-		private const int ENTITY_TYPE_WATER = 16777216;
-		private const int ENTITY_TYPE_PARTICLE_HIT = 67108864;
-		private const int ENTITY_TYPE_PARTICLE_SMOKE = 134217728;
 		private const int ENTITY_TYPE_PARTICLE_SPARK = 536870912;
 		// entity status
 		private const int ENTITY_STATUS_STANDING = 16;
@@ -297,7 +286,7 @@ namespace AkaneTheKunoichi
 										this.UpdateBoss_1(id, current_time);
 									}
 						break;
-					case ENTITY_TYPE_MOVING_PLATFORM:
+					case ENTITY_TYPE_MOVING_PLATFORM_X:
 					case ENTITY_TYPE_MOVING_PLATFORM_8:
 					case ENTITY_TYPE_MOVING_PLATFORM_16:
 					case ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED:

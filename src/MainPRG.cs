@@ -24,6 +24,8 @@ namespace AkaneTheKunoichi {
         const int ITEM_DARKENED = 4;
         const int ITEM_EVIDENCED = 8;
         const int ITEM_LOCKED = 16;
+        const int id_FONT_SMALLEST = 0;
+        const int id_FONT_WHITE = 1;
         /// <summary>
         /// Save layout: width at 64..67, height at 68..71, one flag byte each at 72 to 75. Bindings
         /// for acts 1 to 11 take 44 bytes each: joystick at 80..123 and keyboard at 128..171.
@@ -73,6 +75,8 @@ namespace AkaneTheKunoichi {
         const int OVERLAY_TEXT_DELAY = 3000;
         const int MAX_WORLDS = 5;
         const int MAX_STAGES = 3;
+        const int WORLD_1 = 1;
+        const int LEVEL_1 = 1;
         const int NINJUTSU_DELAY = 2000;
         const int LEVEL_INTRO_DELAY = 4000;
         const int LEVEL_COMPLETED_DELAY = 16000;
@@ -81,6 +85,15 @@ namespace AkaneTheKunoichi {
         const float MAX_GRAVITY = 12;
         const int MAX_ENTITIES = 2000;
         const int MAX_MANTLE_SEGS = 16;
+        const int MAIN_CHARACTER_INDEX = 0;
+        const int NINJA_IDLE_1 = 0;
+        const int NINJA_TAIL_WIDTH = 8;
+        /// <summary>
+        /// The map layer that holds entities, triggers and the start and end tiles.
+        /// </summary>
+        const int iSHORT_Y_GRID = 1;
+        const int id_map_sp_start = 120;
+        const int id_map_sp_end = 121;
 
         const int ENTITY_TYPE_NULL = 0;
         /// <summary>
@@ -236,6 +249,8 @@ namespace AkaneTheKunoichi {
         private string RMS_StoreName = "AkaneTheKunoichi";
         public Language language;
         public string[] menu_item = new string[20];
+        private int menu_item_selected;
+        private int menu_n_item;
         public GameMap map;
         private int game_phase = NO_GAME;
         private int menu_phase = NO_MENU;
