@@ -74,6 +74,18 @@ namespace AkaneTheKunoichi
             "Sound",
             "Graphics",
             "Controls",
+            "On",                                               // 94-95: options and graphics values
+            "Off",
+            "Locked",                                           // 96: level select
+            "Keep these settings?",                             // 97-98: apply confirm
+            "The previous settings return in {0} s",
+            "Keyboard",                                         // 99-102: controls menu
+            "Joystick",
+            "Press a key",
+            "Press a button",
+            "Made by the game's original authors",              // 103-105: credits
+            "Built with MonoGame",
+            "Thank you for playing!",
         };
 
         public string Item(int n)
