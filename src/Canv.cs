@@ -291,7 +291,7 @@ namespace AkaneTheKunoichi {
         /// </summary>
         public int Cos(int angle) {
             if ((angle >= 360) || (angle < 0)) return 0;
-            return (int)(Math.Cos(MathHelper.ToRadians(angle)) * 100);
+            return (int)(Math.Cos(angle * Math.PI / 180) * 100);
             
         }
         public int Sin(int angle) {

@@ -46,8 +46,8 @@ namespace AkaneTheKunoichi
                 //in fullscreen mode, we want resolution with least 16:9, so we not crop the image
                 if (MenuGraphics_isFullscreen)
                 {                    
-                    // Fullscreen keeps only modes whose aspect ratio compares below 16.0f/9.0f.
-                    if (value < (16.0f/9.0f))
+                    // Fullscreen keeps only modes whose aspect ratio is at most 16.0f/9.0f.
+                    if (value <= (16.0f/9.0f))
                     {
                         FillAvailableResolutions_InsertResInArray(mode.Width, mode.Height);                        
                     }
