@@ -130,6 +130,7 @@ namespace AkaneTheKunoichi
         /// The camera values are copied into this field before UpdateCutScene and read back after
         /// it. Whatever that call leaves in the vector becomes the cutscene camera.
         /// </summary>
+        Microsoft.Xna.Framework.Vector3 Update2dCamera_CutScene_vector = new Microsoft.Xna.Framework.Vector3();
 
         void Update2dCamera_CutScene(ref float cx, ref float cy, ref float s, long current_time)
         {

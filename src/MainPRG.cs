@@ -678,7 +678,6 @@ namespace AkaneTheKunoichi {
         private float Update2dCamera_cy;
         private float Update2dCamera_s;
         private float Update2dCamera_shake_counter;
-        private Vector3 Update2dCamera_CutScene_vector = new Vector3();
         private long DrawHUD_time_pulse_start_time;
         private long DrawHUD_ninjitsu_start_time;
         private Boolean DrawAkaneNinjutsu_isAkaneOnTheLeft;
