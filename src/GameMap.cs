@@ -82,8 +82,7 @@ namespace AkaneTheKunoichi
                     float px = x + tx * tile_size, py = y + ty * tile_size;
                     if (!main_prg.isOnscreen(px, py, tile_size)) continue;
                     if (n == anim_background_tile) n += (int)(time / 250 % 2);
-                    Cx.DrawSpriteCropped(id_tile, px, py, tile_size, tile_size, n % 10 * (tile_size + 2) + 1,
-                                         n / 10 * (tile_size + 2) + 1, tile_size, tile_size, 0xFFFFFFFF, 0, 0);
+                    main_prg.DrawSingleTile(px, py, n, id_tile);
                 }
             }
         }

@@ -838,7 +838,7 @@ namespace AkaneTheKunoichi
             }
         }
 
-        private void DrawSingleTile(float x_screen, float y_screen, int n, int id_tile)
+        internal void DrawSingleTile(float x_screen, float y_screen, int n, int id_tile)
         {
             int tile_size = map.tile_size;
 
