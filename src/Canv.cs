@@ -161,10 +161,10 @@ namespace AkaneTheKunoichi {
 
             vp = device.Viewport;
 
-            // Undoes the x1000 on positions and maps 960 units onto the viewport width. For a 1920
-            // px viewport, k = 1920 / 960000 = 0.002, so x = 480 becomes 480000 and lands at 960
-            // px.
-            sprite_k = ((float)vp.Width) / ( ((float)Canv.MaxX) * 1000.0f);
+            // Undoes the x1000 on positions and maps 960 units onto the viewport width, or 540
+            // onto its height when the bars are at the sides. For a 1920 px viewport, k = 1920 /
+            // 960000 = 0.002, so x = 480 becomes 480000 and lands at 960 px.
+            sprite_k = Math.Min(((float)vp.Width) / Canv.MaxX, ((float)vp.Height) / Canv.MaxY) / 1000.0f;
 
             Matrix m1 = Matrix.CreateScale(sprite_k, sprite_k, 1.0f);
             Matrix m2 = Matrix.CreateTranslation(vp_offset_x, vp_offset_y, 0.0f);

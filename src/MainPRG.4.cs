@@ -62,7 +62,7 @@ namespace AkaneTheKunoichi
                 Boolean isToBeDeleted = (game_phase_counter / 5) % 2 == 0;
                 int i, j;
                 int x = 97, y = 16;
-                for (i = x; i <= x + 2; i++) for (j = y-y; j <= y+0; j++)
+                for (i = x; i <= x + 2; i++) for (j = y-2; j <= y+0; j++)
                     map.SetMaskAtPosition(i, j, 0, !isToBeDeleted);
             }
 
@@ -267,7 +267,7 @@ namespace AkaneTheKunoichi
 
                 if (allKimonoPiecesHaveBeenTaken && game_phase_counter > 1450)
                 {
-                    Update2dCamera_CutScene_vector.Z = Math.Max(1.0f, (game_phase_counter - 1450) / 300) + 1;
+                    Update2dCamera_CutScene_vector.Z = Math.Min(1.0f, (game_phase_counter - 1450) / 300.0f) + 1;
                 }
 
                 return true;

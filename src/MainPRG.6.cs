@@ -1150,7 +1150,7 @@ namespace AkaneTheKunoichi
             y_cur = 220 + 64 * k;
 
             i=0;
-            x_cur = -(x_base/3 % (24*160));
+            x_cur = -(x_base/3 % (bob_layout_force.Length*160));
             while(x_cur<960)
                 {
                     // A zero in the layout leaves a gap; other entries select a sprite offset by

@@ -64,11 +64,11 @@ namespace AkaneTheKunoichi
             {
                 int delta_start_scene_ms = (int)(current_time - game_phase_start_time);
                 uint c;
-                // The blend argument climbs from 0 to 100 over the first 1000 ms. c holds at 0x1E
+                // The blend argument climbs from 0 to 100 over the first 1000 ms. c holds at 48
                 // from 1000 to 1500 ms, then (2000 − ms) / 5 runs from 100 back to 0 by 2000 ms.
                 if (delta_start_scene_ms < 1000) { c = (uint)blend(255, 48, delta_start_scene_ms / 10); }
                 else if (delta_start_scene_ms > 1500) { c = (uint)blend(255, 48, (2000 - delta_start_scene_ms) / 5); }
-                else c = 0x1E;
+                else c = 48;
                 // c fills the red, green and blue bytes. The low byte is alpha: opaque for the
                 // background pass and c for the foreground pass.
                 color = (c << 8) | (c << 16) | (c << 24) | (isDrawingForeground ? c : 0xFF);

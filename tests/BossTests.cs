@@ -19,7 +19,7 @@ public class BossTests : GameTest
     public void BossStages_CutScenesFightThenTheDoorOpensToTheNextWorld()
     {
         (int x, int y)[] stand = { (244, 26), (95, 17), (63, 53), (97, 41) };
-        (int x, int y)[] door = { (246, 24), (98, 8), (69, 45), (101, 30) };
+        (int x, int y)[] door = { (246, 24), (98, 15), (69, 45), (101, 30) };
         for (int w = 1; w <= 4; w++)
         {
             StartLevel(w, 3);
@@ -35,6 +35,7 @@ public class BossTests : GameTest
             Assert.True(StepUntil(() => Phase == C("GAME_LEVEL_MIDDLE"), 600));
             Assert.Equal((stand[w - 1].x * 32f, stand[w - 1].y * 32f), (Akane.x, Akane.y));
             Assert.Equal(0, G.map.GetTileAtPosition(door[w - 1].x, door[w - 1].y)); // open
+            if (w == 2) Assert.NotEqual(0, G.map.GetTileAtPosition(98, 8));          // the wall above the door stays
             Down(Keys.D);
             Assert.True(StepUntil(() => Phase == C("GAME_LEVEL_EXITING"), 300));
             Up(Keys.D);
@@ -62,6 +63,12 @@ public class BossTests : GameTest
             Call("GenerateAkaneKunai_Single", hiromi.x, hiromi.y - 30, 0.5f, 0f, 2, Now);
             Step();
             Assert.Equal(C("GAME_CUTSCENE"), Phase);
+            if (all == 1)
+            {
+                Assert.True(StepUntil(() => Get<int>("game_phase_counter") == 1600, 2000));
+                Call("Update2dCamera", Now, false);
+                Assert.InRange(Get<Microsoft.Xna.Framework.Vector3>("Update2dCamera_CutScene_vector").Z, 1.45f, 1.55f); // zooming in smoothly
+            }
             Assert.True(StepUntil(() => Phase == C("GAME_LEVEL_COMPLETED"), 2500));
             Step(1, true);
             Assert.True((bool) Call("isTrophyWon", 5));

@@ -166,6 +166,12 @@ public class MenuTests : GameTest
         int w = G.GraphicsDevice.Viewport.Width;
         Assert.Equal(new[] { w, w / 16 * 9, 0 }, new[] { Int(Save, 64), Int(Save, 68), (int) Save[72] });
         Assert.Equal(w % 960 == 0 ? 1 : 0, Save[73]);
+
+        G.Cx.SetScreenResolution(1280, 480, false); // wider than 16:9: bars at the sides
+        Microsoft.Xna.Framework.Vector2 corner = Microsoft.Xna.Framework.Vector2.Transform(new(960000, 540000), G.Cx.spriteBatch_matrix);
+        Assert.Equal(1280 - G.Cx.vp_offset_x, corner.X, 0.5f);
+        Assert.Equal(480, corner.Y, 0.5f);
+        G.Cx.SetScreenResolution(w, G.GraphicsDevice.Viewport.Height, false);
     }
 
     [Fact]
