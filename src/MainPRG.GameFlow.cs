@@ -334,7 +334,7 @@ namespace AkaneTheKunoichi
                 e_goro.vx = -1;
                 e_goro.vy = 0;
                 e_goro.subtype = Entity.SUBTYPE_GORO_BLOCK_THE_PATH;
-                e_goro.set_status(ENTITY_STATUS_CROUCHING, current_time);
+                e_goro.set_status(ENTITY_STATUS_WALKING, current_time);
             }
             
             // Goro is driven by hand for 160 steps, walking left with vx = -1.
@@ -347,7 +347,7 @@ namespace AkaneTheKunoichi
             if (game_phase_counter == 800)
             {
                 e.vx = 2;
-                e.set_status(ENTITY_STATUS_CROUCHING, current_time);
+                e.set_status(ENTITY_STATUS_WALKING, current_time);
             }
             
             // Akane walks right with vx = 2 for 150 steps, then stops at 950.
@@ -422,7 +422,7 @@ namespace AkaneTheKunoichi
                 if (game_phase_counter == 1800)
                 {
                     e.vx = 1;
-                    e.set_status(ENTITY_STATUS_CROUCHING, current_time);
+                    e.set_status(ENTITY_STATUS_WALKING, current_time);
                 }
 
                 if (game_phase_counter >= 1800 && game_phase_counter < 1880)

@@ -987,7 +987,7 @@ namespace AkaneTheKunoichi
                 if (sx < 0) { search_left = false; }
                 else
                 {
-                    tgttile = map.GetTileAtPosition(sx, sy, iSHORT_Y_GRID);
+                    tgttile = map.GetTileAtPosition(sx, sy, MAP_LAYER_ENTITIES);
                     if (tgttile == tile) //found same type, stop search
                     {
                         search_left = false;
@@ -1006,7 +1006,7 @@ namespace AkaneTheKunoichi
                 if (sx >= mapw) { search_right = false; }
                 else
                 {
-                    tgttile = map.GetTileAtPosition(sx, sy, iSHORT_Y_GRID);
+                    tgttile = map.GetTileAtPosition(sx, sy, MAP_LAYER_ENTITIES);
                     if (tgttile == tile) //found same type, stop search
                     {
                         search_right = false;
@@ -1026,7 +1026,7 @@ namespace AkaneTheKunoichi
                 if (sy < 0) { search_up = false; }
                 else
                 {
-                    tgttile = map.GetTileAtPosition(sx, sy, iSHORT_Y_GRID);
+                    tgttile = map.GetTileAtPosition(sx, sy, MAP_LAYER_ENTITIES);
                     if (tgttile == tile) //found same type, stop search
                     {
                         search_up = false;
@@ -1045,7 +1045,7 @@ namespace AkaneTheKunoichi
                 if (sy >= maph) { search_down = false; }
                 else
                 {
-                    tgttile = map.GetTileAtPosition(sx, sy, iSHORT_Y_GRID);
+                    tgttile = map.GetTileAtPosition(sx, sy, MAP_LAYER_ENTITIES);
                     if (tgttile == tile) //found same type, stop search
                     {
                         search_down = false;
@@ -1098,7 +1098,7 @@ namespace AkaneTheKunoichi
             {
                 for (j = 0; j < maph; j++)
                 {
-                    tile = map.GetTileAtPosition(i, j, iSHORT_Y_GRID);
+                    tile = map.GetTileAtPosition(i, j, MAP_LAYER_ENTITIES);
 
                     //moving platform: 100 102 104 
                     if (tile >= 100 && tile < 110 && (tile % 2 == 0))
@@ -1175,7 +1175,7 @@ namespace AkaneTheKunoichi
                         // id_water+1 graphic.
                         tj = GenerateEntityGeneric(ENTITY_TYPE_WATER, ti, (i + 0.5f) * map.tile_size, (j + 0.5f) * map.tile_size, 0, 0, id_water + (ti < 4 ? 1 : 0), map.tile_size / 2, 0, current_time);
                         //tiles under has valid water properties. If tile under is not also water tile, then we can generate splash below water
-                        if (map.GetTileAtPosition(i, j + 1, iSHORT_Y_GRID) - 112 >= 4)
+                        if (map.GetTileAtPosition(i, j + 1, MAP_LAYER_ENTITIES) - 112 >= 4)
                         {
                             entity[tj].max_hp = 1;
                         }

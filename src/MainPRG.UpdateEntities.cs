@@ -4,23 +4,10 @@ namespace AkaneTheKunoichi
 {
 	public partial class MainPRG : Game
 	{
-		/// <summary>
-		/// Every per-entity loop in this class scans slots 0 to 1999, and slot 0 is always taken as
-		/// Akane.
-		/// </summary>
-		private const int ENTITIES_COUNTER_MAX = 2000;
-		// entity types
-		private const int ENTITY_TYPE_ENEMY_NINJA_WALKING = 16;
-		private const int ENTITY_TYPE_ENEMY_SHOOTING_NINJA = 32;
-		private const int ENTITY_TYPE_ENEMY_MONK = 64;
-		private const int ENTITY_TYPE_MONKHAT = 128;
-		private const int ENTITY_TYPE_MOVING_PLATFORM_8 = 262144;
-		private const int ENTITY_TYPE_MOVING_PLATFORM_16 = 524288;
-		private const int ENTITY_TYPE_PARTICLE_SPARK = 536870912;
 		// entity status
 		private const int ENTITY_STATUS_STANDING = 16;
-		private const int ENTITY_STATUS_CROUCHING = 64;
-		private const int ENTITY_STATUS_DEAD_MANEKINEKO = 4096;
+		private const int ENTITY_STATUS_WALKING = 64;
+		private const int ENTITY_STATUS_HIT = 4096;
 		// bonus subtypes
 		private const int BONUS_HEART = 4;
 		// map tiles of the entities layer
@@ -48,7 +35,7 @@ namespace AkaneTheKunoichi
 			for (x = 0; x < w; x++)
 				for (y = 0; y < h; y++)
 				{
-					int type = this.map.GetTileAtPosition(x, y, 1);
+					int type = this.map.GetTileAtPosition(x, y, MAP_LAYER_ENTITIES);
 					// Zero or negative tiles are empty cells of the entities layer.
 					if (type <= 0)
 					{
@@ -89,7 +76,7 @@ namespace AkaneTheKunoichi
 							current_time);
 					}
 					// ok, remove the map tile
-					this.map.SetMaskAtPosition(x, y, 1, false);
+					this.map.SetMaskAtPosition(x, y, MAP_LAYER_ENTITIES, false);
 				}
 		}
 		void UpdateStaticEntity(int id, long current_time)
@@ -186,7 +173,7 @@ namespace AkaneTheKunoichi
 		void UpdateEntities_Particles(long current_time, bool isUpdatingStatusCounter)
 		{
 			int i;
-			for (i = 0; i < ENTITIES_COUNTER_MAX; i++)
+			for (i = 0; i < MAX_ENTITIES; i++)
 			{
 				Entity e = this.entity[i];
 				switch (e.type)
@@ -194,7 +181,7 @@ namespace AkaneTheKunoichi
 					case ENTITY_TYPE_PARTICLE_HIT:
 					case ENTITY_TYPE_PARTICLE_SMOKE:
 					case ENTITY_TYPE_PARTICLE_WATER:
-					case ENTITY_TYPE_PARTICLE_SPARK:
+					case ENTITY_TYPE_PARTICLE_SNOW:
 						if (isUpdatingStatusCounter)
 						{
 							e.status_counter++;
@@ -220,7 +207,7 @@ namespace AkaneTheKunoichi
 			int id;
 			this.GenerateIncomingEnemies(current_time);
 			// entities
-			for (id = 0; id < ENTITIES_COUNTER_MAX; id++)
+			for (id = 0; id < MAX_ENTITIES; id++)
 			{
 				// This counter advances for every slot, including empty ones. Status logic that
 				// compares status_counter relies on one tick per frame.
@@ -239,15 +226,15 @@ namespace AkaneTheKunoichi
 					case ENTITY_TYPE_ENEMY_KUNAI:
 						this.UpdateEnemyKunai(id, current_time);
 						break;
-					case ENTITY_TYPE_ENEMY_NINJA_WALKING:
-					case ENTITY_TYPE_ENEMY_SHOOTING_NINJA:
-					case ENTITY_TYPE_ENEMY_MONK:
+					case ENTITY_TYPE_WALKING_NINJA:
+					case ENTITY_TYPE_SHOOTING_NINJA:
+					case ENTITY_TYPE_MONK:
 					case ENTITY_TYPE_DOG:
 					case ENTITY_TYPE_GORO:
 					case ENTITY_TYPE_GEISHA:
 						this.UpdateEnemyGeneric(id, current_time);
 						break;
-					case ENTITY_TYPE_MONKHAT:
+					case ENTITY_TYPE_MONK_HAT:
 						this.UpdateEnemyMonkHat(id, current_time);
 						break;
 					case ENTITY_TYPE_STALACTITE:
@@ -287,8 +274,8 @@ namespace AkaneTheKunoichi
 									}
 						break;
 					case ENTITY_TYPE_MOVING_PLATFORM_X:
-					case ENTITY_TYPE_MOVING_PLATFORM_8:
-					case ENTITY_TYPE_MOVING_PLATFORM_16:
+					case ENTITY_TYPE_MOVING_PLATFORM_Y:
+					case ENTITY_TYPE_MOVING_PLATFORM_FALLING:
 					case ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED:
 						this.UpdateMovingPlatform(id, current_time);
 						break;
@@ -318,7 +305,7 @@ namespace AkaneTheKunoichi
 			e.isLeftFacing = (vx < 0 ? true : false);
 			e.init(ENTITY_TYPE_AKANE_KUNAI, x, y, vx, vy, 32, 0, damage, -1);
 			e.set_cbox(-16, -8, 16, 0);
-			e.set_status(ENTITY_STATUS_CROUCHING, current_time);
+			e.set_status(ENTITY_STATUS_WALKING, current_time);
 			return id;
 		}
 		// calling subroutine GenerateAkaneKunai_Single() to generate the kunai of the selected ninjutsu
@@ -391,7 +378,7 @@ namespace AkaneTheKunoichi
 		void UpdateCutScene_SetEntitiesSpeed(int type, float vx)
 		{
 			int i;
-			for (i = 0; i < ENTITIES_COUNTER_MAX; i++)
+			for (i = 0; i < MAX_ENTITIES; i++)
 			{
 				Entity e = this.entity[i];
 				if (e.type == type)
@@ -408,7 +395,7 @@ namespace AkaneTheKunoichi
 		void RemoveEntities(int type)
 		{
 			int i;
-			for (i = 0; i < ENTITIES_COUNTER_MAX; i++)
+			for (i = 0; i < MAX_ENTITIES; i++)
 			{
 				Entity e = this.entity[i];
 				if (e.type == type)

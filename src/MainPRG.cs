@@ -91,7 +91,7 @@ namespace AkaneTheKunoichi {
         /// <summary>
         /// The map layer that holds entities, triggers and the start and end tiles.
         /// </summary>
-        const int iSHORT_Y_GRID = 1;
+        const int MAP_LAYER_ENTITIES = 1;
         const int id_map_sp_start = 120;
         const int id_map_sp_end = 121;
 

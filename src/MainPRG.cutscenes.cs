@@ -86,7 +86,7 @@ namespace AkaneTheKunoichi
 				p.y = 512;
 				// generate Goro
 				g = this.entity[this.GenerateEnemyGeneric(ENTITY_TYPE_GORO, id_goro, p.x + (18 * tile_size), p.y, current_time, false)];
-				g.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				g.set_status(ENTITY_STATUS_WALKING, current_time);
 				g.vx = 1;
 				g.vy = 0;
 				g.isLeftFacing = false;
@@ -97,12 +97,12 @@ namespace AkaneTheKunoichi
 					// shifted back 23 px per index.
 					Entity e = this.entity[this.GenerateEnemyGeneric(ENTITY_TYPE_GEISHA, id_girl_kimono, g.x + (((5 - i) * 0.7f) - 10) * tile_size, p.y, current_time, false)];
 					e.start_x -= i * 23;
-					e.set_status(ENTITY_STATUS_CROUCHING, current_time);
+					e.set_status(ENTITY_STATUS_WALKING, current_time);
 					e.vy = 0;
 				}
 				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_GEISHA, 1);
 				// set Akane
-				p.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				p.set_status(ENTITY_STATUS_WALKING, current_time);
 				p.vx = 1;
 				p.vy = 0;
 				p.isLeftFacing = false;
@@ -147,18 +147,18 @@ namespace AkaneTheKunoichi
 				float x = g.x + 12 * tile_size;
 				// boss fight
 				g2 = this.entity[this.GenerateEnemyGeneric(ENTITY_TYPE_BOSS, id_hiromi, x, p.y, current_time, false)];
-				g2.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				g2.set_status(ENTITY_STATUS_WALKING, current_time);
 				g2.vx = 0;
 				g2.vy = 0;
 				g2.isLeftFacing = true;
 				// guards (the first is a ninja)
 				Entity guard = this.entity[this.GenerateShootingNinja(x + 3 * tile_size, p.y, current_time, false)];
-				guard.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				guard.set_status(ENTITY_STATUS_WALKING, current_time);
 				guard.vx = 0;
 				for (i = 0; i < 3; i++)
 				{
 					guard = this.entity[this.GenerateWalkingNinja(x + ((i == 2 ? 6 : 5) + i) * tile_size, p.y, current_time, false)];
-					guard.set_status(ENTITY_STATUS_CROUCHING, current_time);
+					guard.set_status(ENTITY_STATUS_WALKING, current_time);
 					guard.vx = 0;
 				}
 			}
@@ -205,11 +205,11 @@ namespace AkaneTheKunoichi
 			{
 				// Assumes the shooting ninja spawned on frame 1500 still exists. GetUniqueEntityId
 				// returns −1 when there is none.
-				this.entity[this.GetUniqueEntityId(ENTITY_TYPE_ENEMY_SHOOTING_NINJA)].x += -3;
+				this.entity[this.GetUniqueEntityId(ENTITY_TYPE_SHOOTING_NINJA)].x += -3;
 			}
 			if (this.game_phase_counter == 2080)
 			{
-				Entity ninja = this.entity[this.GetUniqueEntityId(ENTITY_TYPE_ENEMY_SHOOTING_NINJA)];
+				Entity ninja = this.entity[this.GetUniqueEntityId(ENTITY_TYPE_SHOOTING_NINJA)];
 				ninja.vx = 0;
 				ninja.firing_start_time = current_time;
 				ninja.isShotGenerated = false;
@@ -221,7 +221,7 @@ namespace AkaneTheKunoichi
 				if (Entity.areColliding(ref enemy_kunai, ref p))
 				{
 					enemy_kunai.type = ENTITY_TYPE_NULL;
-					p.set_status(ENTITY_STATUS_DEAD_MANEKINEKO, current_time);
+					p.set_status(ENTITY_STATUS_HIT, current_time);
 					p.vx = -3;
 					p.vy = -3;
 					// The jump skips the rest of the hit window so the collision cannot fire a
@@ -232,17 +232,17 @@ namespace AkaneTheKunoichi
 			// the ninjas walk back
 			if (this.game_phase_counter == 2450)
 			{
-				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_ENEMY_NINJA_WALKING, -3.5f);
+				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_WALKING_NINJA, -3.5f);
 				g.isLeftFacing = true;
 			}
 			if (this.game_phase_counter == 2624)
 			{
-				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_ENEMY_NINJA_WALKING, 0);
+				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_WALKING_NINJA, 0);
 			}
 			// ninjas go on 2650
 			if (this.game_phase_counter == 2650)
 			{
-				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_ENEMY_NINJA_WALKING, 3);
+				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_WALKING_NINJA, 3);
 			}
 			// Goro goes on 2650
 			if (this.game_phase_counter == 2650)
@@ -255,16 +255,16 @@ namespace AkaneTheKunoichi
 			//
 			if (this.game_phase_counter == 3100) // Hiromi goes away
 			{
-				g2.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				g2.set_status(ENTITY_STATUS_WALKING, current_time);
 				g2.vx = 2;
 				g2.isLeftFacing = false;
-				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_ENEMY_SHOOTING_NINJA, 2);
+				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_SHOOTING_NINJA, 2);
 				this.SetTrophyWin(0, current_time);
 			}
 			if (this.game_phase_counter == 3190) // akane goes away
 			{
 				p.vx = 3.7f;
-				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_ENEMY_NINJA_WALKING, 0);
+				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_WALKING_NINJA, 0);
 			}
 			// After frame 200 the player can skip the scene with act 5. Once the quit countdown
 			// starts it is never restarted.
@@ -297,9 +297,9 @@ namespace AkaneTheKunoichi
 			// Update Kimono
 			if (this.game_phase_counter > 2350 && this.game_phase_counter < 3190)
 			{
-				// This only happens after the kunai knockdown. When Akane is back in the crouching
+				// This only happens after the kunai knockdown. When Akane is back in the walking
 				// status she is stopped and switched to the later statuses.
-				if (p.status == ENTITY_STATUS_CROUCHING)
+				if (p.status == ENTITY_STATUS_WALKING)
 				{
 					p.vx = 0;
 					if (this.game_phase_counter < OVERLAY_TEXT_DELAY)
@@ -327,7 +327,7 @@ namespace AkaneTheKunoichi
 			if (this.game_phase_counter < 120)
 			{
 				p.vx = 3;
-				p.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				p.set_status(ENTITY_STATUS_WALKING, current_time);
 			}
 			else
 				if (this.game_phase_counter == 120)
@@ -369,7 +369,7 @@ namespace AkaneTheKunoichi
 			if (game_phase_counter == 190)
 			{
 				int i;
-				for (i = 0; i < ENTITIES_COUNTER_MAX; i++)
+				for (i = 0; i < MAX_ENTITIES; i++)
 				{
 					e = this.entity[i];
 					if (e.type == ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED)
@@ -378,7 +378,7 @@ namespace AkaneTheKunoichi
 						// Triggered platforms rise at 0.5 px per update until they reach tile row
 						// 6.
 						e.end_y = 6 * this.map.tile_size;
-						e.set_status(ENTITY_STATUS_CROUCHING, current_time);
+						e.set_status(ENTITY_STATUS_WALKING, current_time);
 					}
 				}
 				return false;
@@ -391,7 +391,7 @@ namespace AkaneTheKunoichi
 		int GetUniqueEntityId(int type)
 		{
 			int i;
-			for (i = 0; i < ENTITIES_COUNTER_MAX; i++)
+			for (i = 0; i < MAX_ENTITIES; i++)
 			{
 				if (this.entity[i].type == type)
 				{
@@ -493,7 +493,7 @@ namespace AkaneTheKunoichi
 			int i2;
 			// Only falling fragments are animated here. All other entities stay frozen for the
 			// scene.
-			for (i2 = 0; i2 < ENTITIES_COUNTER_MAX; i2++)
+			for (i2 = 0; i2 < MAX_ENTITIES; i2++)
 			{
 				if (this.entity[i2].type == ENTITY_TYPE_MANEKINEKO_FRAGMENT)
 				{
@@ -531,7 +531,7 @@ namespace AkaneTheKunoichi
 				boss.vx = 0;
 				boss.vy = 0;
 				// Akane jumps
-				p.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				p.set_status(ENTITY_STATUS_WALKING, current_time);
 				p.vx = 3;
 				p.vy = 0;
 			}
@@ -625,9 +625,9 @@ namespace AkaneTheKunoichi
 		{
 			Entity p = this.entity[0];
 			p.x += p.vx;
-			if (p.status == ENTITY_STATUS_DEAD_MANEKINEKO)
+			if (p.status == ENTITY_STATUS_HIT)
 			{
-				// After 300 ms in the dead status, Akane gets 180 frames of flicker and is
+				// After 300 ms in the hit status, Akane gets 180 frames of flicker and is
 				// switched to the airborne status.
 				if (current_time - p.start_time > 300)
 				{
@@ -648,7 +648,7 @@ namespace AkaneTheKunoichi
 				}
 				else
 				{
-					p.set_status(ENTITY_STATUS_CROUCHING, current_time);
+					p.set_status(ENTITY_STATUS_WALKING, current_time);
 					p.vy = 0;
 					// Steps up until she is airborne, then back down 1 px, so she rests exactly on
 					// the surface.
@@ -683,7 +683,7 @@ namespace AkaneTheKunoichi
 			if (this.game_phase_counter == 1)
 			{
 				// Akane jumps
-				p.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				p.set_status(ENTITY_STATUS_WALKING, current_time);
 				p.vx = 3;
 				p.vy = 0;
 			}
@@ -711,7 +711,7 @@ namespace AkaneTheKunoichi
 				boss.vx = 0;
 				boss.vy = 0;
 				boss.subtype = 1;
-				boss.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				boss.set_status(ENTITY_STATUS_WALKING, current_time);
 			}
 			if (this.game_phase_counter > 310 && game_phase_counter < 630)
 			{
@@ -722,7 +722,7 @@ namespace AkaneTheKunoichi
 			}
 			if (this.game_phase_counter == 780)
 			{
-				boss.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				boss.set_status(ENTITY_STATUS_WALKING, current_time);
 				boss.vx = 0;
 				return false;
 			}
@@ -756,7 +756,7 @@ namespace AkaneTheKunoichi
 			if (this.game_phase_counter == 1)
 			{
 				// Akane jumps
-				p.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				p.set_status(ENTITY_STATUS_WALKING, current_time);
 				p.vx = 3;
 				p.vy = 0;
 			}
@@ -798,7 +798,7 @@ namespace AkaneTheKunoichi
 				boss.vx = 0;
 				boss.vy = 0.1f;
 				boss.subtype = 1;
-				boss.set_status(ENTITY_TYPE_MONKHAT, current_time);
+				boss.set_status(128, current_time);
 			}
 			if (this.game_phase_counter > 260 && this.game_phase_counter < 310)
 			{
@@ -851,7 +851,7 @@ namespace AkaneTheKunoichi
 			if (game_phase_counter == 1)
 			{
 				// Akane jumps
-				p.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				p.set_status(ENTITY_STATUS_WALKING, current_time);
 				p.vx = 3;
 				p.vy = 0;
 			}
@@ -880,7 +880,7 @@ namespace AkaneTheKunoichi
 				boss.vx = 0;
 				boss.vy = 0;
 				boss.subtype = 1;
-				boss.set_status(ENTITY_TYPE_ENEMY_SHOOTING_NINJA, current_time);
+				boss.set_status(32, current_time);
 			}
 			if (this.game_phase_counter >= 360 && game_phase_counter < 520)
 			{
@@ -890,7 +890,7 @@ namespace AkaneTheKunoichi
 			}
 			if (this.game_phase_counter == 600)
 			{
-				boss.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				boss.set_status(ENTITY_STATUS_WALKING, current_time);
 			}
 
 			if (this.game_phase_counter == 680)
@@ -923,7 +923,7 @@ namespace AkaneTheKunoichi
 			if (this.game_phase_counter == 1)
 			{
 				// Akane jumps
-				p.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				p.set_status(ENTITY_STATUS_WALKING, current_time);
 				p.vx = 3;
 				p.vy = 0;
 			}
@@ -952,7 +952,7 @@ namespace AkaneTheKunoichi
 				boss.vx = -1;
 				boss.vy = 0;
 				boss.subtype = 1;
-				boss.set_status(ENTITY_STATUS_CROUCHING, current_time);
+				boss.set_status(ENTITY_STATUS_WALKING, current_time);
 			}
 			if (this.game_phase_counter == 480)
 			{
