@@ -193,7 +193,7 @@ namespace AkaneTheKunoichi {
 			Entity player = entity[0];
 			bool isFiringForward = player.isLeftFacing;
 
-			if (player.status == ENTITY_TYPE_BOSS) {
+			if (player.status == 2048) {
 				// In the wall slide status the stick chooses the side. Facing left fires left
 				// unless the stick is pushed right past 0.1, and facing right fires left only when
 				// pushed left past 0.1.
@@ -201,7 +201,7 @@ namespace AkaneTheKunoichi {
 			}
 
 			kunai_x = player.x + (isFiringForward == true ? -8 : 8);
-			kunai_y = player.y - (player.status == ENTITY_TYPE_DOG ? 6 : id_hiromi);
+			kunai_y = player.y - (player.status == 256 ? 6 : id_hiromi);
 			kunai_vx = isFiringForward == true ? -10.0f : 10.0f;
 			i = 2;
 			GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, 0, i, current_time);
@@ -496,8 +496,8 @@ namespace AkaneTheKunoichi {
 						e.set_status(16, current_time);
 					}
 					// falling down against a wall: start sliding along it
-					if ((e.status & ENTITY_TYPE_SPIKES) != 0 && e.vy > 0 && isEntityFalling(ref e, 0) == true) {
-						e.set_status(ENTITY_TYPE_BOSS, current_time);
+					if ((e.status & 1024) != 0 && e.vy > 0 && isEntityFalling(ref e, 0) == true) {
+						e.set_status(2048, current_time);
 						sound.PlaySoundFX(8);
 						// discard any pending jump command
 						isActActivated(5, true);
@@ -513,7 +513,7 @@ namespace AkaneTheKunoichi {
 			}
 			// if falling
 			if (isEntityFalling(ref e, 0) == true && (e.status & 128) == 0) {
-				if (e.status == ENTITY_TYPE_BOSS && isEntityClimbing(ref e)) {
+				if (e.status == 2048 && isEntityClimbing(ref e)) {
 					// slide down the wall: faster when pushing down
 					if (joy_y < -0.4f) {
 						e.vy += GRAVITY;
@@ -536,7 +536,7 @@ namespace AkaneTheKunoichi {
 					// if above a moving platform, do not add the 'falling' (else bumping would not be detected)
 					if (isEntityOnMovingPlatform(ref e) == false) {
 						if ((e.status & 13312) == 0) {
-							e.set_status(ENTITY_TYPE_SPIKES, current_time);
+							e.set_status(1024, current_time);
 						}
 					}
 				}
@@ -544,12 +544,12 @@ namespace AkaneTheKunoichi {
 				// not falling anymore, but hitting the ground?
 				if ((e.status & 11264) != 0) {
 					// Smoke only on landings made at full falling speed.
-					if (e.status == ENTITY_TYPE_SPIKES && e.vy == MAX_GRAVITY) {
+					if (e.status == 1024 && e.vy == MAX_GRAVITY) {
 						GenerateSmokeParticles(e.x, e.y, 10, current_time);
 					}
 					// remove falling status and reset vertical speed
 					e.vy = 0;
-					if ((e.status & ENTITY_TYPE_KIMONO_PIECE) == 0) {
+					if ((e.status & 8192) == 0) {
 						e.set_status(16, current_time);
 					}
 				}
@@ -571,7 +571,7 @@ namespace AkaneTheKunoichi {
 				if (e2.type != 0 && (e2.type & 7) == 0 && Entity.areColliding(ref e, ref e2) == true) {
 					// enemy or enemy attack damages Akane
 					if (e2.damage > 0 &&
-						(e2.status != ENTITY_TYPE_KIMONO_PIECE) &&
+						(e2.status != 8192) &&
 						e.flickering_counter == 0 &&
 						(e.status & 12288)==0
 						) {
@@ -579,7 +579,7 @@ namespace AkaneTheKunoichi {
 						e.hp -= e2.damage;
 						flawless_stage = false;
 						// Akane is pushed back
-						e.set_status(ENTITY_TYPE_MANEKINEKO_FRAGMENT, current_time);
+						e.set_status(ENTITY_STATUS_HIT, current_time);
 						e.vy = -4;
 						e.isLeftFacing = e.x > e2.x;
 						// Knock-back sends Akane 3 pixels per frame away from the enemy.
@@ -636,8 +636,8 @@ namespace AkaneTheKunoichi {
 					// only if akane is over moving platform
 					if ((e2.type & ENTITY_TYPE_MOVING_PLATFORM) != 0 && e.y <= e2.y + map.tile_size / 2 && e.vy > 0) {
 						// also when falling platform is still, if colliding it must start falling
-						if ((e2.type & ENTITY_TYPE_MOVING_PLATFORM_FALLING) != 0 && e2.status != ENTITY_TYPE_SPIKES) {
-							e2.set_status(ENTITY_TYPE_SPIKES, current_time);
+						if ((e2.type & ENTITY_TYPE_MOVING_PLATFORM_FALLING) != 0 && e2.status != 1024) {
+							e2.set_status(1024, current_time);
 						}
 						// Akane must be over platform and move with it
 						e.x += e2.vx;
@@ -649,13 +649,13 @@ namespace AkaneTheKunoichi {
 							// vertical speed.
 							e.vy = (e2.end_y <= e2.y) ? 0 : e2.vy;
 						}
-						if ((e.status & ENTITY_TYPE_SPIKES) != 0) {
+						if ((e.status & 1024) != 0) {
 							e.set_status(64, current_time);
 						}
 					}
 
 					// end of the level has been reached
-					if ((e2.type & ENTITY_TYPE_LEVEL_END) != 0 && (e.status & SAVE_OFFSET_JOYSTICK_CONTROLS) != 0) {
+					if ((e2.type & ENTITY_TYPE_LEVEL_END) != 0 && (e.status & 80) != 0) {
 						e.set_status(64, current_time);
 						// walking to the right toward next level
 						e.vx = 5;
@@ -666,7 +666,7 @@ namespace AkaneTheKunoichi {
 					}
 
 					// check when triggers are activated
-					if ((e2.type & ENTITY_TYPE_TRIGGER) != 0 && (e2.subtype < 8 || ((e.status & SAVE_OFFSET_JOYSTICK_CONTROLS) != 0))) {
+					if ((e2.type & ENTITY_TYPE_TRIGGER) != 0 && (e2.subtype < 8 || ((e.status & 80) != 0))) {
 						ActivateTrigger(ref e2, current_time);
 						// now the trigger may be removed
 						e2.type = 0;
@@ -676,7 +676,7 @@ namespace AkaneTheKunoichi {
 			// manage jumping
 			if ((e.status & 13312) == 0) {
 				if (isActActivated(5, false) == true) {
-					if (e.status == ENTITY_TYPE_BOSS) {
+					if (e.status == 2048) {
 						// jump away from the wall
 						if ((e.isLeftFacing == true && joy_x > GRAVITY) || (e.isLeftFacing == false && joy_x < -0.3f)) {
 							// Wall jump: push off at speed 8 away from the wall and flip facing.
@@ -684,7 +684,7 @@ namespace AkaneTheKunoichi {
 							e.vx = 8 * (e.isLeftFacing == true ? +1 : -1);
 							e.vy = -8;
 							e.isLeftFacing = !e.isLeftFacing;
-							e.set_status(ENTITY_TYPE_SPIKES, current_time);
+							e.set_status(1024, current_time);
 							sound.PlaySoundFX(13);
 							GenerateSmokeParticles(e.x, e.y, 10, current_time);
 						// small jump along the wall
@@ -692,7 +692,7 @@ namespace AkaneTheKunoichi {
 							e.vx = 2 * (e.isLeftFacing == true ? +1 : -1);
 							e.vy = -2;
 							e.y += e.vy;
-							e.set_status(ENTITY_TYPE_SPIKES, current_time);
+							e.set_status(1024, current_time);
 						} else {
 							// otherwise discard the jump command
 							isActActivated(5, true);
@@ -708,12 +708,12 @@ namespace AkaneTheKunoichi {
 						// Holding jump keeps vy at -5 each frame until status_counter passes 15.
 						// After that the character falls, which caps the jump height.
 						if (e.status_counter > 15) {
-							e.set_status(ENTITY_TYPE_SPIKES, current_time);
+							e.set_status(1024, current_time);
 						}
 					}
 				} else {
 					if (e.status == 128) {
-						e.set_status(ENTITY_TYPE_SPIKES, current_time);
+						e.set_status(1024, current_time);
 					}
 				}
 			} else {
@@ -727,39 +727,39 @@ namespace AkaneTheKunoichi {
 					e.y++;
 					e.vy = 0;
 					if ((e.status & 128) != 0) {
-						e.set_status(ENTITY_TYPE_SPIKES, current_time);
+						e.set_status(1024, current_time);
 					}
 				}
 			}
 			// manage squatting Akane
 			if (joy_y < -0.4f) {
 				if ((e.status & 16256) == 0) {
-					e.set_status(ENTITY_TYPE_DOG, current_time);
+					e.set_status(256, current_time);
 				}
 				// allow to turn around while squatting
-				if (e.status == ENTITY_TYPE_DOG && Math.Abs(joy_x) > 0.2f) {
+				if (e.status == 256 && Math.Abs(joy_x) > 0.2f) {
 					e.isLeftFacing = joy_x < 0;
 				}
 			}
 			// manage status going back up from squat
-			if (joy_y > -0.4f && e.status == ENTITY_TYPE_DOG) {
-				e.set_status(ENTITY_TYPE_STALACTITE, current_time);
+			if (joy_y > -0.4f && e.status == 256) {
+				e.set_status(512, current_time);
 			}
 			// 0.1 seconds
-			if (e.status == ENTITY_TYPE_STALACTITE && (current_time - e.start_time) > 100) {
+			if (e.status == 512 && (current_time - e.start_time) > 100) {
 				e.set_status(16, current_time);
 			}
 			// end of the push back after being hit
-			if (e.status == ENTITY_TYPE_MANEKINEKO_FRAGMENT && (current_time - e.start_time) > 300) {
+			if (e.status == ENTITY_STATUS_HIT && (current_time - e.start_time) > 300) {
 				if (e.hp > 0) {
 					e.flickering_counter = 180;
-					e.set_status(ENTITY_TYPE_SPIKES, current_time);
+					e.set_status(1024, current_time);
 				} else {
 					change_level_raw = true;
 				}
 			}
 			// check if Akane has lost: time over, fallen off the map or left behind by a triggered platform
-			if (e.status != ENTITY_TYPE_KIMONO_PIECE) {
+			if (e.status != 8192) {
 				if (LevelTimeLeft(current_time) == 0) {
 					change_level_raw = true;
 				}
@@ -772,12 +772,12 @@ namespace AkaneTheKunoichi {
 				}
 			}
 			if (change_level_raw == true) {
-				e.set_status(ENTITY_TYPE_KIMONO_PIECE, current_time);
+				e.set_status(8192, current_time);
 				e.vy = -4;
 				sound.StopMusic();
 				sound.PlaySoundFX(15);
 			}
-			if (e.status == ENTITY_TYPE_KIMONO_PIECE) {
+			if (e.status == 8192) {
 				e.vx -= Math.Sign(e.vx) * 0.05f;
 				if (Math.Abs(e.vx) < 0.1f) {
 					e.vx = 0;
@@ -815,7 +815,7 @@ namespace AkaneTheKunoichi {
 			// Otherwise it keeps its direction at one eighth speed.
 			e.vx /= ((isHittingWall == true) ? -1 : +1) * 8.0f;
 			e.vy = -2.5f;
-			e.set_status(ENTITY_TYPE_SPIKES, current_time);
+			e.set_status(1024, current_time);
 		}
 		void DestroyManekineko(int tile_x, int tile_y, float vx, long current_time) {
 			// remove tile from map
@@ -849,7 +849,7 @@ namespace AkaneTheKunoichi {
 			kunai = entity[id];
 			// move the kunai
 			kunai.x += kunai.vx;
-			if (kunai.status == ENTITY_TYPE_SPIKES) {
+			if (kunai.status == 1024) {
 				kunai.vy += GRAVITY;
 			}
 			kunai.y += kunai.vy;
@@ -857,7 +857,7 @@ namespace AkaneTheKunoichi {
 			if (isOnscreen(kunai.x, kunai.y, 480) == false) {
 				kunai.type = 0;
 			}
-			if (kunai.status != ENTITY_TYPE_SPIKES) {
+			if (kunai.status != 1024) {
 				// detect if further going is disabled by moving platforms
 				kunai_supported = false;
 				for (i = 0; i < 2000; i++) {
@@ -907,7 +907,7 @@ namespace AkaneTheKunoichi {
 			kunai = entity[id];
 			// move the kunai
 			kunai.x += kunai.vx;
-			if (kunai.status == ENTITY_TYPE_SPIKES) {
+			if (kunai.status == 1024) {
 				kunai.vy += GRAVITY;
 			}
 			kunai.y += kunai.vy;
@@ -970,7 +970,7 @@ namespace AkaneTheKunoichi {
 			if (hat.father == -1 && isOnscreen(hat.x, hat.y, 480) == false) {
 				hat.type = 0;
 			}
-			if (hat.status == ENTITY_TYPE_KIMONO_PIECE) {
+			if (hat.status == 8192) {
 				// falling down
 				hat.vy += GRAVITY;
 			} else if (hat.father != -1) {

@@ -174,8 +174,8 @@ namespace AkaneTheKunoichi
             {
                 Update2dCamera_CutScene(ref cx, ref cy, ref s, current_time);
             }
-            else if ((c.status & ENTITY_TYPE_MANEKINEKO_FRAGMENT) != 0) s = 1.3f;
-            else if ((c.status & ENTITY_TYPE_KIMONO_PIECE) != 0) s = 1.6f;
+            else if ((c.status & ENTITY_STATUS_HIT) != 0) s = 1.3f;
+            else if ((c.status & 8192) != 0) s = 1.6f;
 
             // This is checked after the phase branches, so an active triggered platform overrides
             // the camera target in every phase, cutscene included.
@@ -427,7 +427,7 @@ namespace AkaneTheKunoichi
                     DrawEnemyShotsAndParticles_center.Y = src_y;
                     // Spike-status shots tilt by sign(vx) × max(0, vy / 5) instead of following
                     // the velocity angle.
-                    aspect_ang = (e.status != ENTITY_TYPE_SPIKES) ? Cx.ToRadiants(Cx.aTan(e.vx, e.vy)) + (e.isLeftFacing ? (float)Math.PI : 0) : Math.Sign(e.vx) * Math.Max(0, e.vy / 5);
+                    aspect_ang = (e.status != 1024) ? Cx.ToRadiants(Cx.aTan(e.vx, e.vy)) + (e.isLeftFacing ? (float)Math.PI : 0) : Math.Sign(e.vx) * Math.Max(0, e.vy / 5);
                     Cx.DrawSpriteCropped(e.bob_id, e.x, e.y, src_x, src_y, 0, 0, src_x, src_y, color, aspect_ang, e.isLeftFacing ? 0 : 1, ref DrawEnemyShotsAndParticles_center);
                 }
             }
@@ -552,7 +552,7 @@ namespace AkaneTheKunoichi
             t = current_time - character.start_time;
             // This is an exact status match, unlike the bitwise test in Update2dCamera. After 2000
             // ms the sprites dim to black over one second.
-            if (character.status == ENTITY_TYPE_KIMONO_PIECE && t > 2000)
+            if (character.status == 8192 && t > 2000)
             {
                 f =  Math.Max(0,1 - (t - 2000) / 1000);
                 Cx.SetSpriteDrawFactor(f, f, f, 1);

@@ -120,7 +120,7 @@ namespace AkaneTheKunoichi
             // Flicker hides the sprite on two frames out of every four; the cape is hidden with
             // it.
             if (entity[0].flickering_counter / 2 % 2 == 1
-                || entity[0].status == ENTITY_TYPE_KIMONO_PIECE)
+                || entity[0].status == 8192)
             {
                 return;
             }
@@ -224,7 +224,7 @@ namespace AkaneTheKunoichi
                     j_id_bob = j_state_fired + 10;
                 }
             }
-            else if ((e.status & ENTITY_TYPE_DOG) != 0)
+            else if ((e.status & 256) != 0)
             {
                 if (j_state_fired < 0)
                 {
@@ -235,7 +235,7 @@ namespace AkaneTheKunoichi
                     j_id_bob = j_state_fired + 12;
                 }
             }
-            else if ((e.status & ENTITY_TYPE_STALACTITE) != 0)
+            else if ((e.status & 512) != 0)
             {
                 j_id_bob = 5;
             }
@@ -251,7 +251,7 @@ namespace AkaneTheKunoichi
                     j_id_bob = j_state_fired + 15;
                 }
             }
-            else if ((e.status & ENTITY_TYPE_BOSS) != 0)
+            else if ((e.status & 2048) != 0)
             {
                 // Stick pushed against the facing direction beyond a 0.1 dead zone selects frame
                 // 14 or the matching fire frame; otherwise frame 9.
@@ -272,7 +272,7 @@ namespace AkaneTheKunoichi
                     j_id_bob = 9;
                 }
             }
-            else if ((e.status & ENTITY_TYPE_MANEKINEKO_FRAGMENT) != 0)
+            else if ((e.status & ENTITY_STATUS_HIT) != 0)
             {
                 j_id_bob = 19;
                 byte value =
@@ -281,8 +281,8 @@ namespace AkaneTheKunoichi
                 // 256 ms, pulsing from red towards white.
                 rgb = (uint) (0xFF0000FF | ((uint) value << 16) | ((uint) value << 8));
             }
-            //Kimono pieces
-            else if ((e.status & ENTITY_TYPE_KIMONO_PIECE) != 0)
+            //dead
+            else if ((e.status & 8192) != 0)
             {
                 j_id_bob = e.vy != 0 ? 23 : 24;
             }
@@ -351,7 +351,7 @@ namespace AkaneTheKunoichi
             
             // This tint and frame override the walk and fire frames; only a type 64 firer keeps
             // its fire frame 8.
-            if ((e.status & ENTITY_TYPE_MANEKINEKO_FRAGMENT) != 0)
+            if ((e.status & ENTITY_STATUS_HIT) != 0)
             {
                 j_id_bob = 3;
                 
@@ -372,8 +372,8 @@ namespace AkaneTheKunoichi
                 rotation = 0;
             }
             
-            //Kimono pieces
-            if ((e.status & ENTITY_TYPE_KIMONO_PIECE) != 0)
+            //dead
+            if ((e.status & 8192) != 0)
             {
                 j_id_bob = e.vy != 0 ? 5 : 6;
             }
@@ -407,7 +407,7 @@ namespace AkaneTheKunoichi
                 j_offset_y = 64 - e.status_counter * 2;
             }
             
-            if ((e.status & ENTITY_TYPE_KIMONO_PIECE) != 0)
+            if ((e.status & 8192) != 0)
             {
                 // Break-up frames are columns 1 to 4, one per 4 counts; from count 16 on nothing
                 // is drawn.
@@ -467,7 +467,7 @@ namespace AkaneTheKunoichi
             
             j_id_bob = e.subtype > 0 ? 0 : 1;
 
-            if (e.flickering_counter > 0 || e.status == ENTITY_TYPE_KIMONO_PIECE)
+            if (e.flickering_counter > 0 || e.status == 8192)
             {
                 // Each draw decrements the flicker counter on e, so the red flash lasts as many
                 // drawn frames as the counter held, and drawing changes state.
@@ -476,7 +476,7 @@ namespace AkaneTheKunoichi
             }
             
             // A defeated boss spins at one radian per 500 ms, in the negative direction.
-            rotation = e.status == ENTITY_TYPE_KIMONO_PIECE
+            rotation = e.status == 8192
                 ? ((e.start_time - current_time) / 500F)
                 : Math.Sign(e.vx) * (Math.Max(0, Math.Abs(e.vx) - 2) / MAX_GRAVITY);
             
@@ -524,7 +524,7 @@ namespace AkaneTheKunoichi
             }
             else
                 {
-                    if ((e.status & ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED)
+                    if ((e.status & 1048576)
                         != 0)
                         {
                             if (e.status_counter < 32)
@@ -560,14 +560,14 @@ namespace AkaneTheKunoichi
                         }
                 }
 
-            /* flickering logic and stroke upon kimono piece*/
-            if (e.flickering_counter > 0 || e.status == ENTITY_TYPE_KIMONO_PIECE)
+            /* flickering logic and stroke upon defeat*/
+            if (e.flickering_counter > 0 || e.status == 8192)
             {
                 e.flickering_counter -= 1;
                 rgb = 0xFF0000FF;
             }
             
-            rotation = e.status == ENTITY_TYPE_KIMONO_PIECE
+            rotation = e.status == 8192
                 ? ((e.start_time - current_time) / 500F)
                 : 0;
             
@@ -607,20 +607,20 @@ namespace AkaneTheKunoichi
             }
             else
                 {
-                    if (e.status == ENTITY_TYPE_DOG)
+                    if (e.status == 256)
                     {
                         j_id_bob = 1;
                     }
                 }
             
-            /* flickering logic and stroke upon kimono piece*/
-            if (e.flickering_counter > 0 || e.status == ENTITY_TYPE_KIMONO_PIECE)
+            /* flickering logic and stroke upon defeat*/
+            if (e.flickering_counter > 0 || e.status == 8192)
             {
                 e.flickering_counter -= 1;
                 rgb = 0xFF0000FF;
             }
             
-            rotation = e.status == ENTITY_TYPE_KIMONO_PIECE
+            rotation = e.status == 8192
                 ? ((e.start_time - current_time) / 500F)
                 : 0;
             
@@ -641,8 +641,8 @@ namespace AkaneTheKunoichi
             Entity hero;
             hero = entity[0];
             
-            /* flickering logic and stroke upon kimono piece*/
-            if (e.flickering_counter > 0 || e.status == ENTITY_TYPE_KIMONO_PIECE)
+            /* flickering logic and stroke upon defeat*/
+            if (e.flickering_counter > 0 || e.status == 8192)
             {
                 e.flickering_counter -= 1;
                 rgb = 0xFF0000FF;
@@ -655,7 +655,7 @@ namespace AkaneTheKunoichi
                     | rgb_inner_light << 8 | 255;
             }
             
-            rotation = e.status == ENTITY_TYPE_KIMONO_PIECE
+            rotation = e.status == 8192
                 ? ((e.start_time - current_time) / 500F)
                 : e.vx / 40F;
             ba = ENTITY_TYPE_DOG;
@@ -664,7 +664,7 @@ namespace AkaneTheKunoichi
             Cx.DrawSpriteCropped(e.bob_id, e.x, e.y, ba, ba, ba, 0, ba, ba,
                                  rgb, rotation, 0, ref DrawBoss_4_center);
 
-            if (e.status != ENTITY_TYPE_KIMONO_PIECE)
+            if (e.status != 8192)
             {
                 // The middle layer leans 10 pixels towards the heroine; in status 32 it stays
                 // centred.
@@ -696,8 +696,8 @@ namespace AkaneTheKunoichi
 
             uint rgb = 0xFFFFFFFF;
             
-            /* flickering logic and stroke upon kimono piece*/
-            if (e.flickering_counter > 0 || e.status == ENTITY_TYPE_KIMONO_PIECE)
+            /* flickering logic and stroke upon defeat*/
+            if (e.flickering_counter > 0 || e.status == 8192)
             {
                 // In game phase 3 the counter is left alone as well, so any pending flicker
                 // resumes once the phase changes.
@@ -718,7 +718,7 @@ namespace AkaneTheKunoichi
             }
             else
                 {
-                    if ((e.status & ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED) != 0)
+                    if ((e.status & 1048576) != 0)
                     {
                         if (e.status_counter > 120)
                         {
@@ -737,7 +737,7 @@ namespace AkaneTheKunoichi
                     }
                     else
                         {
-                            if ((e.status & ENTITY_TYPE_KIMONO_PIECE) != 0)
+                            if ((e.status & 8192) != 0)
                             {
                                 j_id_bob = e.vy != 0 ? 23 : 24;
                             }
@@ -939,9 +939,9 @@ namespace AkaneTheKunoichi
                         w = SAVE_OFFSET_JOYSTICK_CONTROLS;
                         h = SAVE_OFFSET_JOYSTICK_CONTROLS;
                         
-                        // Normally the tilt follows vx; with kimono-piece status only downward
+                        // Normally the tilt follows vx; with the dead status only downward
                         // speed tilts it, in the direction of vx.
-                        rotation = (oe.status != ENTITY_TYPE_KIMONO_PIECE)
+                        rotation = (oe.status != 8192)
                             ? (oe.vx / 30)
                             : (Math.Sign(oe.vx) * (Math.Max(0, (oe.vy / 5))));
                         

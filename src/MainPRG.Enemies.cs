@@ -118,7 +118,7 @@ namespace AkaneTheKunoichi {
 				if (kunai.type != 2) {
 					continue;
 				}
-				if (kunai.status == ENTITY_TYPE_SPIKES) {
+				if (kunai.status == 1024) {
 					continue;
 				}
 				if (Entity.areColliding(ref e, ref kunai)) {
@@ -185,7 +185,7 @@ namespace AkaneTheKunoichi {
 					}
 				}
 			}
-			if (e.status == ENTITY_TYPE_MANEKINEKO_FRAGMENT) {
+			if (e.status == ENTITY_STATUS_HIT) {
 				if (current_time-e.start_time>100) {
 					e.set_status(64, current_time);
 					if (e.type == 16) {
@@ -196,25 +196,25 @@ namespace AkaneTheKunoichi {
 				}
 			}
 
-			if (e.status == ENTITY_TYPE_KIMONO_PIECE) {
+			if (e.status == 8192) {
 				UpdateEntityFalling(ref e, current_time);
 				if (isOnscreen(e.x, e.y, 480) == false) {
 					e.type = 0;
 				}
 			}
 
-			if (e.status != ENTITY_TYPE_KIMONO_PIECE && isCollidingAgainstAkaneKunai(ref e, out kunai) == true) {
+			if (e.status != 8192 && isCollidingAgainstAkaneKunai(ref e, out kunai) == true) {
 				e.hp -= kunai.damage;
 				if (e.hp<=0) {
-					e.set_status(ENTITY_TYPE_KIMONO_PIECE, current_time);
+					e.set_status(8192, current_time);
 					e.vx = Math.Sign(kunai.vx)*2;
 					e.vy = -6;
 					UnsetEntitySon(id);
 					if (e.type == 64 && e.firing_start_time == -1) {
-						GenerateEnemyMonkHat(e.x, e.y-38, (e.isLeftFacing ? -1 : 1) * 2, -5, ENTITY_TYPE_KIMONO_PIECE, -1, current_time);
+						GenerateEnemyMonkHat(e.x, e.y-38, (e.isLeftFacing ? -1 : 1) * 2, -5, 8192, -1, current_time);
 					}
 				} else {
-					e.set_status(ENTITY_TYPE_MANEKINEKO_FRAGMENT, current_time);
+					e.set_status(ENTITY_STATUS_HIT, current_time);
 				}
 				GenerateHitParticles(kunai.x, kunai.y, current_time);
 				sound.PlaySoundFX(19, false);
@@ -236,15 +236,15 @@ namespace AkaneTheKunoichi {
 			if ((e.status & 16) != 0 && e.status_counter < 32) {
 				GenerateSmokeParticles(e.x, e.y-48, 1.0f, current_time);
 			}
-			if ((e.status & ENTITY_TYPE_SPIKES) != 0) {
+			if ((e.status & 1024) != 0) {
 				e.vy += GRAVITY;
 				int direction_sign = id_enemy_kunai*map.tile_size;
 				if (e.y>direction_sign) {
-					e.set_status(ENTITY_TYPE_KIMONO_PIECE, current_time);
+					e.set_status(8192, current_time);
 					e.vy = 0;
 				}
 			}
-			if ((e.status & ENTITY_TYPE_KIMONO_PIECE) != 0 && e.status_counter>30) {
+			if ((e.status & 8192) != 0 && e.status_counter>30) {
 				e.type = 0;
 			}
 		}
@@ -285,7 +285,7 @@ namespace AkaneTheKunoichi {
 			float target, tx;
 			if (id == 1) { // Only the first Akane's mantle piece follows a few pixels behind Akane.
 				target = (((akane.status & 1152) != 0) ? 12 : 6) * (akane.isLeftFacing ? -1 : 1) ; UpdateAkaneMantle_factor_a = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_a, target, 2); mantle.x = oplink.x + UpdateAkaneMantle_factor_a;
-				target = akane.status == ENTITY_TYPE_DOG ? 16 : id_hiromi; UpdateAkaneMantle_factor_b = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_b, target, 2); mantle.y = oplink.y - UpdateAkaneMantle_factor_b;
+				target = akane.status == 256 ? 16 : id_hiromi; UpdateAkaneMantle_factor_b = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_b, target, 2); mantle.y = oplink.y - UpdateAkaneMantle_factor_b;
 				UpdateAkaneMantle_wind_factor *= 0.9f;
 				if (akane.status == 16) {
 					if (++UpdateAkaneMantle_wind_counter == 20) {
@@ -300,7 +300,7 @@ namespace AkaneTheKunoichi {
 				target = akane.isLeftFacing ? +1.5f : -1.5f; UpdateAkaneMantle_factor_c = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_c, target, 0.04f); mantle.vx += (oplink.x + UpdateAkaneMantle_factor_c - mantle.x) * 9;
 				// Pieces hang id/factor_d px below their father: piece 8 sits 1 px lower with
 				// factor_d at 8 and 0.5 px with 16.
-				target = akane.status == ENTITY_TYPE_DOG ? 16.0f : 8.0f; UpdateAkaneMantle_factor_d = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_d, target, 0.5f); tx = id/UpdateAkaneMantle_factor_d;
+				target = akane.status == 256 ? 16.0f : 8.0f; UpdateAkaneMantle_factor_d = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_d, target, 0.5f); tx = id/UpdateAkaneMantle_factor_d;
 				// The same blend vertically with weight factor_e/10: 0.9 of the gap while Akane
 				// rises and 0.7 otherwise, so the cape lags more when she is not rising.
 				target = akane.vy<0.0f ? 9.0f : 7.0f; UpdateAkaneMantle_factor_e = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_e, target, 0.01f); mantle.vy += (oplink.y + tx - mantle.y + UpdateAkaneMantle_wind_factor)*UpdateAkaneMantle_factor_e;
@@ -418,7 +418,7 @@ namespace AkaneTheKunoichi {
 			int i;
 			bool isTooFar = boss.y>map.HeightPixel()+400;
 			UpdateBoss_1_DestroyManekinekos(ref boss, current_time);
-			if ((boss.status & ENTITY_TYPE_KIMONO_PIECE) != 0) {
+			if ((boss.status & 8192) != 0) {
 				SetTrophyWin(4, current_time);
 				boss.vy += GRAVITY;
 				if (isTooFar == true) {
@@ -430,7 +430,7 @@ namespace AkaneTheKunoichi {
 			if (isTooFar == true) {
 				DrawInfoText_text = "";
 			}
-			if ((boss.status & ENTITY_TYPE_OBJECT) != 0) {
+			if ((boss.status & 8388608) != 0) {
 				if (isEntityAgainstWall(ref boss, boss.isLeftFacing) == true && boss.vy == 0.0f) {
 					boss.vx *= -0.5f;
 					boss.vy -= 4.0f;
@@ -442,13 +442,13 @@ namespace AkaneTheKunoichi {
 					}
 				}
 				// After a rebound vx and facing disagree; the boss falls until grounded, then
-				// turns. Each later landing steps MOVING_PLATFORM_TRIGGERED, LEVEL_END, TRIGGER,
-				// then OBJECT, where it runs.
+				// turns. Each later landing steps the status from 1048576 to 2097152, 4194304,
+				// then 8388608, where it runs.
 				if (boss.isLeftFacing != (boss.vx<0.0f)) { // change direction when current direction is different from advance direction
 					if (isEntityFalling(ref boss, 0) == false) {
 						boss.isLeftFacing = !boss.isLeftFacing;
 						boss.vy = 0;
-						boss.set_status(ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED, current_time);
+						boss.set_status(1048576, current_time);
 					} else {
 						boss.vy += GRAVITY;
 					}
@@ -463,20 +463,20 @@ namespace AkaneTheKunoichi {
 						boss.vy = -6.0f;
 						boss.isLeftFacing = boss.vx < 0.0f;
 					}
-					if ((boss.status & ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED) != 0) {
+					if ((boss.status & 1048576) != 0) {
 						boss.vy = -6.0f;
 						boss.y -= 4;
-						boss.set_status(ENTITY_TYPE_LEVEL_END, current_time);
+						boss.set_status(2097152, current_time);
 					} else
-					if ((boss.status & ENTITY_TYPE_LEVEL_END) != 0) {
+					if ((boss.status & 2097152) != 0) {
 						boss.vy = -8.0f;
 						boss.y -= 4;
-						boss.set_status(ENTITY_TYPE_TRIGGER, current_time);
+						boss.set_status(4194304, current_time);
 					} else
-					if ((boss.status & ENTITY_TYPE_TRIGGER) != 0) { // boss lands and runs towards Akane
+					if ((boss.status & 4194304) != 0) { // boss lands and runs towards Akane
 						boss.vy = 0;
 						boss.y = (int)boss.y/map.tile_size*map.tile_size;
-						boss.set_status(ENTITY_TYPE_OBJECT, current_time);
+						boss.set_status(8388608, current_time);
 						// Speed grows with damage taken: 2 px at full hp, 3.5 near zero; hp 40 of
 						// 100 gives 2.9.
 						boss.vx = (2.0f + (boss.max_hp - boss.hp)*1.5f/boss.max_hp)*(boss.x > akane.x ? -1 : 1);
@@ -507,7 +507,7 @@ namespace AkaneTheKunoichi {
 			kunai.type = 0;
 			e.flickering_counter = 2;
 			if (e.hp<=0) {
-				e.set_status(ENTITY_TYPE_KIMONO_PIECE, current_time);
+				e.set_status(8192, current_time);
 				e.vy = -6;
 				e.vx = 0;
 				return false;
@@ -526,7 +526,7 @@ namespace AkaneTheKunoichi {
 			// the facing side only after it, so kunai here always meet the narrow box while the
 			// wide one stays in place after this method returns.
 			boss.set_cbox(-32, -180, 32, 0);
-			if ((boss.status & ENTITY_TYPE_KIMONO_PIECE) != 0) {
+			if ((boss.status & 8192) != 0) {
 				boss.vy += GRAVITY;
 				if (boss.y>map.HeightPixel()+400) {
 					boss.type = 0;
@@ -543,11 +543,11 @@ namespace AkaneTheKunoichi {
 					// isLeftFacing was just set to boss.x>akane.x, so the first test holds
 					// whenever the two x values differ; only the 110 px distance really decides.
 					if ((boss.x<akane.x) != boss.isLeftFacing && Math.Abs(boss.x - akane.x)<110) {
-						boss.set_status(ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED, current_time); // Boss is close to Akane, launch attack
+						boss.set_status(1048576, current_time); // Boss is close to Akane, launch attack
 						boss.vx = 0;
 					}
 				}
-				if ((boss.status & ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED) != 0) { // Boss is in attack mode
+				if ((boss.status & 1048576) != 0) { // Boss is in attack mode
 					if (boss.status_counter>id_pow && boss.status_counter<148) {
 						close_to_akane = true;
 					}
@@ -578,7 +578,7 @@ namespace AkaneTheKunoichi {
 			boss.y += boss.vy;
 			Entity kunai;
 			int i;
-			if ((boss.status & ENTITY_TYPE_KIMONO_PIECE) != 0) { // Boss defeated, He disappears after falling down
+			if ((boss.status & 8192) != 0) { // Boss defeated, He disappears after falling down
 				for (i=0; i<2000; i++) { // Destroy stalactites
 					if (entity[i].type == ENTITY_TYPE_STALACTITE) {
 						entity[i].type = 0;
@@ -612,14 +612,14 @@ namespace AkaneTheKunoichi {
 								}
 							}
 						} else {
-							boss.set_status(ENTITY_TYPE_DOG, current_time);
+							boss.set_status(256, current_time);
 							ActivateScreenShake(20);
 							for (i=0; i<4; i++) {
 								sound.PlaySoundFX(12, false);
 							}
 							for (i=0; i<2000; i++) {
 								if (entity[i].type == ENTITY_TYPE_STALACTITE && entity[i].status == 16) {
-									entity[i].set_status(ENTITY_TYPE_SPIKES, current_time);
+									entity[i].set_status(1024, current_time);
 								}
 							}
 						}
@@ -638,7 +638,7 @@ namespace AkaneTheKunoichi {
 					boss.vy = -3.0f;
 					boss.set_status(128, current_time);
 				}
-				if ((boss.status & ENTITY_TYPE_DOG) != 0 && boss.status_counter>30 + 30*boss.hp/boss.max_hp) {
+				if ((boss.status & 256) != 0 && boss.status_counter>30 + 30*boss.hp/boss.max_hp) {
 					boss.vy = -14.0f;
 					boss.vx = (akane.x - boss.x)/95.0f;
 					boss.isLeftFacing = boss.vx<0.0f;
@@ -658,7 +658,7 @@ namespace AkaneTheKunoichi {
 			boss.y += boss.vy;
 			Entity kunai;
 			int i;
-			if ((boss.status & ENTITY_TYPE_KIMONO_PIECE) != 0) { // Boss defeated, He disappears after falling down
+			if ((boss.status & 8192) != 0) { // Boss defeated, He disappears after falling down
 				for (i=0; i<2000; i++) { // Destroy stalactites/spikes
 					if (entity[i].type == ENTITY_TYPE_STALACTITE) {
 						entity[i].type = 0;
@@ -675,7 +675,7 @@ namespace AkaneTheKunoichi {
 					if (boss.status_counter == 600) {
 						boss.vx = 0;
 						boss.vy = 0;
-						boss.set_status(ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED, current_time);
+						boss.set_status(1048576, current_time);
 					} else {
 						// circle_angle runs 0 to 720 over 300 counts. The first half traces a 160
 						// px circle centred 160 px left of start_x, the second one centred 160 px
@@ -693,7 +693,7 @@ namespace AkaneTheKunoichi {
 						boss.vy = boss.y - oldy;
 					}
 				}
-				if ((boss.status & ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED) != 0) { // boss is shooting
+				if ((boss.status & 1048576) != 0) { // boss is shooting
 					if (boss.status_counter%20 == 0) {
 						for (i=0; i<2; i++) {
 							float dx = boss.x + 80 * (i-0.5f);
@@ -723,7 +723,7 @@ namespace AkaneTheKunoichi {
 			// 4 at full health, one lower per lost quarter: hp 30 of 100 gives 1. It picks the
 			// summoned enemy and shortens the walk below.
 			int stage = (int)(boss.hp*4.0f/boss.max_hp);
-			if ((boss.status & ENTITY_TYPE_KIMONO_PIECE) != 0) { // Boss defeated
+			if ((boss.status & 8192) != 0) { // Boss defeated
 				UpdateEntityFalling(ref boss, current_time);
 				boss.isLeftFacing = true;
 				return true;
@@ -731,7 +731,7 @@ namespace AkaneTheKunoichi {
 				if (actual_stage == 0) {
 					return true;
 				}
-				if ((boss.status & ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED) != 0) {
+				if ((boss.status & 1048576) != 0) {
 					if (boss.status_counter == 30) { // Call an enemy
 						float x = akane.x + 128.0f;
 						float y = 96*map.tile_size;
@@ -743,11 +743,11 @@ namespace AkaneTheKunoichi {
 						if (stage == 2) { GenerateDog(x, y, current_time, true); } else { GenerateWalkingNinja(x, y, current_time, true); }
 					}
 					if (boss.status_counter == id_game_completed_good) {
-						boss.set_status(ENTITY_TYPE_LEVEL_END, current_time);
+						boss.set_status(2097152, current_time);
 						boss.vx = 2.0f;
 					}
 				}
-				if ((boss.status & ENTITY_TYPE_LEVEL_END) != 0) {
+				if ((boss.status & 2097152) != 0) {
 					// Walks right for target counts, left for another target counts, then waits
 					// 30, ending where it started. Each lost stage takes 10 counts off target.
 					int target = id_target_arrow - ((4 - stage)*10);
@@ -758,7 +758,7 @@ namespace AkaneTheKunoichi {
 						boss.vx = 0;
 					}
 					if (boss.status_counter>=(target<<1) + 30) {
-						boss.set_status(ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED, current_time);
+						boss.set_status(1048576, current_time);
 					}
 				}
 			}
@@ -790,7 +790,7 @@ namespace AkaneTheKunoichi {
 				}
 				platform.x += platform.vx;
 			}
-			if (platform.status == ENTITY_TYPE_SPIKES) {
+			if (platform.status == 1024) {
 				platform.vy += 0.15f;
 				if (platform.vy>6.0f) {
 					platform.vy = 6.0f;
@@ -858,9 +858,9 @@ namespace AkaneTheKunoichi {
 		}
 
 		private bool isEntityVisible(ref Entity source, ref Entity target) {
-			float k = (target.status & ENTITY_TYPE_DOG) != 0 ?  2.00f : 1.0f;
+			float k = (target.status & 256) != 0 ?  2.00f : 1.0f;
 			// Rays go from the source's mid-height to the target's cbox_y1 and cbox_y2 levels;
-			// either clear ray is enough. Targets in ENTITY_TYPE_DOG status use half those
+			// either clear ray is enough. Squatting targets (status 256) use half those
 			// offsets.
 			return isLineOfSightAvailable(source.x, source.y + source.cbox_y1/2.0f, target.x, target.y + target.cbox_y1/k )
 				|| isLineOfSightAvailable(source.x, source.y + source.cbox_y1/2.0f, target.x, target.y + target.cbox_y2/k );

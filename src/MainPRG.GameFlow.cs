@@ -367,7 +367,7 @@ namespace AkaneTheKunoichi
             {
                 if (game_phase_counter == 980)
                 {
-                    e.set_status(ENTITY_TYPE_DOG, current_time);
+                    e.set_status(256, current_time);
                 }
 
                 if (game_phase_counter == 1100)
@@ -624,7 +624,7 @@ namespace AkaneTheKunoichi
                         ninjutsu_num--;
                         // The status bit flips the side Akane appears on. The edge checks below
                         // override this.
-                        DrawAkaneNinjutsu_isAkaneOnTheLeft = e.isLeftFacing ^ ((e.status & ENTITY_TYPE_BOSS) != 0);
+                        DrawAkaneNinjutsu_isAkaneOnTheLeft = e.isLeftFacing ^ ((e.status & 2048) != 0);
 
                         //Control boundaries: Akane can't be looking at the border
                         if (e.x < 240)

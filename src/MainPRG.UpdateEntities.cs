@@ -313,8 +313,8 @@ namespace AkaneTheKunoichi
 		{
 			float i, j, vx, vy, modulus;
 			Entity p = this.entity[0];
-			// A set boss bit in Akane's status flips her facing for the snake pattern.
-			bool my_left = (p.isLeftFacing ^ !((p.status & ENTITY_TYPE_BOSS) == 0));
+			// Sliding down a wall (status 2048) flips her facing for the snake pattern.
+			bool my_left = (p.isLeftFacing ^ !((p.status & 2048) == 0));
 			modulus = 15f;
 			// NINJUTSU_KUNAIBURST
 			if (this.ninjutsu_selected == NINJUTSU_KUNAIBURST)

@@ -192,7 +192,7 @@ namespace AkaneTheKunoichi
 			// hiromi shoots
 			if (this.game_phase_counter == 1940)
 			{
-				g2.set_status(ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED, current_time); // Hiromi attack
+				g2.set_status(1048576, current_time); // Hiromi attack
 			}
 			// Holding status_counter at 89 freezes Hiromi's attack animation on that frame until
 			// the status changes.
@@ -304,11 +304,11 @@ namespace AkaneTheKunoichi
 					p.vx = 0;
 					if (this.game_phase_counter < OVERLAY_TEXT_DELAY)
 					{
-						p.set_status(ENTITY_TYPE_KIMONO_PIECE, current_time);
+						p.set_status(8192, current_time);
 					}
 					else
 					{
-						p.set_status(ENTITY_TYPE_DOG, current_time - 200);
+						p.set_status(256, current_time - 200);
 					}
 				}
 			}
@@ -567,7 +567,7 @@ namespace AkaneTheKunoichi
 			}
 			if (this.game_phase_counter == 600)
 			{
-				boss.set_status(ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED, current_time);
+				boss.set_status(1048576, current_time);
 				boss.vx = 0;
 				return false;
 			}
@@ -632,14 +632,14 @@ namespace AkaneTheKunoichi
 				if (current_time - p.start_time > 300)
 				{
 					p.flickering_counter = 180;
-					p.set_status(ENTITY_TYPE_SPIKES, current_time);
+					p.set_status(1024, current_time);
 				}
 			}
 			else
 			{
 				if (this.isEntityFalling(ref p, 0))
 				{
-					p.set_status(ENTITY_TYPE_SPIKES, current_time);
+					p.set_status(1024, current_time);
 					p.vy += GRAVITY;
 					if (p.vy > MAX_GRAVITY)
 					{
@@ -970,7 +970,7 @@ namespace AkaneTheKunoichi
 			}
 			if (this.game_phase_counter == 700)
 			{
-				boss.set_status(ENTITY_TYPE_MOVING_PLATFORM_TRIGGERED, current_time);
+				boss.set_status(1048576, current_time);
 				boss.vx = 0;
 				return false;
 			}
