@@ -64,8 +64,8 @@ namespace AkaneTheKunoichi {
 				tile_n == 4 || tile_n == 17 ||
 				tile_n == 18 || tile_n == 19 ||
 				tile_n == 25 ||
-				tile_n == id_akane_kimono || tile_n == id_girl_kimono || tile_n == id_hourglass ||
-				tile_n == id_num_font || tile_n == id_kimono_piece || tile_n == id_smart_bomb || tile_n == id_level_intro_world ||
+				tile_n == 26 || tile_n == 27 || tile_n == 35 ||
+				tile_n == 36 || tile_n == 37 || tile_n == 38 || tile_n == 45 ||
 				tile_n == 46 || tile_n == 47);
 			}
 			// indentify solid tiles in world3
@@ -84,7 +84,7 @@ namespace AkaneTheKunoichi {
 				tile_n == 4 || tile_n == 6 ||
 				tile_n == 7 || tile_n == 8 || tile_n == 9 ||
 				tile_n == 17 || tile_n == 18 ||
-				tile_n == id_girl_kimono || tile_n == id_hiromi);
+				tile_n == 27 || tile_n == 28);
 		}
 		bool isEntityFalling_isTileNotSolid(float x, float y, bool ignore_manekineko) {
 			// returns true if the tile at position (x y) is not solid
@@ -201,7 +201,7 @@ namespace AkaneTheKunoichi {
 			}
 
 			kunai_x = player.x + (isFiringForward == true ? -8 : 8);
-			kunai_y = player.y - (player.status == 256 ? 6 : id_hiromi);
+			kunai_y = player.y - (player.status == 256 ? 6 : 28);
 			kunai_vx = isFiringForward == true ? -10.0f : 10.0f;
 			i = 2;
 			GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, 0, i, current_time);
@@ -230,7 +230,7 @@ namespace AkaneTheKunoichi {
 			Entity e = entity[n];
 			e.isLeftFacing = (vx < 0);
 			e.init(128, x, y, vx, vy, id_enemy_monk_hat, 0, 1, father);
-			e.set_cbox(NO_MENU, NO_MENU, 16, +0);
+			e.set_cbox(-16, -16, 16, +0);
 			e.set_status(status, current_time);
 		}
 
@@ -404,7 +404,7 @@ namespace AkaneTheKunoichi {
 			int tile_n = map.GetTileAtPositionPixel((int)e.x, (int)e.y);
 			if (tile_n == 1 || tile_n == 2 || tile_n == 6) {
 				if (Math.Abs(e.vx) > 0.8f) {
-					GenerateSnowParticles(e.x + (e.isLeftFacing == true ? MAX_GRAVITY : -12f), e.y, e.vx, 1, current_time);
+					GenerateSnowParticles(e.x + (e.isLeftFacing == true ? 12f : -12f), e.y, e.vx, 1, current_time);
 				}
 				// At vx 4, braking by 0.2 per frame stops in about 19 frames. At 0.03 on snow
 				// tiles it takes about 127.
@@ -460,7 +460,7 @@ namespace AkaneTheKunoichi {
 				// Accelerates only while below the stick target speed: joy_x 0.5 aims at vx 2.
 				if ((e.vx >= 0 && e.vx < joy_x * 4) || (e.vx <= 0 && e.vx > joy_x * 4)) {
 					// accellerate to velocity 4
-					e.vx += Math.Sign(joy_x) * (Math.Abs(e.vx) < 1 ? +0.5f : GRAVITY);
+					e.vx += Math.Sign(joy_x) * (Math.Abs(e.vx) < 1 ? +0.5f : 0.3f);
 				}
 				e.isLeftFacing = joy_x < 0;
 			}
@@ -678,7 +678,7 @@ namespace AkaneTheKunoichi {
 				if (isActActivated(5, false) == true) {
 					if (e.status == 2048) {
 						// jump away from the wall
-						if ((e.isLeftFacing == true && joy_x > GRAVITY) || (e.isLeftFacing == false && joy_x < -0.3f)) {
+						if ((e.isLeftFacing == true && joy_x > 0.3f) || (e.isLeftFacing == false && joy_x < -0.3f)) {
 							// Wall jump: push off at speed 8 away from the wall and flip facing.
 							// The wall slide status only ends through the status change below.
 							e.vx = 8 * (e.isLeftFacing == true ? +1 : -1);
@@ -835,9 +835,9 @@ namespace AkaneTheKunoichi {
 			sound.PlaySoundFX(5);
 		}
 		bool isManekinekoTile(int k) {
-			// Manekineko tiles run from 60 up to, but not including, id_map_tile. Tiles above 62
+			// Manekineko tiles run from 60 up to, but not including, 70. Tiles above 62
 			// also drop a bonus when destroyed.
-			return (k >= 60 && k < id_map_tile);
+			return (k >= 60 && k < 70);
 		}
 		void UpdateAkaneKunai(int id, long current_time) {
 			int i;

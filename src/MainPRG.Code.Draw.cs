@@ -31,7 +31,7 @@ namespace AkaneTheKunoichi
             // gives 1000 % 960 = 40, so tiles are drawn at −40 and 920.
             for (x = -((x_base + current_time * speed_scale * 0.1f) * speed_scale % tile_); x < tile_; x += tile_)
             {
-                Cx.DrawSprite(SAVE_OFFSET_IS_FULLSCREEN, x, y, tile_, 360, fog_r);
+                Cx.DrawSprite(id_map_background + 1, x, y, tile_, 360, fog_r);
             }
         }
 
@@ -48,10 +48,10 @@ namespace AkaneTheKunoichi
 
             tile_ = 288; for (x = -((x_base * 0.1f) % tile_); x < 960; x += tile_) { Cx.DrawSprite(id_map_background, x, 0, tile_, 540, color); }
             DrawMapBackground_5_DrawFog(x_base, 360, 0.15f, color, 0xD4BAA8FF, current_time);
-            tile_ = 288; for (x = -((x_base * 0.2f) % tile_); x < 960; x += tile_) { Cx.DrawSprite(SAVE_OFFSET_IS_FILTERED, x, 0, tile_, 540, color); }
+            tile_ = 288; for (x = -((x_base * 0.2f) % tile_); x < 960; x += tile_) { Cx.DrawSprite(id_map_background + 2, x, 0, tile_, 540, color); }
             DrawMapBackground_5_DrawFog(x_base, 180, 0.4f, color, 0xD4BAA8FF, current_time);
             // This strip appears only while game_phase is −1.
-            if (game_phase == -1) { tile_ = 96; for (x = -((x_base * GRAVITY) % tile_); x < 960; x += tile_) { Cx.DrawSprite(SAVE_OFFSET_IS_MUSIC_ON, x, 412, tile_, 160, color); } }
+            if (game_phase == -1) { tile_ = 96; for (x = -((x_base * 0.3f) % tile_); x < 960; x += tile_) { Cx.DrawSprite(id_map_background + 3, x, 412, tile_, 160, color); } }
         }
 
 
@@ -340,14 +340,14 @@ namespace AkaneTheKunoichi
                 if (DrawHUD_kimono_taken_start_time[i] != 0)
                 {
                     j = (int)(current_time - DrawHUD_kimono_taken_start_time[i]);
-                    if (j > OVERLAY_TEXT_DELAY)
+                    if (j > 3000)
                     {
                         DrawHUD_kimono_taken_start_time[i] = 0;
                     }
                     else
                     {
                         // A newly taken piece starts at four times its size and shrinks by one
-                        // size per second until OVERLAY_TEXT_DELAY clears it.
+                        // size per second until it is cleared at 3000 ms.
                         tx = 4 - (float)j / 1000;
                     }
                 }
@@ -393,7 +393,7 @@ namespace AkaneTheKunoichi
                     tx = 320;
                     DrawTextWithBlackBorder(0, "Boss", x, y - 5, 0xffe404ff & final_alpha, 0);
                     x += 40;
-                    Cx.DrawSpriteCropped(4, x, y, tx + 4, MAX_GRAVITY, 0, 0, 32, 32, 0x000000ff & final_alpha);
+                    Cx.DrawSpriteCropped(4, x, y, tx + 4, 12, 0, 0, 32, 32, 0x000000ff & final_alpha);
                     x += 2;
                     y += 2;
                     Cx.DrawSpriteCropped(4, x, y, tx, 8, 0, 0, 32, 32, 0xd04050ff & final_alpha);
@@ -542,7 +542,7 @@ namespace AkaneTheKunoichi
             y = 230;
             Cx.DrawSpriteCropped(id_level_intro_backdrop, 960 + x, y, 960, 224, 0, 0, 960, 224, 0x1D6DCF, 0, 0, ref DrawLevelIntro_backdrop_center);
             // World art ids must be consecutive from id_level_intro_world, one per world.
-            Cx.DrawSpriteCropped(id_level_intro_world + (actual_world - 1), 764 + x, y, 512, 224, 0, 0, ENTITY_TYPE_STALACTITE, 224, 0xffffffff, 0, 0, ref DrawLevelIntro_world_center);
+            Cx.DrawSpriteCropped(id_level_intro_world + (actual_world - 1), 764 + x, y, 512, 224, 0, 0, 512, 224, 0xffffffff, 0, 0, ref DrawLevelIntro_world_center);
         }
 
         void DrawScreen_SetLightFactor(long current_time)
@@ -752,7 +752,7 @@ namespace AkaneTheKunoichi
 
         void DrawSafeScreenArea() {
             int i,tile=96,x, y;
-            i = id_enemy_monk;
+            i = Canv.MinYSafe;
 
 
             x=0;
@@ -827,7 +827,7 @@ namespace AkaneTheKunoichi
             y = 960;
             Cx.DrawSpriteCropped(18, 480, x, y, y, 0, 0, 960, 960, 0xffffffff, 0, 0, ref DrawIntro_bk_center);
 
-            // Silhouette passes run at 3–4 s, 7–8 s and from MAX_MENU_BLEND to 11 s, each scaled
+            // Silhouette passes run at 3–4 s, 7–8 s and 10–11 s, each scaled
             // to its layer.
             if (t > 3000 && t < 4000)
             {
@@ -857,11 +857,11 @@ namespace AkaneTheKunoichi
             y = y * bk_zoom;
             Cx.DrawSpriteCropped(20, 480, x, y, y, 0, 0, 960, 960, 0xffffffff, 0, 0, ref DrawIntro_bk_center);
 
-            if (t > MAX_MENU_BLEND && t < 11000)
+            if (t > 10000 && t < 11000)
             {
                 for (int k = 8; k >= 0; k--)
                 {
-                    float c = (t - MAX_MENU_BLEND - k * 50) / 10;
+                    float c = (t - 10000 - k * 50) / 10;
                     float xx = blend(-(y / 2) , 960 + (y / 2), c);
                     float yy = blend(270, 270 / 2 + 270, c) - Cx.Sin((int)(c * 1.8f));
                     Cx.DrawSpriteCropped(id_intro_akane, xx, yy, y / 2, y / 2, 0, 0, 900, 1080, 0x04100A00 + ((uint)((8 - k) / 8.0f * 255)), 0, 0, ref DrawIntro_akane_center);

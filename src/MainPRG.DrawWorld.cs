@@ -301,18 +301,18 @@ namespace AkaneTheKunoichi
 
                 Cx.DrawSpriteCropped(e.bob_id, e.x, e.y + 1 + (39.5f * (k - 1)),
                                      80 * k, 79 * k,
-                                     j_id_bob % 5 * SAVE_OFFSET_JOYSTICK_CONTROLS,
-                                     j_id_bob / 5 * SAVE_OFFSET_JOYSTICK_CONTROLS + 1,
-                                     SAVE_OFFSET_JOYSTICK_CONTROLS, 79, rgb & 4278190207, rotation,
+                                     j_id_bob % 5 * 80,
+                                     j_id_bob / 5 * 80 + 1,
+                                     80, 79, rgb & 4278190207, rotation,
                                      (e.isLeftFacing ? 0 : 1), ref DrawAkane_center);
             }
 
             // Frames sit in a 5-column grid: frame 12 is column 2, row 2, with a 1-pixel top
             // offset.
             Cx.DrawSpriteCropped(e.bob_id, e.x, e.y + 1, 80, 79,
-                                 j_id_bob % 5 * SAVE_OFFSET_JOYSTICK_CONTROLS,
-                                 j_id_bob / 5 * SAVE_OFFSET_JOYSTICK_CONTROLS + 1,
-                                 SAVE_OFFSET_JOYSTICK_CONTROLS,
+                                 j_id_bob % 5 * 80,
+                                 j_id_bob / 5 * 80 + 1,
+                                 80,
                                  79, rgb, rotation, (e.isLeftFacing ? 0 : 1), ref DrawAkane_center);
         }
 
@@ -333,7 +333,7 @@ namespace AkaneTheKunoichi
                 }
                 else
                 {
-                    j_id_bob = ((int) (Math.Abs(e.start_x - e.x) / MAX_GRAVITY) + 2)
+                    j_id_bob = ((int) (Math.Abs(e.start_x - e.x) / 12) + 2)
                         % 8;
                     
                     if (j_id_bob > 4)
@@ -379,9 +379,9 @@ namespace AkaneTheKunoichi
             }
             
             Cx.DrawSpriteCropped(e.bob_id, e.x, e.y + 1, 80, 79,
-                                 j_id_bob % 5 * SAVE_OFFSET_JOYSTICK_CONTROLS,
-                                 j_id_bob / 5 * SAVE_OFFSET_JOYSTICK_CONTROLS + 1,
-                                 SAVE_OFFSET_JOYSTICK_CONTROLS,
+                                 j_id_bob % 5 * 80,
+                                 j_id_bob / 5 * 80 + 1,
+                                 80,
                                  79, rgb, rotation, (e.isLeftFacing ? 0 : 1), ref DrawAkane_center);
         }
 
@@ -444,7 +444,7 @@ namespace AkaneTheKunoichi
                 {
                     // In the first half the frame climbs with the count, holds 11, and from 109
                     // steps back down 11 to 1; the second half shows frame 0.
-                    j_offset_x = cnv_screen_h < id_intro_akane ? cnv_screen_h / 2
+                    j_offset_x = cnv_screen_h < 21 ? cnv_screen_h / 2
                                                              : (cnv_screen_h
                                                                 < 109
                                                                    ? 11
@@ -481,7 +481,7 @@ namespace AkaneTheKunoichi
                 : Math.Sign(e.vx) * (Math.Max(0, Math.Abs(e.vx) - 2) / MAX_GRAVITY);
             
             Cx.DrawSpriteCropped(e.bob_id, e.x, e.y + 1, 256, 279,
-                                 j_id_bob * ENTITY_TYPE_DOG, 1, ENTITY_TYPE_DOG, 279, rgb, rotation,
+                                 j_id_bob * 256, 1, 256, 279, rgb, rotation,
                                  (e.isLeftFacing ? 0 : 1), ref DrawBoss_1_center);
 
             // After count 500 of this cut scene an arrow bobs above the boss; the angle advances 4
@@ -573,7 +573,7 @@ namespace AkaneTheKunoichi
             
             // Frames sit in 6 columns, 270 wide and 240 apart vertically; frame 7 is column 1, row
             // 1.
-            Cx.DrawSpriteCropped(e.bob_id, e.x, e.y + MAX_GRAVITY, 270, 236,
+            Cx.DrawSpriteCropped(e.bob_id, e.x, e.y + 12, 270, 236,
                                  j_id_bob % 6 * 270, 1 + 240 * (j_id_bob / 6),
                                  270, 236, rgb, rotation,
                                  (e.isLeftFacing ? 0 : 1), ref DrawBoss_2_center);
@@ -658,7 +658,7 @@ namespace AkaneTheKunoichi
             rotation = e.status == 8192
                 ? ((e.start_time - current_time) / 500F)
                 : e.vx / 40F;
-            ba = ENTITY_TYPE_DOG;
+            ba = 256;
             
             /* main object (border) */
             Cx.DrawSpriteCropped(e.bob_id, e.x, e.y, ba, ba, ba, 0, ba, ba,
@@ -745,9 +745,9 @@ namespace AkaneTheKunoichi
                 }
 
             Cx.DrawSpriteCropped(e.bob_id, e.x, e.y + 1, 80, 79,
-                                 j_id_bob % 5 * SAVE_OFFSET_JOYSTICK_CONTROLS,
-                                 j_id_bob / 5 * SAVE_OFFSET_JOYSTICK_CONTROLS + 1,
-                                 SAVE_OFFSET_JOYSTICK_CONTROLS,
+                                 j_id_bob % 5 * 80,
+                                 j_id_bob / 5 * 80 + 1,
+                                 80,
                                  79, rgb, 0, (e.isLeftFacing ? 0 : 1), ref DrawAkane_center);
         }
 
@@ -936,8 +936,8 @@ namespace AkaneTheKunoichi
 
                 if (oe.type == 128)
                     {
-                        w = SAVE_OFFSET_JOYSTICK_CONTROLS;
-                        h = SAVE_OFFSET_JOYSTICK_CONTROLS;
+                        w = 80;
+                        h = 80;
                         
                         // Normally the tilt follows vx; with the dead status only downward
                         // speed tilts it, in the direction of vx.
@@ -1117,7 +1117,7 @@ namespace AkaneTheKunoichi
             DrawMapBackground_1_DrawSingleLayer(1,-(x / 6 % 1280),y,128,color,current_time);
             y += 10+k*10;
             DrawMapBackground_1_DrawSingleLayer(2,-(x / 5 % 1280),y,128,color,current_time);
-            y += 36+k*MAX_GRAVITY;
+            y += 36+k*12;
             DrawMapBackground_1_DrawSingleLayer(3,-(x / 4 % 1280),y,128,color,current_time);
             y +=16+k*16;
             DrawMapBackground_1_DrawSingleLayer(4,-(x / 3 % 1280),y,150,color,current_time);
@@ -1142,9 +1142,9 @@ namespace AkaneTheKunoichi
 
             // Clouds drift one screen width every 38.4 seconds regardless of camera.
             x_cur = -(float) (current_time / 40F % 960);
-            Cx.DrawSprite(SAVE_OFFSET_IS_FULLSCREEN, x_cur, 0, 960, 270,
+            Cx.DrawSprite(id_map_background + 1, x_cur, 0, 960, 270,
                           color, 0);
-            Cx.DrawSprite(SAVE_OFFSET_IS_FULLSCREEN, x_cur + 960, 0, 960,
+            Cx.DrawSprite(id_map_background + 1, x_cur + 960, 0, 960,
                           270, color, 0);
             
             y_cur = 220 + 64 * k;
@@ -1168,7 +1168,7 @@ namespace AkaneTheKunoichi
             x_cur = -(x_base / 2 % 128);
             while(x_cur<960)
                 {
-                    Cx.DrawSprite(77, x_cur,y_cur,128, 96, color, 0);
+                    Cx.DrawSprite(id_map_background + 6, x_cur,y_cur,128, 96, color, 0);
                     x_cur+=128;
                 }
         }
@@ -1186,9 +1186,9 @@ namespace AkaneTheKunoichi
                 x = -(x_base * 1.3F % 2000);
                 while (x < 960)
                 {
-                    Cx.DrawSprite(76, x, (k - 1) * 256, 800, 270 * 2,
+                    Cx.DrawSprite(id_map_background + 5, x, (k - 1) * 256, 800, 270 * 2,
                                   color & 0xFFFFFFFF, 0);
-                    Cx.DrawSprite(76, x + ((x - 480) * GRAVITY), (k - 1) * 256,
+                    Cx.DrawSprite(id_map_background + 5, x + ((x - 480) * 0.3F), (k - 1) * 256,
                                   800, 270 * 2, color & 0xFFFFFFFF, 0);
                     x += 2000;
                 }
@@ -1203,7 +1203,7 @@ namespace AkaneTheKunoichi
             x = -(x_base * 0.1F % (1920));
             while (x < 960)
             {
-                Cx.DrawSprite(SAVE_OFFSET_IS_FULLSCREEN, x, 0, 1920, 540,
+                Cx.DrawSprite(id_map_background + 1, x, 0, 1920, 540,
                               color, 0);
                 x += 1920;
             }
@@ -1211,15 +1211,15 @@ namespace AkaneTheKunoichi
             x = -(x_base * 0.2F % (1920));
             while (x < 960)
             {
-                Cx.DrawSprite(SAVE_OFFSET_IS_FILTERED, x, 0, 1920, 540,
+                Cx.DrawSprite(id_map_background + 2, x, 0, 1920, 540,
                               color, 0);
                 x += 1920;
             }
 
-            x = -(x_base * GRAVITY % (1920));
+            x = -(x_base * 0.3F % (1920));
             while (x < 960)
             {
-                Cx.DrawSprite(SAVE_OFFSET_IS_MUSIC_ON, x, 0, 1920, 540,
+                Cx.DrawSprite(id_map_background + 3, x, 0, 1920, 540,
                               color, 0);
                 x += 1920;
             }
@@ -1227,7 +1227,7 @@ namespace AkaneTheKunoichi
             x = -(x_base * 0.4F % (1920));
             while (x < 960)
             {
-                Cx.DrawSprite(SAVE_OFFSET_IS_SFX_ON, x, 0, 1920, 540,
+                Cx.DrawSprite(id_map_background + 4, x, 0, 1920, 540,
                               color, 0);
                 x += 1920;
             }
@@ -1264,7 +1264,7 @@ namespace AkaneTheKunoichi
             for (j = -((x_base + (float) (current_time * speed_scale * 0.1F))
                  * speed_scale % 960); j < 960; j += 960)
             {
-                Cx.DrawSprite(77, j, y, 960, 256, color, 0);
+                Cx.DrawSprite(id_map_background + 6, j, y, 960, 256, color, 0);
             }
         }
 
@@ -1323,35 +1323,35 @@ namespace AkaneTheKunoichi
             
             for (j = -(x_base * 0.1F % 960); j < 960; j += 960)
             {
-                Cx.DrawSprite(SAVE_OFFSET_IS_FULLSCREEN, j, 0, 960, 540, color, 0);
+                Cx.DrawSprite(id_map_background + 1, j, 0, 960, 540, color, 0);
             }
             
             DrawMapBackground_4_DrawFog(x_base,30,0.15F,color,0xD7BDACFF,current_time); 
             
             for (j = -(x_base * 0.2F % 960); j < 960; j += 960)
             {
-                Cx.DrawSprite(SAVE_OFFSET_IS_FILTERED, j, 0, 960, 540, color, 0);
+                Cx.DrawSprite(id_map_background + 2, j, 0, 960, 540, color, 0);
             }
 
             DrawMapBackground_4_DrawFog(x_base,54,0.25F,color,0xDCC7B0FF,current_time); 
             
-            for (j = -(x_base * GRAVITY % 960); j < 960; j += 960)
+            for (j = -(x_base * 0.3F % 960); j < 960; j += 960)
             {
-                Cx.DrawSprite(SAVE_OFFSET_IS_MUSIC_ON, j, 0, 960, 540, color, 0);
+                Cx.DrawSprite(id_map_background + 3, j, 0, 960, 540, color, 0);
             }
 
             DrawMapBackground_4_DrawFog(x_base,98,0.35F,color,0xDEC9C1FF,current_time); 
             
             for (j = -(x_base * 0.4F % 960); j < 960; j += 960)
             {
-                Cx.DrawSprite(SAVE_OFFSET_IS_SFX_ON, j, 0, 960, 540, color, 0);
+                Cx.DrawSprite(id_map_background + 4, j, 0, 960, 540, color, 0);
             }
 
             DrawMapBackground_4_DrawFog(x_base,189,0.45F,color,0xC1A7A7FF,current_time); 
             
             for (j = -(x_base * 0.5F % 960); j < 960; j += 960)
             {
-                Cx.DrawSprite(76, j, 0, 960, 540, color, 0);
+                Cx.DrawSprite(id_map_background + 5, j, 0, 960, 540, color, 0);
             }
             
             DrawMapBackground_4_DrawFog(x_base,284,0.6F,color,0xB3A2B1FF,current_time); 

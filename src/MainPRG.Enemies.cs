@@ -40,7 +40,7 @@ namespace AkaneTheKunoichi {
 		private void GenerateSmokeParticles(float x, float y, float intensity, long current_time) {
 			int nParticles = (int)(intensity*intensity);
 			for (int i=0; i<nParticles; i++) {
-				float angle = MathHelper.ToRadians(Cx.Rand(id_game_completed_good) + 225);
+				float angle = MathHelper.ToRadians(Cx.Rand(90) + 225);
 				float vx = (float)Math.Cos(angle);
 				float vy = (float)Math.Sin(angle);
 				float speed = Cx.Rand(10)/10.0f + 1.0f;
@@ -238,7 +238,7 @@ namespace AkaneTheKunoichi {
 			}
 			if ((e.status & 1024) != 0) {
 				e.vy += GRAVITY;
-				int direction_sign = id_enemy_kunai*map.tile_size;
+				int direction_sign = 53*map.tile_size;
 				if (e.y>direction_sign) {
 					e.set_status(8192, current_time);
 					e.vy = 0;
@@ -285,7 +285,7 @@ namespace AkaneTheKunoichi {
 			float target, tx;
 			if (id == 1) { // Only the first Akane's mantle piece follows a few pixels behind Akane.
 				target = (((akane.status & 1152) != 0) ? 12 : 6) * (akane.isLeftFacing ? -1 : 1) ; UpdateAkaneMantle_factor_a = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_a, target, 2); mantle.x = oplink.x + UpdateAkaneMantle_factor_a;
-				target = akane.status == 256 ? 16 : id_hiromi; UpdateAkaneMantle_factor_b = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_b, target, 2); mantle.y = oplink.y - UpdateAkaneMantle_factor_b;
+				target = akane.status == 256 ? 16 : 28; UpdateAkaneMantle_factor_b = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_b, target, 2); mantle.y = oplink.y - UpdateAkaneMantle_factor_b;
 				UpdateAkaneMantle_wind_factor *= 0.9f;
 				if (akane.status == 16) {
 					if (++UpdateAkaneMantle_wind_counter == 20) {
@@ -548,7 +548,7 @@ namespace AkaneTheKunoichi {
 					}
 				}
 				if ((boss.status & 1048576) != 0) { // Boss is in attack mode
-					if (boss.status_counter>id_pow && boss.status_counter<148) {
+					if (boss.status_counter>39 && boss.status_counter<148) {
 						close_to_akane = true;
 					}
 					if (boss.status_counter == 160) { // Boss finishing attack mode, ready to start advance again
@@ -593,7 +593,7 @@ namespace AkaneTheKunoichi {
 			} else {
 				const float y_margin = 8.0f;
 				if ((boss.status & 128) != 0) {
-					int end_y = id_enemy_kunai * map.tile_size;
+					int end_y = 53 * map.tile_size;
 					if (boss.y>end_y) {
 						boss.vx = 0;
 						boss.vy = 0;
@@ -608,7 +608,7 @@ namespace AkaneTheKunoichi {
 							sound.PlaySoundFX(12, false);
 							if (game_phase != 3) {
 								for (i=0; i<8; i++) {
-									GenerateStalactite((id_level_intro_backdrop + Cx.Rand(24))*map.tile_size, id_level_completed*map.tile_size, current_time, false);
+									GenerateStalactite((44 + Cx.Rand(24))*map.tile_size, 43*map.tile_size, current_time, false);
 								}
 							}
 						} else {
@@ -623,7 +623,7 @@ namespace AkaneTheKunoichi {
 								}
 							}
 						}
-						for (i=-80; i<SAVE_OFFSET_JOYSTICK_CONTROLS; i += 4) {
+						for (i=-80; i<80; i += 4) {
 							GenerateWaterParticles(boss.x + i, boss.y-y_margin, 1, 1, current_time);
 						}
 						boss.subtype *= -1;
@@ -742,7 +742,7 @@ namespace AkaneTheKunoichi {
 						if (stage == 1) { GenerateShootingNinja(x, y, current_time, true); } else
 						if (stage == 2) { GenerateDog(x, y, current_time, true); } else { GenerateWalkingNinja(x, y, current_time, true); }
 					}
-					if (boss.status_counter == id_game_completed_good) {
+					if (boss.status_counter == 90) {
 						boss.set_status(2097152, current_time);
 						boss.vx = 2.0f;
 					}
@@ -750,7 +750,7 @@ namespace AkaneTheKunoichi {
 				if ((boss.status & 2097152) != 0) {
 					// Walks right for target counts, left for another target counts, then waits
 					// 30, ending where it started. Each lost stage takes 10 counts off target.
-					int target = id_target_arrow - ((4 - stage)*10);
+					int target = 50 - ((4 - stage)*10);
 					if (boss.status_counter>=target && boss.vx>0.0f) {
 						boss.vx = -2.0f;
 					}

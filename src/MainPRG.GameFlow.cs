@@ -94,7 +94,7 @@ namespace AkaneTheKunoichi
                 e.vy = 0;
 
                 e.x = 63 * map.tile_size;
-                e.y = id_enemy_kunai * map.tile_size;
+                e.y = 53 * map.tile_size;
 
                 e.isLeftFacing = false;
 
@@ -111,7 +111,7 @@ namespace AkaneTheKunoichi
             {
                 Boolean isToBeDeleted = (game_phase_counter / 5) % 2 == 0;
                 int i, j;
-                for (i = SAVE_OFFSET_SCREEN_RES_HEIGHT; i <= id_map_tile; i++) for (j = 41; j <= id_enemy_walking_ninja; j++)
+                for (i = 68; i <= 70; i++) for (j = 41; j <= 51; j++)
                         map.SetMaskAtPosition(i, j, 0, !isToBeDeleted);
             }
 
@@ -157,7 +157,7 @@ namespace AkaneTheKunoichi
             {
                 Boolean isToBeDeleted = (game_phase_counter / 5) % 2 == 0;
                 int i, j;
-                for (i = 100; i <= 102; i++) for (j = 15; j <= id_object_background; j++)
+                for (i = 100; i <= 102; i++) for (j = 15; j <= 40; j++)
                         map.SetMaskAtPosition(i, j, 0, !isToBeDeleted);
             }
 
@@ -183,10 +183,10 @@ namespace AkaneTheKunoichi
 
             // The angle is in degrees before conversion. Sine is negated because screen y grows
             // downward, so a positive angle moves the piece up.
-            theta = MathHelper.ToRadians(Cx.Rand(id_object_background) + 30);
+            theta = MathHelper.ToRadians(Cx.Rand(40) + 30);
             cosine = (float)Math.Cos(theta);
             sine = -(float)Math.Sin(theta);
-            modulus = Cx.Rand(id_object_background) / 10.0f + 10.0f;
+            modulus = Cx.Rand(40) / 10.0f + 10.0f;
 
             // 576 px is 18 tiles of 32 px, the same distance used to place Goro.
             GenerateEntityGeneric(ENTITY_TYPE_KIMONO_PIECE, -1, x - 576, y - 64, cosine * modulus, sine * modulus, id_kimono_piece, 24, 0, current_time);
@@ -298,7 +298,7 @@ namespace AkaneTheKunoichi
                 e.vx = 0;
                 e.vy = 0;
 
-                e.x = id_smart_bomb * map.tile_size;
+                e.x = 38 * map.tile_size;
                 e.y = 96 * map.tile_size;
 
                 e.isLeftFacing = false;
@@ -320,7 +320,7 @@ namespace AkaneTheKunoichi
             {
                 isToBeDeleted = (game_phase_counter / 5) % 2 == 0;
                 int i, j;
-                for (i = id_object_background; i <= id_enemy_kunai; i++) for (j = 89; j <= 95; j++)
+                for (i = 40; i <= 53; i++) for (j = 89; j <= 95; j++)
                         map.SetMaskAtPosition(i, j, 0, !isToBeDeleted);
             }
 
@@ -414,7 +414,7 @@ namespace AkaneTheKunoichi
                     sound.PlaySoundFX(sound.SFX_KIMONO_PIECE_TAKEN);
                 }
 
-                if (game_phase_counter >= 1700 && game_phase_counter % id_target_arrow == 0)
+                if (game_phase_counter >= 1700 && game_phase_counter % 50 == 0)
                 {
                     GenerateFloatingHearts(e_goro.x, e_goro.y - 80, current_time);
                 }
@@ -432,7 +432,7 @@ namespace AkaneTheKunoichi
                 
                 // The offset of 25 keeps Akane's hearts out of step with Goro's, which fire at
                 // remainder 0.
-                if (game_phase_counter >= 1900 && game_phase_counter % id_target_arrow == 25)
+                if (game_phase_counter >= 1900 && game_phase_counter % 50 == 25)
                 {
                     GenerateFloatingHearts(e.x, e.y - 80, current_time);
                 }
@@ -614,7 +614,7 @@ namespace AkaneTheKunoichi
 
                 // While that text is shown, its start time is pushed back to 1000 ms before now on
                 // every frame, which pins its elapsed time at 1000 ms.
-                if (actual_world == 1 && actual_stage == 3 && DrawInfoText_text == language.Item(id_girl_kimono).ToUpper())
+                if (actual_world == 1 && actual_stage == 3 && DrawInfoText_text == language.Item(27).ToUpper())
                     UpdateOverlayText_start_time = current_time - 1000;
 
                 if (isActActivated(MainPRG.ACT_NINJUTSU, true))
@@ -642,14 +642,14 @@ namespace AkaneTheKunoichi
             if (game_phase == GAME_NINJUTSU)
             {
                 delta = (int)(current_time - game_phase_start_time);
-                if (game_phase_counter == id_object_background)
+                if (game_phase_counter == 40)
                 {
                     sound.PlaySoundFX(sound.SFX_NINJUTSU);
                 }
                 // Step 30 gives a full flash and a 100-particle burst. Each later step up to the
                 // limit adds 5 particles.
                 if (game_phase_counter >= 30 &&
-                    game_phase_counter < id_target_arrow)
+                    game_phase_counter < 50)
                 {
                     int n_new_particles;
 
@@ -716,7 +716,7 @@ namespace AkaneTheKunoichi
                 // The final boss stage holds the completed screen 10000 ms longer. Example: with
                 // 1500 ms left, music volume is 1500/3000 = 0.5, reaching 0 at the end.
                 end_of_anim = LEVEL_COMPLETED_DELAY + (actual_stage == 3 && actual_world == 5 ? 10000 : 0);
-                if (delta > end_of_anim - OVERLAY_TEXT_DELAY)
+                if (delta > end_of_anim - 3000)
                 {
                     sound.SetVolumeMusic(Math.Max(0, (end_of_anim - delta) / 3000.0f));
                 }
@@ -885,7 +885,7 @@ namespace AkaneTheKunoichi
 
             if (actual_world == 1 && actual_stage == 2)
             {
-                x = id_target_arrow;
+                x = 50;
                 y = 106;
                 for (i = x - 1; i <= x + 1; i++)
                     for (j = y - 3; j <= y - 1; j++)
@@ -895,7 +895,7 @@ namespace AkaneTheKunoichi
             if (actual_world == 3 && actual_stage == 3)
             {
                 x = 41;
-                y = id_enemy_walking_ninja;
+                y = 51;
                 for (i = x - 1; i <= x + 1; i++)
                     for (j = y - 1; j <= y + 1; j++)
                         map.SetMaskAtPosition(i, j, 0, false);
@@ -965,7 +965,7 @@ namespace AkaneTheKunoichi
 
             map.main_prg = this;//needed for door animation
             map.id_tile=id_map_tile;
-            map.anim_background_tile = actual_world == 2 ? id_enemy_monk : -1;
+            map.anim_background_tile = actual_world == 2 ? 54 : -1;
 
             LoadGameData_InitMapMask();
 
@@ -988,7 +988,7 @@ namespace AkaneTheKunoichi
                     Cx.LoadTexture(id_enemy_boss, "image/enemy_boss_" + actual_world);
             }
 
-            ingame_music_volume_max = actual_world == 2 ? 0.7f : GRAVITY;
+            ingame_music_volume_max = actual_world == 2 ? 0.7f : 0.3f;
         }
 
         /// <summary>
@@ -1011,7 +1011,7 @@ namespace AkaneTheKunoichi
             sound.LoadSoundFX(sound.SFX_LEVEL_COMPLETED, "sound/fx/levelend");
 
             sound.LoadSoundFX(sound.SFX_KIMONO_PIECE_TAKEN, "sound/fx/kimono_piece_taken");
-            sound.LoadSoundFX(sound.SFX_KUNAI_LOST, "sound/fx/manekineko_broken", id_target_arrow);
+            sound.LoadSoundFX(sound.SFX_KUNAI_LOST, "sound/fx/manekineko_broken", 50);
             sound.LoadSoundFX(sound.SFX_SHURIKEN, "sound/fx/shuriken_launch", 10);
 
             sound.LoadSoundFX(sound.SFX_JUMP_GRAB, "sound/fx/wall_grabbing");
@@ -1233,7 +1233,7 @@ namespace AkaneTheKunoichi
             menu_n_item = 13;//pause mode - control set definition
                 
             for (int i = 0; i < menu_n_item; i++)   //item from 0 to 12, are control binding configuration
-                menu_item[i] = language.Item(id_object_background + i);
+                menu_item[i] = language.Item(40 + i);
 
             //Reset binding process
             MenuControls_Update_isChangingBindingcounter = 0;

@@ -114,7 +114,7 @@ namespace AkaneTheKunoichi
             int i;
             for (i = 0; i < 4; i++)
             {
-                menu_item[i] = language.Item(id_game_completed_good + i);
+                menu_item[i] = language.Item(90 + i);
             }
 
             menu_n_item = i;
@@ -563,12 +563,12 @@ namespace AkaneTheKunoichi
                                     );
                                 SaveControls(true);
                                 //info message to say control valid
-                                SetInfoText(language.Item(id_pow), current_time, 2000, false);
+                                SetInfoText(language.Item(39), current_time, 2000, false);
                             }
                             else
                             {
                                 //info message to say control incomplet...
-                                SetInfoText(language.Item(id_enemy_dog), current_time, 2000, false);
+                                SetInfoText(language.Item(56), current_time, 2000, false);
                             }
                         }
                         else
@@ -863,7 +863,7 @@ namespace AkaneTheKunoichi
             {
                 menu_item[j] = language.Item(15); j++;
             }
-            menu_item[j] = language.Item(id_goro); j++;
+            menu_item[j] = language.Item(29); j++;
             menu_item[j] = language.Item(7); j++;
             menu_n_item = j;
         }
@@ -1081,7 +1081,7 @@ namespace AkaneTheKunoichi
 
             //ninja building
             i = 0;
-            entity[i].init(ENTITY_TYPE_AKANE, 0, 0, 0, 0, 30, 4, NINJA_IDLE_1, -1);
+            entity[i].init(ENTITY_TYPE_AKANE, 0, 0, 0, 0, id_akane, 4, 0, -1);
             entity[i].set_cbox(-14, -60, 14, 0);
             entity[i].set_status(ENTITY_STATUS_STANDING, current_time);
             i++;
@@ -1090,7 +1090,7 @@ namespace AkaneTheKunoichi
             for (; i < 17; i++)
             {
                 entity[i].init(ENTITY_TYPE_AKANE_MANTLE, 0, 0, 0, 0, id_mantle, 0, 0, i - 1);
-                entity[i].set_cbox(-NINJA_TAIL_WIDTH, NO_MENU, NINJA_TAIL_WIDTH, 0);
+                entity[i].set_cbox(-NINJA_TAIL_WIDTH, -16, NINJA_TAIL_WIDTH, 0);
             }
 
             //init all other entities based on map tile
@@ -1150,7 +1150,7 @@ namespace AkaneTheKunoichi
                     }
 
                     //specials tile shuriken
-                    if (tile >= id_map_tile && tile < SAVE_OFFSET_JOYSTICK_CONTROLS)
+                    if (tile >= 70 && tile < 80)
                     {
                         GenerateEntityGeneric(ENTITY_TYPE_TRIGGER, tile - 69, i * map.tile_size, j * map.tile_size, 0, 0, -1, 2 * map.tile_size, 0, current_time);
                     }
@@ -1181,9 +1181,9 @@ namespace AkaneTheKunoichi
                         }
                     }
 
-                    if (tile >= id_water && tile <= id_particle_snow)
+                    if (tile >= 84 && tile <= 86)
                     {
-                        GenerateSpikes(i * map.tile_size + 16, (j + 1) * map.tile_size, current_time, tile - id_particle_water);
+                        GenerateSpikes(i * map.tile_size + 16, (j + 1) * map.tile_size, current_time, tile - 83);
                     }
                 }
             }
@@ -1236,7 +1236,7 @@ namespace AkaneTheKunoichi
 
             command_id = language.Index(text);
 
-            if (command_id == 2 || command_id == id_trial_promo)
+            if (command_id == 2 || command_id == 22)
             {
 
 
@@ -1269,7 +1269,7 @@ namespace AkaneTheKunoichi
                 return;
             }
 
-            if (command_id == id_goro)
+            if (command_id == 29)
             {
                 MenuOptions_SetItem(current_time);
                 SetMenuPhase(MENU_OPTIONS);
@@ -1538,7 +1538,7 @@ namespace AkaneTheKunoichi
                                         , 240 * 2 - Cx.TextWidth(id_FONT_WHITE, menu_item[i], 0) / 2
                                         , y, (uint)(((menu_item_selected == i) ? 0xfc6e0600 : 0xc0c0c000) | alpha)
                                         , 0);
-                y += id_object_background;
+                y += 40;
             }
 
             DrawTextWithBlackBorder(id_FONT_SMALLEST, APP_VERSION, 96, 486, 0xffffff00 | flags, 0);

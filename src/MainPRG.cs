@@ -86,7 +86,6 @@ namespace AkaneTheKunoichi {
         const int MAX_ENTITIES = 2000;
         const int MAX_MANTLE_SEGS = 16;
         const int MAIN_CHARACTER_INDEX = 0;
-        const int NINJA_IDLE_1 = 0;
         const int NINJA_TAIL_WIDTH = 8;
         /// <summary>
         /// The map layer that holds entities, triggers and the start and end tiles.

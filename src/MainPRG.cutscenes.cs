@@ -60,7 +60,7 @@ namespace AkaneTheKunoichi
 					delta = this.Cx.Clamp((this.game_phase_counter - 1300) / 2.0f, 0, 100);
 					this.Update2dCamera_CutScene_vector.X = p.x - this.blend(0, 4, delta) * tile_size;
 				}
-				else if (this.game_phase_counter < SHOW_LOGO_DELAY)
+				else if (this.game_phase_counter < 8000)
 				{
 					if (this.game_phase_counter < 2350)
 					{
@@ -279,16 +279,16 @@ namespace AkaneTheKunoichi
 			{
 				this.flash_request = this.UpdateCutScene_1_0_1_start_quitting_counter / 200.0f;
 				// Music fades out over 100 frames while the flash builds over 200. At 200 frames
-				// the counter jumps to SHOW_LOGO_DELAY and the scene ends.
+				// the counter jumps to 8000 and the scene ends.
 				this.sound.SetVolumeMusic(System.Math.Max(0.0f, (100 - this.UpdateCutScene_1_0_1_start_quitting_counter) / 100.0f));
 				this.UpdateCutScene_1_0_1_start_quitting_counter++;
 				if (this.UpdateCutScene_1_0_1_start_quitting_counter == 200)
 				{
-					this.game_phase_counter = SHOW_LOGO_DELAY;
+					this.game_phase_counter = 8000;
 				}
 			}
 			// skip scene because is not required to start the first game
-			if (game_phase_counter == SHOW_LOGO_DELAY)
+			if (game_phase_counter == 8000)
 			{
 				return false;
 			}
@@ -302,7 +302,7 @@ namespace AkaneTheKunoichi
 				if (p.status == ENTITY_STATUS_WALKING)
 				{
 					p.vx = 0;
-					if (this.game_phase_counter < OVERLAY_TEXT_DELAY)
+					if (this.game_phase_counter < 3000)
 					{
 						p.set_status(8192, current_time);
 					}
