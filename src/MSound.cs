@@ -13,12 +13,12 @@ namespace AkaneTheKunoichi
         public readonly int SFX_MENU_ENTER = 2;
         public readonly int SFX_MENU_LOCKED = 3;
         public readonly int SFX_MENU_BACK = 4;
-        public readonly int SFX_KUNAI_LOST = 5;
+        public readonly int SFX_MANEKINEKO_BROKEN = 5;
         public readonly int SFX_KIMONO_PIECE_TAKEN = 6;
         public readonly int SFX_SHURIKEN = 7;
         public readonly int SFX_JUMP_GRAB = 8;
         public readonly int SFX_LEVEL_COMPLETED = 9;
-        public readonly int SFX_BARKING = 10;
+        public readonly int SFX_MITAVAN = 10;
         public readonly int SFX_ENEMY_BOUNCE_A = 11;
         public readonly int SFX_ENEMY_BOUNCE_B = 12;
         public readonly int SFX_AKANE_JUMP = 13;

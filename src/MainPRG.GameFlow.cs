@@ -997,7 +997,7 @@ namespace AkaneTheKunoichi
         /// </summary>
         private void LoadSounds()
         {
-            sound.LoadSoundFX(sound.SFX_BARKING, "sound/mitavan");
+            sound.LoadSoundFX(sound.SFX_MITAVAN, "sound/mitavan");
             sound.LoadMusic(sound.MUSIC_ATRACT, "sound/music/start");
             sound.LoadMusic(sound.MUSIC_LEVEL_COMPLETED, "sound/music/level_end");
             sound.LoadMusic(sound.MUSIC_INTRO, "sound/music/intro");
@@ -1011,7 +1011,7 @@ namespace AkaneTheKunoichi
             sound.LoadSoundFX(sound.SFX_LEVEL_COMPLETED, "sound/fx/levelend");
 
             sound.LoadSoundFX(sound.SFX_KIMONO_PIECE_TAKEN, "sound/fx/kimono_piece_taken");
-            sound.LoadSoundFX(sound.SFX_KUNAI_LOST, "sound/fx/manekineko_broken", 50);
+            sound.LoadSoundFX(sound.SFX_MANEKINEKO_BROKEN, "sound/fx/manekineko_broken", 50);
             sound.LoadSoundFX(sound.SFX_SHURIKEN, "sound/fx/shuriken_launch", 10);
 
             sound.LoadSoundFX(sound.SFX_JUMP_GRAB, "sound/fx/wall_grabbing");
