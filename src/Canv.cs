@@ -339,18 +339,18 @@ namespace AkaneTheKunoichi {
                 if (c > 0) return 0;
                 return 180;
             }
-            float tan_s = Math.Abs(s);
-            float tan_c = Math.Abs(c);
-            int flo;
-            if (tan_c > tan_s) {
-                flo = aTan_FirstOctet((int)((100 * tan_s) / tan_c));
+            float abs_s = Math.Abs(s);
+            float abs_c = Math.Abs(c);
+            int angle;
+            if (abs_c > abs_s) {
+                angle = aTan_FirstOctet((int)((100 * abs_s) / abs_c));
             } else {
-                flo = 90 - aTan_FirstOctet((int)((100 * tan_c) / tan_s));
+                angle = 90 - aTan_FirstOctet((int)((100 * abs_c) / abs_s));
             }
-            if (c < 0) flo = 180 - flo;
-            // The flo != 0 check keeps a tiny negative s at 0 instead of 360.
-            if ((s < 0) && (flo != 0)) flo = 360 - flo;
-            return flo;
+            if (c < 0) angle = 180 - angle;
+            // The angle != 0 check keeps a tiny negative s at 0 instead of 360.
+            if ((s < 0) && (angle != 0)) angle = 360 - angle;
+            return angle;
         }
 
         /// <summary>

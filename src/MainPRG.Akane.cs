@@ -191,18 +191,18 @@ namespace AkaneTheKunoichi {
 			int i;
 			float kunai_x, kunai_y, kunai_vx;
 			Entity player = entity[0];
-			bool isFiringForward = player.isLeftFacing;
+			bool isFiringLeft = player.isLeftFacing;
 
 			if (player.status == 2048) {
 				// In the wall slide status the stick chooses the side. Facing left fires left
 				// unless the stick is pushed right past 0.1, and facing right fires left only when
 				// pushed left past 0.1.
-				isFiringForward = (player.isLeftFacing == true && joy_x < 0.1f) || (player.isLeftFacing == false && joy_x < -0.1f);
+				isFiringLeft = (player.isLeftFacing == true && joy_x < 0.1f) || (player.isLeftFacing == false && joy_x < -0.1f);
 			}
 
-			kunai_x = player.x + (isFiringForward == true ? -8 : 8);
+			kunai_x = player.x + (isFiringLeft == true ? -8 : 8);
 			kunai_y = player.y - (player.status == 256 ? 6 : 28);
-			kunai_vx = isFiringForward == true ? -10.0f : 10.0f;
+			kunai_vx = isFiringLeft == true ? -10.0f : 10.0f;
 			i = 2;
 			GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, 0, i, current_time);
 			// Power level 1 throws one kunai, level 2 throws three and level 3 throws five, each
@@ -431,7 +431,7 @@ namespace AkaneTheKunoichi {
 		void UpdateAkane(long current_time) {
 			Entity e, e2;
 			int n;
-			bool change_level_raw = false;
+			bool hasAkaneLost = false;
 			// if doing the cut scene where Akane lands on the ground, very special code!
 			if (game_phase == 3) {
 				// Phase 3 hands control to the cut scene code set up by SetCutScene.
@@ -755,23 +755,23 @@ namespace AkaneTheKunoichi {
 					e.flickering_counter = 180;
 					e.set_status(1024, current_time);
 				} else {
-					change_level_raw = true;
+					hasAkaneLost = true;
 				}
 			}
 			// check if Akane has lost: time over, fallen off the map or left behind by a triggered platform
 			if (e.status != 8192) {
 				if (LevelTimeLeft(current_time) == 0) {
-					change_level_raw = true;
+					hasAkaneLost = true;
 				}
 				if (e.y > map.HeightPixel() + 128) {
-					change_level_raw = true;
+					hasAkaneLost = true;
 				}
 				// check if Akane has been trapped
 				if (isTriggeredPlatformActivated() == true && isOnscreen(e.x, e.y, 96, 96, 96, 96) == false) {
-					change_level_raw = true;
+					hasAkaneLost = true;
 				}
 			}
-			if (change_level_raw == true) {
+			if (hasAkaneLost == true) {
 				e.set_status(8192, current_time);
 				e.vy = -4;
 				sound.StopMusic();

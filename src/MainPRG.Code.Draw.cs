@@ -21,17 +21,17 @@ namespace AkaneTheKunoichi
             // Every fog channel, alpha included, is scaled by the low byte of base_color taken as
             // 0..1. With a low byte of 0xFF the fog colour passes through unchanged; the uint
             // casts truncate.
-            float rc = ((fog_color >> 24) & 0xff)*a;
+            float rr = ((fog_color >> 24) & 0xff)*a;
             float rg = ((fog_color >> 16) & 0xff) * a;
             float rb = ((fog_color >> 8) & 0xff) * a;
             float ra = ((fog_color >> 0) & 0xff) * a;
-            uint fog_r = (uint) rc << 24 | (uint) rg << 16 | (uint) rb << 8 | (uint) ra;
+            uint fog_rgba = (uint) rr << 24 | (uint) rg << 16 | (uint) rb << 8 | (uint) ra;
             // Float % keeps the sign of its left operand, so for a positive offset x starts in
             // (−960, 0] and two 960-wide tiles cover the screen. For example, an offset of 1000
             // gives 1000 % 960 = 40, so tiles are drawn at −40 and 920.
             for (x = -((x_base + current_time * speed_scale * 0.1f) * speed_scale % tile_); x < tile_; x += tile_)
             {
-                Cx.DrawSprite(id_map_background + 1, x, y, tile_, 360, fog_r);
+                Cx.DrawSprite(id_map_background + 1, x, y, tile_, 360, fog_rgba);
             }
         }
 
@@ -145,12 +145,12 @@ namespace AkaneTheKunoichi
 
         void Update2dCamera(long current_time, bool isBlendingNeeed)
         {
-            Matrix local_object, tTransform, f;
+            Matrix sTransform, tTransform, f;
 
             float cx, cy, s;
 
             Entity c = entity[MAIN_CHARACTER_INDEX];
-            Entity ee = null;
+            Entity platform = null;
 
             // Leads the character by 32 × vx horizontally and sits 40 px above it.
             cx = c.x + c.vx * 32;
@@ -179,10 +179,10 @@ namespace AkaneTheKunoichi
 
             // This is checked after the phase branches, so an active triggered platform overrides
             // the camera target in every phase, cutscene included.
-            if (isTriggeredPlatformActivated(ref ee))
+            if (isTriggeredPlatformActivated(ref platform))
             {
-                cx = ee.x + 64;
-                cy = ee.y - 128;
+                cx = platform.x + 64;
+                cy = platform.y - 128;
             }
 
             // With blending off, the scale snaps to its target, which also makes the position
@@ -193,14 +193,14 @@ namespace AkaneTheKunoichi
             }
 
             // Blend scaling
-            float BLEND;
+            float position_blend;
             // This must be computed before Update2dCamera_s moves toward s on the next line.
             // Position uses factor 100 once the zoom has reached its target and 5 while the zoom
             // is still changing.
-            BLEND = (Update2dCamera_s==s ? 100 : 5);
+            position_blend = (Update2dCamera_s==s ? 100 : 5);
             Update2dCamera_s = blend(Update2dCamera_s, s, 5f);
-            Update2dCamera_cx = blend(Update2dCamera_cx, cx, BLEND);
-            Update2dCamera_cy = blend(Update2dCamera_cy, cy, BLEND);
+            Update2dCamera_cx = blend(Update2dCamera_cx, cx, position_blend);
+            Update2dCamera_cy = blend(Update2dCamera_cy, cy, position_blend);
             // Keeps the visible half-width (480 / scale) and half-height (270 / scale) inside the
             // map. At scale 2 the camera centre stays at least 240 px from the left and right
             // edges.
@@ -212,18 +212,18 @@ namespace AkaneTheKunoichi
             // − camera) × s + (480, 270), which puts the camera point at the screen centre.
             // Ignoring the factor, at s = 2 a point 100 px right of the camera lands at x 680.
             Matrix.CreateTranslation(-Update2dCamera_cx * 1000, -Update2dCamera_cy * 1000, 0, out tTransform);            
-            Matrix.CreateScale(Update2dCamera_s, Update2dCamera_s, 1, out local_object);
-            Matrix.Multiply(ref tTransform, ref local_object, out f);
+            Matrix.CreateScale(Update2dCamera_s, Update2dCamera_s, 1, out sTransform);
+            Matrix.Multiply(ref tTransform, ref sTransform, out f);
 
-            float png_y = 270;
+            float screen_cy = 270;
             if (Update2dCamera_shake_counter > 0)
             {
                 Update2dCamera_shake_counter--;
                 // The offset alternates sign and shrinks by one each call: a counter of 5 gives
                 // −4, +3, −2, +1, 0.
-                png_y += Update2dCamera_shake_counter * ((Update2dCamera_shake_counter % 2 == 0) ? -1 : 1);
+                screen_cy += Update2dCamera_shake_counter * ((Update2dCamera_shake_counter % 2 == 0) ? -1 : 1);
             }
-            Matrix.CreateTranslation(480 * 1000, png_y * 1000, 0, out tTransform);
+            Matrix.CreateTranslation(480 * 1000, screen_cy * 1000, 0, out tTransform);
             Matrix.Multiply(ref f, ref tTransform, out isOnscreen_matrix);
 
             // isOnscreen_matrix maps world to screen without the base sprite matrix.
@@ -413,22 +413,22 @@ namespace AkaneTheKunoichi
                 e = entity[i];
                 if (e.type == 2)
                 {
-                    int elapsed_from_last_status, src_x, src_y;
+                    int elapsed_from_last_status, w, h;
                     uint color;
                     float aspect_ang;
                     elapsed_from_last_status = (int)(current_time - e.start_time);
                     // Clamped to 0..255 before being ORed into the alpha byte, so it cannot spill
                     // into the blue byte.
                     color = 0xffffff00 | (uint)Math.Min(255, Math.Max(0, blend(255, 0, -elapsed_from_last_status / 2f)));
-                    src_x = e.cbox_x2 - e.cbox_x1;
-                    src_y = e.cbox_y2 - e.cbox_y1;
+                    w = e.cbox_x2 - e.cbox_x1;
+                    h = e.cbox_y2 - e.cbox_y1;
                     // The rotation origin is the bottom centre of the collision-box-sized sprite.
-                    DrawEnemyShotsAndParticles_center.X = src_x / 2f;
-                    DrawEnemyShotsAndParticles_center.Y = src_y;
-                    // Spike-status shots tilt by sign(vx) × max(0, vy / 5) instead of following
-                    // the velocity angle.
+                    DrawEnemyShotsAndParticles_center.X = w / 2f;
+                    DrawEnemyShotsAndParticles_center.Y = h;
+                    // Falling kunai (status 1024) tilt by sign(vx) × max(0, vy / 5) instead of
+                    // following the velocity angle.
                     aspect_ang = (e.status != 1024) ? Cx.ToRadiants(Cx.aTan(e.vx, e.vy)) + (e.isLeftFacing ? (float)Math.PI : 0) : Math.Sign(e.vx) * Math.Max(0, e.vy / 5);
-                    Cx.DrawSpriteCropped(e.bob_id, e.x, e.y, src_x, src_y, 0, 0, src_x, src_y, color, aspect_ang, e.isLeftFacing ? 0 : 1, ref DrawEnemyShotsAndParticles_center);
+                    Cx.DrawSpriteCropped(e.bob_id, e.x, e.y, w, h, 0, 0, w, h, color, aspect_ang, e.isLeftFacing ? 0 : 1, ref DrawEnemyShotsAndParticles_center);
                 }
             }
 
@@ -785,22 +785,22 @@ namespace AkaneTheKunoichi
         void DrawLogoIntro(long current_time)
         {
             int t = (int)(menu_phase_counter * 1000f / 60);
-            int h = 17 * 60;
-            int h2 = 6380;
+            int fade_in = 17 * 60;
+            int fade_out_start = 6380;
             uint color;
 
             Cx.DrawFlatSquare(0, 0, 960, 540, 0xFFFFFFFF);
             float zoom,sx,sy;
             // Fades in over 1020 ms while zooming from 0.75 to 1, then holds until 6380 ms. After
             // that it fades out by 7400 ms while zooming up by 1 per 3000 ms.
-            if (t < h)
+            if (t < fade_in)
             {
                 color = (uint)(t / 4);
-                zoom = 0.75f + (0.25f * ((float)t / (float)h));
-            } else if (t > h2)
+                zoom = 0.75f + (0.25f * ((float)t / (float)fade_in));
+            } else if (t > fade_out_start)
             {
-                color = (uint)Math.Max(0, (h2 + h - t) / 4);
-                zoom = 1+((float)(t-h2) / 3000);
+                color = (uint)Math.Max(0, (fade_out_start + fade_in - t) / 4);
+                zoom = 1+((float)(t-fade_out_start) / 3000);
             }
             else
             {

@@ -29,24 +29,24 @@ namespace AkaneTheKunoichi
             // this is opaque black.
             uint masked_color = 0xFF;
             
-            int cnv_screen_h = Cx.top_black_mask;
-            int cnv_screen_w = Cx.left_black_mask;
+            int bar_h = Cx.top_black_mask;
+            int bar_w = Cx.left_black_mask;
             
             // A zero mask means no bar on that axis.
-            if (cnv_screen_h != 0)
+            if (bar_h != 0)
             {
                 // The bar is enlarged by a tenth beyond the mask size; a mask of 40 gives bars 44
                 // tall drawn from -44 to 0 and from 540 to 584.
-                cnv_screen_h += cnv_screen_h / 10;
-                Cx.DrawFlatSquare(0, -cnv_screen_h, 960, cnv_screen_h, masked_color);
-                Cx.DrawFlatSquare(0, 540, 960, cnv_screen_h, masked_color);
+                bar_h += bar_h / 10;
+                Cx.DrawFlatSquare(0, -bar_h, 960, bar_h, masked_color);
+                Cx.DrawFlatSquare(0, 540, 960, bar_h, masked_color);
             }
             
-            if (cnv_screen_w != 0)
+            if (bar_w != 0)
             {
-                cnv_screen_w += cnv_screen_w / 10;
-                Cx.DrawFlatSquare(-cnv_screen_w, 0, cnv_screen_w, 540, masked_color);
-                Cx.DrawFlatSquare(960, 0, cnv_screen_w, 540, masked_color);
+                bar_w += bar_w / 10;
+                Cx.DrawFlatSquare(-bar_w, 0, bar_w, 540, masked_color);
+                Cx.DrawFlatSquare(960, 0, bar_w, 540, masked_color);
             }
             
         }
@@ -113,9 +113,9 @@ namespace AkaneTheKunoichi
 
         private void DrawAkaneMantle(long current_time)
         {
-            int j_offset_id;
-            Entity mantle_into;
-            float radius = 16F;
+            int slot;
+            Entity segment;
+            float size = 16F;
 
             // Flicker hides the sprite on two frames out of every four; the cape is hidden with
             // it.
@@ -127,15 +127,15 @@ namespace AkaneTheKunoichi
 
             // Segments are drawn from slot 16 down to slot 1, so slot 1 lands on top. Size shrinks
             // 0.7 per step: slot 16 is 16 pixels, slot 1 is 5.5.
-            for (j_offset_id = 16; j_offset_id >= 1; j_offset_id--)
+            for (slot = 16; slot >= 1; slot--)
             {
-                mantle_into = entity[j_offset_id];
+                segment = entity[slot];
 
                 // Offsetting by half the size places the segment around the entity position.
-                Cx.DrawSprite(id_mantle, mantle_into.x - radius / 2,
-                              mantle_into.y - radius / 2, radius, radius,
+                Cx.DrawSprite(id_mantle, segment.x - size / 2,
+                              segment.y - size / 2, size, size,
                               0xFFFFFFFF, entity[0].isLeftFacing ? 0 : 1);
-                radius -= 0.7F;
+                size -= 0.7F;
             }
 
         }
@@ -388,20 +388,20 @@ namespace AkaneTheKunoichi
         private void DrawEnemyStalactite(ref Entity e, long current_time)
         {
             int j_offset_x = 0;
-            int cnv_screen_h = 0;
+            int shake_x = 0;
             int j_offset_y = 0;
             uint rgb = 0xFFFFFFFF;
             
             j_offset_x = 0;
             j_offset_y = 0;
-            cnv_screen_h = 0;
+            shake_x = 0;
             
             if ((e.status & 16) != 0
                 && e.status_counter < 32)
             {
                 // While falling starts, the sprite shakes 2 pixels left and right, switching every
                 // 2 counts.
-                cnv_screen_h = e.status_counter / 2 % 2 == 0 ? -2 : 2;
+                shake_x = e.status_counter / 2 % 2 == 0 ? -2 : 2;
                 // Only the bottom rows of the frame are drawn, growing 2 per count: count 0 draws
                 // none, count 16 the lower 32 rows, count 32 onward all 64.
                 j_offset_y = 64 - e.status_counter * 2;
@@ -418,7 +418,7 @@ namespace AkaneTheKunoichi
                 }
             }
             
-            Cx.DrawSpriteCropped(e.bob_id, e.x + cnv_screen_h, e.y, 96,
+            Cx.DrawSpriteCropped(e.bob_id, e.x + shake_x, e.y, 96,
                                  64 - j_offset_y, j_offset_x * 96,
                                  j_offset_y, 96, 64 - j_offset_y, rgb, 0,
                                  (e.isLeftFacing ? 0 : 1), ref DrawEnemyStalactite_center);
@@ -427,7 +427,7 @@ namespace AkaneTheKunoichi
         private void DrawEnemySpikes(ref Entity e, long current_time)
         {
             int j_offset_x = 0;
-            int cnv_screen_h;
+            int cycle_pos;
             
             uint rgb = 0xFFFFFFFF;
             
@@ -437,19 +437,19 @@ namespace AkaneTheKunoichi
             {
                 // Subtypes above 1 cycle over 240 counts; subtype 2 is half a cycle apart from the
                 // others, so alternate rows of spikes take turns.
-                cnv_screen_h =
+                cycle_pos =
                     (e.status_counter + (e.subtype == 2 ? 0 : 120)) % 240;
                 
-                if (cnv_screen_h < 120)
+                if (cycle_pos < 120)
                 {
                     // In the first half the frame climbs with the count, holds 11, and from 109
                     // steps back down 11 to 1; the second half shows frame 0.
-                    j_offset_x = cnv_screen_h < 21 ? cnv_screen_h / 2
-                                                             : (cnv_screen_h
+                    j_offset_x = cycle_pos < 21 ? cycle_pos / 2
+                                                             : (cycle_pos
                                                                 < 109
                                                                    ? 11
                                                                    : 120
-                                                                   - cnv_screen_h);
+                                                                   - cycle_pos);
                 }
             }
 
@@ -631,7 +631,7 @@ namespace AkaneTheKunoichi
 
         private void DrawBoss_4(ref Entity e, long current_time)
         {
-            int ba;
+            int frame_size;
             float rotation;
 
             uint rgb = 0xFFFFFFFF;
@@ -658,10 +658,10 @@ namespace AkaneTheKunoichi
             rotation = e.status == 8192
                 ? ((e.start_time - current_time) / 500F)
                 : e.vx / 40F;
-            ba = 256;
+            frame_size = 256;
             
             /* main object (border) */
-            Cx.DrawSpriteCropped(e.bob_id, e.x, e.y, ba, ba, ba, 0, ba, ba,
+            Cx.DrawSpriteCropped(e.bob_id, e.x, e.y, frame_size, frame_size, frame_size, 0, frame_size, frame_size,
                                  rgb, rotation, 0, ref DrawBoss_4_center);
 
             if (e.status != 8192)
@@ -677,11 +677,11 @@ namespace AkaneTheKunoichi
                 }
                 
                 Cx.DrawSpriteCropped(e.bob_id, e.x + v.X * 10, e.y + v.Y * 10,
-                                     ba, ba, 2 * ba, 0, ba, ba, rgb, rotation,
+                                     frame_size, frame_size, 2 * frame_size, 0, frame_size, frame_size, rgb, rotation,
                                      0, ref DrawBoss_4_center);
             }
             
-            Cx.DrawSpriteCropped(e.bob_id, e.x, e.y, ba, ba, 0, 0, ba, ba, rgb,
+            Cx.DrawSpriteCropped(e.bob_id, e.x, e.y, frame_size, frame_size, 0, 0, frame_size, frame_size, rgb,
                                  rotation, 0, ref DrawBoss_4_center);
         }
 
@@ -1130,7 +1130,7 @@ namespace AkaneTheKunoichi
             int i;
             float x_cur,y_cur;
             
-            byte[] bob_layout_force = new byte[]{3,3,4,0,0,0,5,6,3,3,6,4,0,5,3,6,6,3,3,4,0,5,3,4,5};
+            byte[] skyline_layout = new byte[]{3,3,4,0,0,0,5,6,3,3,6,4,0,5,3,6,6,3,3,4,0,5,3,4,5};
 
             if (isDrawingForeground)
             {
@@ -1150,17 +1150,17 @@ namespace AkaneTheKunoichi
             y_cur = 220 + 64 * k;
 
             i=0;
-            x_cur = -(x_base/3 % (bob_layout_force.Length*160));
+            x_cur = -(x_base/3 % (skyline_layout.Length*160));
             while(x_cur<960)
                 {
                     // A zero in the layout leaves a gap; other entries select a sprite offset by
                     // one from id_map_background.
-                    if(bob_layout_force[i]!=0)
+                    if(skyline_layout[i]!=0)
                         {
-                            Cx.DrawSprite(id_map_background+bob_layout_force[i]-1,x_cur,y_cur,
+                            Cx.DrawSprite(id_map_background+skyline_layout[i]-1,x_cur,y_cur,
                                           160, 224, color, 0);
                         }
-                    i=(i+1)%bob_layout_force.Length;
+                    i=(i+1)%skyline_layout.Length;
                     x_cur+=160;
                 }
 
@@ -1241,10 +1241,10 @@ namespace AkaneTheKunoichi
             float j;
             float alpha_ratio;
             
-            uint sa;
             uint sr;
             uint sg;
             uint sb;
+            uint sa;
 
             uint color;
             
@@ -1252,12 +1252,12 @@ namespace AkaneTheKunoichi
             // 0x80 scales every fog channel, including its own alpha, to about half.
             alpha_ratio = (float) (base_color & 0x000000FF) / 255;
             
-            sa = (uint) ((float) ((fog_color & 0xFF000000) >> 24) * alpha_ratio);
-            sr = (uint) ((float) ((fog_color & 0x00FF0000) >> 16) * alpha_ratio);
-            sg = (uint) ((float) ((fog_color & 0x0000FF00) >> 8) * alpha_ratio);
-            sb = (uint) ((float) (fog_color & 0x000000FF) * alpha_ratio);
+            sr = (uint) ((float) ((fog_color & 0xFF000000) >> 24) * alpha_ratio);
+            sg = (uint) ((float) ((fog_color & 0x00FF0000) >> 16) * alpha_ratio);
+            sb = (uint) ((float) ((fog_color & 0x0000FF00) >> 8) * alpha_ratio);
+            sa = (uint) ((float) (fog_color & 0x000000FF) * alpha_ratio);
 
-            color = sa << 24 | sr << 16 | sg << 8 | sb;
+            color = sr << 24 | sg << 16 | sb << 8 | sa;
                 
             // Both camera position and elapsed time are multiplied by speed_scale, so deeper
             // strips drift and scroll more slowly. Tiles repeat every 960 pixels.

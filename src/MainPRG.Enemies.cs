@@ -238,8 +238,8 @@ namespace AkaneTheKunoichi {
 			}
 			if ((e.status & 1024) != 0) {
 				e.vy += GRAVITY;
-				int direction_sign = 53*map.tile_size;
-				if (e.y>direction_sign) {
+				int floor_y = 53*map.tile_size;
+				if (e.y>floor_y) {
 					e.set_status(8192, current_time);
 					e.vy = 0;
 				}
@@ -281,11 +281,11 @@ namespace AkaneTheKunoichi {
 		private void UpdateAkaneMantle(int id, long current_time) {
 			Entity mantle = entity[id];
 			Entity akane = entity[0];
-			Entity oplink = entity[mantle.father];
-			float target, tx;
+			Entity father = entity[mantle.father];
+			float target, offset_y;
 			if (id == 1) { // Only the first Akane's mantle piece follows a few pixels behind Akane.
-				target = (((akane.status & 1152) != 0) ? 12 : 6) * (akane.isLeftFacing ? -1 : 1) ; UpdateAkaneMantle_factor_a = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_a, target, 2); mantle.x = oplink.x + UpdateAkaneMantle_factor_a;
-				target = akane.status == 256 ? 16 : 28; UpdateAkaneMantle_factor_b = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_b, target, 2); mantle.y = oplink.y - UpdateAkaneMantle_factor_b;
+				target = (((akane.status & 1152) != 0) ? 12 : 6) * (akane.isLeftFacing ? -1 : 1) ; UpdateAkaneMantle_factor_a = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_a, target, 2); mantle.x = father.x + UpdateAkaneMantle_factor_a;
+				target = akane.status == 256 ? 16 : 28; UpdateAkaneMantle_factor_b = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_b, target, 2); mantle.y = father.y - UpdateAkaneMantle_factor_b;
 				UpdateAkaneMantle_wind_factor *= 0.9f;
 				if (akane.status == 16) {
 					if (++UpdateAkaneMantle_wind_counter == 20) {
@@ -297,13 +297,13 @@ namespace AkaneTheKunoichi {
 				// vx becomes nine times the gap plus the old vx, then is divided by 10, so each
 				// frame a piece covers 90% of the gap plus 10% of its previous speed. A 10 px gap
 				// from rest gives vx = 9.
-				target = akane.isLeftFacing ? +1.5f : -1.5f; UpdateAkaneMantle_factor_c = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_c, target, 0.04f); mantle.vx += (oplink.x + UpdateAkaneMantle_factor_c - mantle.x) * 9;
+				target = akane.isLeftFacing ? +1.5f : -1.5f; UpdateAkaneMantle_factor_c = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_c, target, 0.04f); mantle.vx += (father.x + UpdateAkaneMantle_factor_c - mantle.x) * 9;
 				// Pieces hang id/factor_d px below their father: piece 8 sits 1 px lower with
 				// factor_d at 8 and 0.5 px with 16.
-				target = akane.status == 256 ? 16.0f : 8.0f; UpdateAkaneMantle_factor_d = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_d, target, 0.5f); tx = id/UpdateAkaneMantle_factor_d;
+				target = akane.status == 256 ? 16.0f : 8.0f; UpdateAkaneMantle_factor_d = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_d, target, 0.5f); offset_y = id/UpdateAkaneMantle_factor_d;
 				// The same blend vertically with weight factor_e/10: 0.9 of the gap while Akane
 				// rises and 0.7 otherwise, so the cape lags more when she is not rising.
-				target = akane.vy<0.0f ? 9.0f : 7.0f; UpdateAkaneMantle_factor_e = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_e, target, 0.01f); mantle.vy += (oplink.y + tx - mantle.y + UpdateAkaneMantle_wind_factor)*UpdateAkaneMantle_factor_e;
+				target = akane.vy<0.0f ? 9.0f : 7.0f; UpdateAkaneMantle_factor_e = UpdateAkaneMantle_UpdateFactor(UpdateAkaneMantle_factor_e, target, 0.01f); mantle.vy += (father.y + offset_y - mantle.y + UpdateAkaneMantle_wind_factor)*UpdateAkaneMantle_factor_e;
 				mantle.vx /= 10.0f;
 				mantle.vy /= 10.0f;
 				mantle.x += mantle.vx;
@@ -390,12 +390,12 @@ namespace AkaneTheKunoichi {
 
 		#region Boss Functions
 		private void UpdateBoss_1_DestroyManekinekos(ref Entity e, long current_time) {
-			float lx, rx, diry, dcount;
+			float lx, rx, top_y, bottom_y;
 			lx = e.cbox_x1*1.5f;
 			rx = e.cbox_x2*1.5f;
-			diry = e.cbox_y1;
-			dcount = e.cbox_y2;
-			for (float y=diry; y<dcount; y+=map.tile_size/2) {
+			top_y = e.cbox_y1;
+			bottom_y = e.cbox_y2;
+			for (float y=top_y; y<bottom_y; y+=map.tile_size/2) {
 				for (float x=lx; x<=rx; x+=map.tile_size/2) {
 					// The int cast truncates toward zero, so offsets between -1 and -tile_size
 					// fall into column 0.

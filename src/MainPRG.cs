@@ -519,14 +519,14 @@ namespace AkaneTheKunoichi {
             JoystickButtons[] joystick_buttons = control_map_joystick;
 
             if (g.IsConnected) {
-                float rgt_joy_x = g.ThumbSticks.Left.X;
-                float rgt_joy_y = g.ThumbSticks.Left.Y;
+                float left_joy_x = g.ThumbSticks.Left.X;
+                float left_joy_y = g.ThumbSticks.Left.Y;
                 // The left thumbstick pushed past joy_threshold counts as the matching direction,
                 // in addition to any bound button or key.
-                if (((act == ACT_LEFT) && (rgt_joy_x < -joy_threshold)) ||
-                    ((act == ACT_RIGHT) && (rgt_joy_x > joy_threshold))  ||
-                    ((act == ACT_DOWN) && (rgt_joy_y < -joy_threshold))  ||
-                    ((act == ACT_UP) && (rgt_joy_y > joy_threshold))) {
+                if (((act == ACT_LEFT) && (left_joy_x < -joy_threshold)) ||
+                    ((act == ACT_RIGHT) && (left_joy_x > joy_threshold))  ||
+                    ((act == ACT_DOWN) && (left_joy_y < -joy_threshold))  ||
+                    ((act == ACT_UP) && (left_joy_y > joy_threshold))) {
                     return true;
                 }
             }

@@ -7,7 +7,7 @@ namespace AkaneTheKunoichi
 		// -- cut scene on first boss fight for menu -----------------------
 		bool UpdateCutScene_1_0_1(bool isUpdatingCamera, long current_time)
 		{
-			Entity g = null, g2 = null, p;
+			Entity goro = null, hiromi = null, p;
 			p = this.entity[0];
 			//
 			float delta;
@@ -17,19 +17,19 @@ namespace AkaneTheKunoichi
 			id = this.GetUniqueEntityId(ENTITY_TYPE_GORO);
 			if (id >= 0)
 			{
-				g = this.entity[id];
+				goro = this.entity[id];
 			}
 			id = this.GetUniqueEntityId(ENTITY_TYPE_BOSS);
 			if (id >= 0)
 			{
-				g2 = this.entity[id];
+				hiromi = this.entity[id];
 			}
 			// CAMERA SECTION ------------------------------------------
 			if (isUpdatingCamera)
 			{
 				// Before frame 1500 the camera follows Goro. From then on it tracks Akane or fixed
-				// positions, so it never needs g2.
-				Entity sel = g;
+				// positions, so it never needs hiromi.
+				Entity sel = goro;
 				// move the camera to handle the scene
 				if (this.game_phase_counter == 0)
 				{
@@ -85,17 +85,17 @@ namespace AkaneTheKunoichi
 				p.x = 112;
 				p.y = 512;
 				// generate Goro
-				g = this.entity[this.GenerateEnemyGeneric(ENTITY_TYPE_GORO, id_goro, p.x + (18 * tile_size), p.y, current_time, false)];
-				g.set_status(ENTITY_STATUS_WALKING, current_time);
-				g.vx = 1;
-				g.vy = 0;
-				g.isLeftFacing = false;
+				goro = this.entity[this.GenerateEnemyGeneric(ENTITY_TYPE_GORO, id_goro, p.x + (18 * tile_size), p.y, current_time, false)];
+				goro.set_status(ENTITY_STATUS_WALKING, current_time);
+				goro.vx = 1;
+				goro.vy = 0;
+				goro.isLeftFacing = false;
 				// generate the geishas
 				for (i = 0; i < 5; i++)
 				{
 					// Geishas line up behind Goro between 6.5 and 9.3 tiles back. start_x is also
 					// shifted back 23 px per index.
-					Entity e = this.entity[this.GenerateEnemyGeneric(ENTITY_TYPE_GEISHA, id_girl_kimono, g.x + (((5 - i) * 0.7f) - 10) * tile_size, p.y, current_time, false)];
+					Entity e = this.entity[this.GenerateEnemyGeneric(ENTITY_TYPE_GEISHA, id_girl_kimono, goro.x + (((5 - i) * 0.7f) - 10) * tile_size, p.y, current_time, false)];
 					e.start_x -= i * 23;
 					e.set_status(ENTITY_STATUS_WALKING, current_time);
 					e.vy = 0;
@@ -117,7 +117,7 @@ namespace AkaneTheKunoichi
 			{
 				if (this.game_phase_counter % 40 == 0)
 				{
-					this.GenerateFloatingHearts(g.x - (this.Cx.Rand(4) + 6) * tile_size, p.y - 80, current_time);
+					this.GenerateFloatingHearts(goro.x - (this.Cx.Rand(4) + 6) * tile_size, p.y - 80, current_time);
 				}
 			}
 			// hearts around Akane
@@ -131,7 +131,7 @@ namespace AkaneTheKunoichi
 			// geishas stop on 1300
 			if (this.game_phase_counter == 1300)
 			{
-				g.vx = 0;
+				goro.vx = 0;
 				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_GEISHA, 0);
 			}
 			// Akane waits and starts walking on 1360
@@ -144,13 +144,13 @@ namespace AkaneTheKunoichi
 			{
 				p.vx = 0;
 				p.start_x = p.x;
-				float x = g.x + 12 * tile_size;
+				float x = goro.x + 12 * tile_size;
 				// boss fight
-				g2 = this.entity[this.GenerateEnemyGeneric(ENTITY_TYPE_BOSS, id_hiromi, x, p.y, current_time, false)];
-				g2.set_status(ENTITY_STATUS_WALKING, current_time);
-				g2.vx = 0;
-				g2.vy = 0;
-				g2.isLeftFacing = true;
+				hiromi = this.entity[this.GenerateEnemyGeneric(ENTITY_TYPE_BOSS, id_hiromi, x, p.y, current_time, false)];
+				hiromi.set_status(ENTITY_STATUS_WALKING, current_time);
+				hiromi.vx = 0;
+				hiromi.vy = 0;
+				hiromi.isLeftFacing = true;
 				// guards (the first is a ninja)
 				Entity guard = this.entity[this.GenerateShootingNinja(x + 3 * tile_size, p.y, current_time, false)];
 				guard.set_status(ENTITY_STATUS_WALKING, current_time);
@@ -174,7 +174,7 @@ namespace AkaneTheKunoichi
 			//  at 1830 hiromi move & 1860 akane move
 			if (this.game_phase_counter == 1830)
 			{
-				g2.vx = -1;
+				hiromi.vx = -1;
 			}
 			if (this.game_phase_counter == 1860)
 			{
@@ -182,7 +182,7 @@ namespace AkaneTheKunoichi
 			}
 			if (this.game_phase_counter == 1900)
 			{
-				g2.vx = 0;
+				hiromi.vx = 0;
 			}
 			if (this.game_phase_counter == 1920)
 			{
@@ -192,13 +192,13 @@ namespace AkaneTheKunoichi
 			// hiromi shoots
 			if (this.game_phase_counter == 1940)
 			{
-				g2.set_status(1048576, current_time); // Hiromi attack
+				hiromi.set_status(1048576, current_time); // Hiromi attack
 			}
 			// Holding status_counter at 89 freezes Hiromi's attack animation on that frame until
 			// the status changes.
-			if (this.game_phase_counter > 1940 && g2.status_counter == 89)
+			if (this.game_phase_counter > 1940 && hiromi.status_counter == 89)
 			{
-				g2.status_counter--;
+				hiromi.status_counter--;
 			}
 			// the shooting ninja steps forward
 			if (this.game_phase_counter >= 2000 && this.game_phase_counter < 2080)
@@ -233,7 +233,7 @@ namespace AkaneTheKunoichi
 			if (this.game_phase_counter == 2450)
 			{
 				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_WALKING_NINJA, -3.5f);
-				g.isLeftFacing = true;
+				goro.isLeftFacing = true;
 			}
 			if (this.game_phase_counter == 2624)
 			{
@@ -247,7 +247,7 @@ namespace AkaneTheKunoichi
 			// Goro goes on 2650
 			if (this.game_phase_counter == 2650)
 			{
-				g.vx = 3;
+				goro.vx = 3;
 				// Jumps straight to 2900, skipping the frames in between. Both 2650 blocks above
 				// run before this jump.
 				this.game_phase_counter = 2900;
@@ -255,9 +255,9 @@ namespace AkaneTheKunoichi
 			//
 			if (this.game_phase_counter == 3100) // Hiromi goes away
 			{
-				g2.set_status(ENTITY_STATUS_WALKING, current_time);
-				g2.vx = 2;
-				g2.isLeftFacing = false;
+				hiromi.set_status(ENTITY_STATUS_WALKING, current_time);
+				hiromi.vx = 2;
+				hiromi.isLeftFacing = false;
 				this.UpdateCutScene_SetEntitiesSpeed(ENTITY_TYPE_SHOOTING_NINJA, 2);
 				this.SetTrophyWin(0, current_time);
 			}
@@ -342,7 +342,7 @@ namespace AkaneTheKunoichi
 			if (this.game_phase_counter > 120 && this.game_phase_counter < 190)
 			{
 				// Toggles every 5 frames, so the two tile groups blink out of phase.
-				bool i2 = this.game_phase_counter / 5 % 2 == 0;
+				bool isToBeDeleted = this.game_phase_counter / 5 % 2 == 0;
 				int x, ymin, xmin, i1;
 				x = 50;
 				ymin = 106 - 3;
@@ -352,7 +352,7 @@ namespace AkaneTheKunoichi
 				{
 					for (i1 = ymin; i1 <= ymin + 2; i1++)
 					{
-						this.map.SetMaskAtPosition(xmin, i1, 0, !i2);
+						this.map.SetMaskAtPosition(xmin, i1, 0, !isToBeDeleted);
 					}
 				}
 				xmin = x + 1;
@@ -361,7 +361,7 @@ namespace AkaneTheKunoichi
 				{
 					for (x = xmin; x <= xmin + 12; x++)
 					{
-						this.map.SetMaskAtPosition(x, i1, 0, i2);
+						this.map.SetMaskAtPosition(x, i1, 0, isToBeDeleted);
 					}
 				}
 			}
@@ -599,7 +599,7 @@ namespace AkaneTheKunoichi
 			}
 			if (this.game_phase_counter > 250 && this.game_phase_counter <= 350)
 			{
-				bool i2 = this.game_phase_counter / 5 % 2 == 0;
+				bool isToBeDeleted = this.game_phase_counter / 5 % 2 == 0;
 				int i, i1, x, y;
 				x = 245;
 				y = 23;
@@ -607,7 +607,7 @@ namespace AkaneTheKunoichi
 				{
 					for (i1 = y; i1 <= y + 2; i1++)
 					{
-						this.map.SetMaskAtPosition(i, i1, 0, !i2);
+						this.map.SetMaskAtPosition(i, i1, 0, !isToBeDeleted);
 					}
 				}
 			}
@@ -775,12 +775,12 @@ namespace AkaneTheKunoichi
 			if (this.game_phase_counter >= 130 && this.game_phase_counter < 160)
 			{
 				int x, y;
-				bool i2 = this.game_phase_counter / 5 % 2 == 0;
+				bool isToBeDeleted = this.game_phase_counter / 5 % 2 == 0;
 				for (x = 40; x <= 42; x++)
 				{
 					for (y = 50; y <= 52; y++)
 					{
-						this.map.SetMaskAtPosition(x, y, 0, !i2);
+						this.map.SetMaskAtPosition(x, y, 0, !isToBeDeleted);
 					}
 				}
 			}
