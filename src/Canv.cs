@@ -116,12 +116,12 @@ namespace AkaneTheKunoichi {
             // / 960 = 96 px.
             if (vp_canvas_rate > monitor_VS_FixedGameScreen_ratio) {
                 top_black_mask = (int)(fixed_w / monitor_VS_FixedGameScreen_ratio - fixed_h) / 2;
-                vp_offset_y = (float)(top_black_mask * vp_w / fixed_w);
+                vp_offset_y = top_black_mask * vp_w / fixed_w;
                 return;
             }
             // Otherwise the bars go left and right, with the mask taken from the height instead.
             left_black_mask = (int)(fixed_h * monitor_VS_FixedGameScreen_ratio - fixed_w) / 2;
-            vp_offset_x = (float)(left_black_mask * vp_h / fixed_h);
+            vp_offset_x = left_black_mask * vp_h / fixed_h;
 
         }
 
@@ -204,7 +204,6 @@ namespace AkaneTheKunoichi {
         }
 
         public void SetRandSeed(int seed) {
-            rand = null;
             rand = new Random(seed);
         }
 
@@ -282,7 +281,7 @@ namespace AkaneTheKunoichi {
         /// with threshold 0.5 gives 0, and k = -0.7 gives -1.
         /// </summary>
         public int Threshold(float k, float threshold) {
-            return (int)Math.Sign((int)(k / threshold));
+            return Math.Sign((int)(k / threshold));
         }
 
         /// <summary>
@@ -483,11 +482,11 @@ namespace AkaneTheKunoichi {
             }
 
           
-            SpriteDraw_sourcerect.X = (int)(source_x);
-            SpriteDraw_sourcerect.Y = (int)(source_y);
+            SpriteDraw_sourcerect.X = source_x;
+            SpriteDraw_sourcerect.Y = source_y;
 
-            SpriteDraw_sourcerect.Width = (int)(source_w);
-            SpriteDraw_sourcerect.Height = (int)(source_h);
+            SpriteDraw_sourcerect.Width = source_w;
+            SpriteDraw_sourcerect.Height = source_h;
 
 
             spriteBatch.Draw(texture[id],    SpriteDraw_targetrect, SpriteDraw_sourcerect, SpriteDraw_color, angle, v, spriteEffect, 0);

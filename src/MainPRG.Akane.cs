@@ -843,7 +843,6 @@ namespace AkaneTheKunoichi {
 			int i;
 			int tile_size;
 			int tile_x = 0, tile_y = 0;
-			int tile_kunai;
 			Entity kunai, platform;
 			bool kunai_supported;
 			kunai = entity[id];

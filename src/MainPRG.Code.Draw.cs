@@ -304,7 +304,7 @@ namespace AkaneTheKunoichi
                 }
 
                 // Hearts at or above hp get alpha 0, so only the remaining ones show.
-                Cx.DrawSpriteCropped(id_heart, x + i * 32, y, tx, tx, 0, 0, 32, 32, (uint)((i< character.hp) ? 0xffffffff:0x00ffffff) & final_alpha,0, 0, ref DrawHUD_center);
+                Cx.DrawSpriteCropped(id_heart, x + i * 32, y, tx, tx, 0, 0, 32, 32, ((i< character.hp) ? 0xffffffff:0x00ffffff) & final_alpha,0, 0, ref DrawHUD_center);
             }
 
             // Hour glass / Time left
@@ -365,7 +365,6 @@ namespace AkaneTheKunoichi
                 Cx.DrawSpriteCropped(id_smart_bomb, x, y, 32, 32, 64 + i * 32 + ((i == ninjutsu_selected) ? 96 : 0), 0, 32, 32, final_alpha, 0, 0, ref DrawHUD_center);
                 x += 28;
             }
-            x += 2;
 
             x = 144;
             y -= 48;
@@ -476,7 +475,6 @@ namespace AkaneTheKunoichi
             int i;
 
             if (game_phase != 6) return;
-            x = 64; y = 64;
             int k = (int)(current_time - game_phase_start_time);
             for (y = 0; y < size_y; y++)
             {
@@ -514,7 +512,7 @@ namespace AkaneTheKunoichi
             float k, x, y, d;
             const int MAX_T = 4000;
             if (game_phase != 0) return;
-            k = (int)(current_time - game_phase_start_time); ;
+            k = (int)(current_time - game_phase_start_time);
 
             // The screen starts white and clears between 2000 and 2510 ms.
             DrawWhiteFade(1 -Cx.Clamp((k-2000) / 510, 0, 1));
@@ -884,7 +882,7 @@ namespace AkaneTheKunoichi
             // is_cheat_active, moves into place.
             t -= 13000;
             if (t < 0) return;
-            bk_zoom = Math.Min(1, ((float)t) / 2500);
+            bk_zoom = Math.Min(1, t / 2500);
             y = (bk_zoom / 5 + 1.6f) * 258;
             Cx.DrawSprite(5, 912 - y, 27, y, y / 1.82f, 0xffffff00 | (uint)(bk_zoom * 255));            
 

@@ -160,9 +160,6 @@ namespace AkaneTheKunoichi
                 return;
             }
 
-            j_id_bob = 0;
-            j_state_fired = -1;
-            
             // firing_start_time of -1 means not firing; the fire pose uses frame offset 0 for the
             // first 80 ms and 1 afterwards.
             if (e.firing_start_time > -1)
@@ -279,7 +276,7 @@ namespace AkaneTheKunoichi
                     (byte) ((current_time - e.start_time) % (Byte.MaxValue + 1));
                 // Red and alpha stay full while green and blue climb together from 0 to 255 every
                 // 256 ms, pulsing from red towards white.
-                rgb = (uint) (0xFF0000FF | ((uint) value << 16) | ((uint) value << 8));
+                rgb = 0xFF0000FF | ((uint) value << 16) | ((uint) value << 8);
             }
             //dead
             else if ((e.status & 8192) != 0)
@@ -362,7 +359,7 @@ namespace AkaneTheKunoichi
                 
                 byte value =
                     (byte) ((current_time - e.start_time) % (Byte.MaxValue + 1));
-                rgb = (uint) (0xFF0000FF | ((uint) value << 16) | ((uint) value << 8));
+                rgb = 0xFF0000FF | ((uint) value << 16) | ((uint) value << 8);
             }
 
             rotation = Math.Sign(e.vx)
@@ -391,10 +388,6 @@ namespace AkaneTheKunoichi
             int shake_x = 0;
             int j_offset_y = 0;
             uint rgb = 0xFFFFFFFF;
-            
-            j_offset_x = 0;
-            j_offset_y = 0;
-            shake_x = 0;
             
             if ((e.status & 16) != 0
                 && e.status_counter < 32)
@@ -430,8 +423,6 @@ namespace AkaneTheKunoichi
             int cycle_pos;
             
             uint rgb = 0xFFFFFFFF;
-            
-            j_offset_x = 0;
             
             if (e.subtype > 1)
             {
@@ -972,7 +963,7 @@ namespace AkaneTheKunoichi
                     j_mask = (uint)Cx.Clamp(oe.start_time - current_time,0,255);
 
                     Cx.DrawSpriteCropped(oe.bob_id, oe.x, oe.y, w / 2, h / 2,
-                                         0, 0, w, h, (uint)(0xFFFFFF00 | j_mask), rotation, 0,
+                                         0, 0, w, h, 0xFFFFFF00 | j_mask, rotation, 0,
                                          ref DrawEnemyShotsAndParticles_center_enemy);
                 }
             }
@@ -990,7 +981,7 @@ namespace AkaneTheKunoichi
                         j_mask = (uint)(Cx.Clamp(oe.start_time - current_time,0,765) / 3);
 
                         Cx.DrawSpriteCropped(oe.bob_id, oe.x, oe.y, w / 2, h / 2,
-                                             0, 0, w, h, (uint)(0xFFFFFF00 | j_mask), 0, 0,
+                                             0, 0, w, h, 0xFFFFFF00 | j_mask, 0, 0,
                                              ref DrawEnemyShotsAndParticles_center_enemy);
                     }
             }
@@ -1006,7 +997,7 @@ namespace AkaneTheKunoichi
                     j_mask = 0xFFFFFFFF;
                     
                     Cx.DrawSpriteCropped(oe.bob_id, oe.x, oe.y, w / 2, h / 2,
-                                         0, 0, w, h, (uint)j_mask, 0, 0,
+                                         0, 0, w, h, j_mask, 0, 0,
                                          ref DrawEnemyShotsAndParticles_center_snow);
                 }
             }
@@ -1041,7 +1032,7 @@ namespace AkaneTheKunoichi
                                                (int) (oe.vy * 1000)));
 
                     Cx.DrawSpriteCropped(oe.bob_id, oe.x, oe.y, w / 2, h / 2,
-                                         0, 0, 48, 48, (uint) j_mask, rotation, 0,
+                                         0, 0, 48, 48, j_mask, rotation, 0,
                                          ref DrawEnemyShotsAndParticles_center_enemy);
                 }
             }
@@ -1108,10 +1099,10 @@ namespace AkaneTheKunoichi
             // Layer heights stack downward, each gap stretched by k with growing weight for nearer
             // layers.
             y += 90+k*4;
-            DrawMapBackground_1_DrawSingleLayer(5,-((x / 5 + (float) (current_time / 40F))
+            DrawMapBackground_1_DrawSingleLayer(5,-((x / 5 + current_time / 40F)
                                % 1280),y,128,color,current_time);
             y += 142+k*6;
-            DrawMapBackground_1_DrawSingleLayer(6,-((x / 6 + (float) (current_time / 60F))
+            DrawMapBackground_1_DrawSingleLayer(6,-((x / 6 + current_time / 60F)
                                % 1280),y,64,color,current_time);
             y += 96+k*8;
             DrawMapBackground_1_DrawSingleLayer(1,-(x / 6 % 1280),y,128,color,current_time);
@@ -1141,7 +1132,7 @@ namespace AkaneTheKunoichi
                           color, 0);
 
             // Clouds drift one screen width every 38.4 seconds regardless of camera.
-            x_cur = -(float) (current_time / 40F % 960);
+            x_cur = -(current_time / 40F % 960);
             Cx.DrawSprite(id_map_background + 1, x_cur, 0, 960, 270,
                           color, 0);
             Cx.DrawSprite(id_map_background + 1, x_cur + 960, 0, 960,
@@ -1261,7 +1252,7 @@ namespace AkaneTheKunoichi
                 
             // Both camera position and elapsed time are multiplied by speed_scale, so deeper
             // strips drift and scroll more slowly. Tiles repeat every 960 pixels.
-            for (j = -((x_base + (float) (current_time * speed_scale * 0.1F))
+            for (j = -((x_base + current_time * speed_scale * 0.1F)
                  * speed_scale % 960); j < 960; j += 960)
             {
                 Cx.DrawSprite(id_map_background + 6, j, y, 960, 256, color, 0);

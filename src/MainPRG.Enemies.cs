@@ -147,14 +147,14 @@ namespace AkaneTheKunoichi {
 				if (e.type == 32 && e.firing_start_time == -1 && Math.Sign(akane.x-e.x) == Math.Sign(e.vx) && isOnscreen(e.x, e.y, 0) && e.status_counter>120 && isEntityVisible(ref e, ref akane)) {
 					// Angle of the direction to Akane away from vertical: level with her gives
 					// pi/2, straight above gives 0. Throws only past 30 degrees (0.5236 rad).
-					angle = Math.Abs(Math.Abs((float)Math.Atan2((double)(akane.y-e.y), (double)(akane.x-e.x))) - MathHelper.PiOver2);
+					angle = Math.Abs(Math.Abs((float)Math.Atan2(akane.y-e.y, akane.x-e.x)) - MathHelper.PiOver2);
 					if (angle>0.5235988f) {
 						e.firing_start_time = current_time;
 						e.isShotGenerated = false;
 					}
 				}
 				if (e.type == 64 && e.firing_start_time == -1 && Math.Sign(akane.x-e.x) == Math.Sign(e.vx) && Math.Abs(akane.y-e.y)<map.tile_size*5 && e.status_counter>60 && isEntityVisible(ref e, ref akane) && isOnscreen(e.x, e.y, 32)) {
-					angle = Math.Abs(Math.Abs((float)Math.Atan2((double)(akane.y-e.y), (double)(akane.x-e.x))) - MathHelper.PiOver2);
+					angle = Math.Abs(Math.Abs((float)Math.Atan2(akane.y-e.y, akane.x-e.x)) - MathHelper.PiOver2);
 					if (angle>0.5235988f) {
 						e.firing_start_time = current_time;
 						e.isShotGenerated = false;
@@ -173,7 +173,7 @@ namespace AkaneTheKunoichi {
 					if (current_time-e.firing_start_time>400 && !e.isShotGenerated) {
 						e.isShotGenerated = true;
 						if (e.type == 32) {
-							angle = (float)Math.Atan2((double)(akane.y-e.y), (double)(akane.x-e.x));
+							angle = (float)Math.Atan2(akane.y-e.y, akane.x-e.x);
 							GenerateEnemyKunai(e.x, e.y-28, (float)Math.Cos(angle)*4.0f, (float)Math.Sin(angle)*4.0f, current_time);
 							if (e.status == 64) {
 								e.status_counter = 0;
@@ -698,7 +698,7 @@ namespace AkaneTheKunoichi {
 						for (i=0; i<2; i++) {
 							float dx = boss.x + 80 * (i-0.5f);
 							float dy = boss.y - 10;
-							float angle = (float)Math.Atan2((double)(akane.y-dy), (double)(akane.x-dx));
+							float angle = (float)Math.Atan2(akane.y-dy, akane.x-dx);
 							GenerateEnemyKunai(dx, dy, (float)Math.Cos(angle)*4.0f, (float)Math.Sin(angle)*4.0f, current_time);
 						}
 					}

@@ -470,7 +470,6 @@ namespace AkaneTheKunoichi
         //It returns false if on the actual level, that step counter isn't defined yet.
         private Boolean UpdateCutScene(bool isUpdatingCamera, long current_time)
         {
-            Entity e = entity[0];
             // If no branch below matches the current world, stage and cut scene, this stays true
             // and the cutscene never ends by itself.
             Boolean isMoreCutScene = true;
@@ -1044,9 +1043,6 @@ namespace AkaneTheKunoichi
         {
             // World 1's backdrops are loaded here for the menus, which is why actual_world is set
             // to 1 before LoadMapBackground.
-            long current_time;
-            current_time = Cx.CurrentTime();
-
             //Info bar textures data
             LoadInfoBar();
 

@@ -899,7 +899,7 @@ namespace AkaneTheKunoichi
             int t = (int)(menu_phase_counter * 1000.0f / 60.0f);
 
             // Music volume rises linearly over the first 2500 ms; for example, 1250 ms gives 0.5.
-            sound.SetVolumeMusic(Math.Min(1, ((float)t) / 2500.0f));
+            sound.SetVolumeMusic(Math.Min(1, t / 2500.0f));
 
             // Input cannot skip the intro before INTRO_DELAY unless world 1 stage 2 is unlocked.
             if (t < INTRO_DELAY && !isLevelUnlocked(1,2))
@@ -932,7 +932,7 @@ namespace AkaneTheKunoichi
         {
             if (menu_exit_counter == -1)
             {
-                menu_blend = Math.Min(MAX_MENU_BLEND, (float)(menu_phase_counter * 150));
+                menu_blend = Math.Min(MAX_MENU_BLEND, menu_phase_counter * 150);
             }
             else
             {
@@ -1455,8 +1455,6 @@ namespace AkaneTheKunoichi
 
             // Bit 8 of flag picks the highlight colour.
             DrawTextWithBlackBorder(nfont, text, x, y, (uint)((flag & 8) != 0 ? 0xffe400ff : 0xa0a0a0ff), angle);
-
-            return;
         }
 
 

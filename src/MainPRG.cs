@@ -286,7 +286,7 @@ namespace AkaneTheKunoichi {
             // blend_factor is a percentage from 0 to 100, where 0 gives from and 100 gives to. For
             // example, from=10, to=20 and blend_factor=25 give (10*75 + 20*25) / 100 = 12.5.
             // Factors outside 0..100 extrapolate instead of clamping.
-            return (float) ( (from * (100.0f - blend_factor) + to * blend_factor) / 100.0f );
+            return (from * (100.0f - blend_factor) + to * blend_factor) / 100.0f;
         }
         long fps_last_frame_time = 0;
         int fps_per_frame = 0;
