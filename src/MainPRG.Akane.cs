@@ -217,7 +217,7 @@ namespace AkaneTheKunoichi {
 				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, +2, i, current_time);
 				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, +4, i, current_time);
 			}
-			sound.PlaySoundFX(7, false);
+			sound.PlaySoundFX(id_shuriken_launch_sound, false);
 		}
 
 		void GenerateEnemyMonkHat(float x, float y, float vx, float vy, int status, int father, long current_time) {
@@ -306,7 +306,7 @@ namespace AkaneTheKunoichi {
 			e.set_status(16, current_time);
 		}
 		void SetCutScene(int cut_scene, long current_time) {
-			SetGamePhase(3, current_time);
+			SetGamePhase(GAME_CUTSCENE, current_time);
 			game_cut_scene = cut_scene;
 			// softly stop music
 			sound.SetVolumeMusicTarget(0);
@@ -325,7 +325,7 @@ namespace AkaneTheKunoichi {
 						id_picture = (trigger.subtype == 3) ? id_enemy_monk : id_enemy_walking_ninja + trigger.subtype - 1;
 						GenerateEnemyGeneric(type_generation, id_picture, trigger.x + 160, trigger.y + 32, current_time, true);
 						GenerateEnemyGeneric(type_generation, id_picture, trigger.x - 160, trigger.y + 32, current_time, true);
-						sound.PlaySoundFX(20);
+						sound.PlaySoundFX(id_ambush_sound);
 					}
 					break;
 				default:	// triggers after the 7th start the cut scenes
@@ -433,21 +433,21 @@ namespace AkaneTheKunoichi {
 			int n;
 			bool hasAkaneLost = false;
 			// if doing the cut scene where Akane lands on the ground, very special code!
-			if (game_phase == 3) {
+			if (game_phase == GAME_CUTSCENE) {
 				// Phase 3 hands control to the cut scene code set up by SetCutScene.
 				UpdateCutScene_AkaneFallAndWalking(current_time);
 				return;
 			}
 
 			// change selected ninjutsu?
-			if (isActActivated(10, true) == true) {
+			if (isActActivated(ACT_NEXT_NINJUTSU, true) == true) {
 				// Adding 2 modulo 3 steps back by one without going negative: 0 becomes 2.
 				ninjutsu_selected = (ninjutsu_selected + 1) % 3;
-				sound.PlaySoundFX(1);
+				sound.PlaySoundFX(id_menu_move_sound);
 			}
-			if (isActActivated(9, true) == true) {
+			if (isActActivated(ACT_PREV_NINJUTSU, true) == true) {
 				ninjutsu_selected = (ninjutsu_selected + 2) % 3;
-				sound.PlaySoundFX(1);
+				sound.PlaySoundFX(id_menu_move_sound);
 			}
 
 			// get entity handling player's character
@@ -498,9 +498,9 @@ namespace AkaneTheKunoichi {
 					// falling down against a wall: start sliding along it
 					if ((e.status & 1024) != 0 && e.vy > 0 && isEntityFalling(ref e, 0) == true) {
 						e.set_status(2048, current_time);
-						sound.PlaySoundFX(8);
+						sound.PlaySoundFX(id_wall_grabbing_sound);
 						// discard any pending jump command
-						isActActivated(5, true);
+						isActActivated(ACT_JUMP, true);
 					}
 				}
 			}
@@ -593,11 +593,11 @@ namespace AkaneTheKunoichi {
 							kunai_power_level--;
 						}
 
-						sound.PlaySoundFX(14);
+						sound.PlaySoundFX(id_akane_wound_sound);
 					}
 					// manage contact with kimono's pieces
 					if ((e2.type & ENTITY_TYPE_KIMONO_PIECE) != 0 && (e2.subtype >= 0)) {
-						sound.PlaySoundFX(6);
+						sound.PlaySoundFX(id_kimono_piece_taken_sound);
 						if (isKimonoPieceTaken[e2.subtype] == false) {
 							DrawHUD_kimono_taken_start_time[e2.subtype] = current_time;
 							isKimonoPieceTaken[e2.subtype] = true;
@@ -628,7 +628,7 @@ namespace AkaneTheKunoichi {
 							}
 						}
 						// sound
-						sound.PlaySoundFX(18);
+						sound.PlaySoundFX(id_bonus_taken_sound);
 						// remove the bonus item
 						e2.type = 0;
 					}
@@ -659,7 +659,7 @@ namespace AkaneTheKunoichi {
 						e.set_status(64, current_time);
 						// walking to the right toward next level
 						e.vx = 5;
-						SetGamePhase(5, current_time);
+						SetGamePhase(GAME_LEVEL_EXITING, current_time);
 						// softly stop any music
 						sound.SetVolumeMusicTarget(0);
 						e2.type = 0;
@@ -675,7 +675,7 @@ namespace AkaneTheKunoichi {
 			}
 			// manage jumping
 			if ((e.status & 13312) == 0) {
-				if (isActActivated(5, false) == true) {
+				if (isActActivated(ACT_JUMP, false) == true) {
 					if (e.status == 2048) {
 						// jump away from the wall
 						if ((e.isLeftFacing == true && joy_x > 0.3f) || (e.isLeftFacing == false && joy_x < -0.3f)) {
@@ -685,7 +685,7 @@ namespace AkaneTheKunoichi {
 							e.vy = -8;
 							e.isLeftFacing = !e.isLeftFacing;
 							e.set_status(1024, current_time);
-							sound.PlaySoundFX(13);
+							sound.PlaySoundFX(id_akane_jump_sound);
 							GenerateSmokeParticles(e.x, e.y, 10, current_time);
 						// small jump along the wall
 						} else if (joy_y < -0.4f) {
@@ -695,7 +695,7 @@ namespace AkaneTheKunoichi {
 							e.set_status(1024, current_time);
 						} else {
 							// otherwise discard the jump command
-							isActActivated(5, true);
+							isActActivated(ACT_JUMP, true);
 						}
 					} else {
 						// start to fly upward
@@ -703,7 +703,7 @@ namespace AkaneTheKunoichi {
 						e.y += e.vy;
 						if (e.status != 128) {
 							e.set_status(128, current_time);
-							sound.PlaySoundFX(13);
+							sound.PlaySoundFX(id_akane_jump_sound);
 						}
 						// Holding jump keeps vy at -5 each frame until status_counter passes 15.
 						// After that the character falls, which caps the jump height.
@@ -718,7 +718,7 @@ namespace AkaneTheKunoichi {
 				}
 			} else {
 				// discard the jump command in these statuses
-				isActActivated(5, true);
+				isActActivated(ACT_JUMP, true);
 			}
 			// stop when hitting the roof
 			if (e.vy < 0) {
@@ -775,7 +775,7 @@ namespace AkaneTheKunoichi {
 				e.set_status(8192, current_time);
 				e.vy = -4;
 				sound.StopMusic();
-				sound.PlaySoundFX(15);
+				sound.PlaySoundFX(id_akane_die_sound);
 			}
 			if (e.status == 8192) {
 				e.vx -= Math.Sign(e.vx) * 0.05f;
@@ -784,14 +784,14 @@ namespace AkaneTheKunoichi {
 				}
 				// The game phase changes 4 seconds after losing. The message depends on whether
 				// time ran out.
-				if ((current_time - e.start_time) > 4000 && game_phase != 4) {
-					SetGamePhase(4, current_time);
+				if ((current_time - e.start_time) > 4000 && game_phase != GAME_LEVEL_FAILED) {
+					SetGamePhase(GAME_LEVEL_FAILED, current_time);
 					SetInfoText(language.Item((LevelTimeLeft(current_time) == 0) ? 18 : 17), current_time, 4000, true);
 				}
 			}
 
 			// manage shooting with kunai
-			if ((e.status & 12288) == 0 && isActActivated(7, true) == true && e.firing_start_time == -1) {
+			if ((e.status & 12288) == 0 && isActActivated(ACT_FIRE, true) == true && e.firing_start_time == -1) {
 				// now we can generate a kunai thrown by Akane
 				e.firing_start_time = current_time;
 				if (e.status == 64) {
@@ -832,7 +832,7 @@ namespace AkaneTheKunoichi {
 			GenerateEntityGeneric(ENTITY_TYPE_MANEKINEKO_FRAGMENT, 1, x, y + tile_size / 2, vx / 4, -1.5f, id_manekineko, tile_size / 2, 0, current_time);
 			GenerateEntityGeneric(ENTITY_TYPE_MANEKINEKO_FRAGMENT, 2, x + tile_size / 2, y, vx / 2, -3.5f, id_manekineko, tile_size / 2, 0, current_time);
 			GenerateEntityGeneric(ENTITY_TYPE_MANEKINEKO_FRAGMENT, 3, x + tile_size / 2, y + tile_size / 2, vx / 2, -1.5f, id_manekineko, tile_size / 2, 0, current_time);
-			sound.PlaySoundFX(5);
+			sound.PlaySoundFX(id_manekineko_broken_sound);
 		}
 		bool isManekinekoTile(int k) {
 			// Manekineko tiles run from 60 up to, but not including, 70. Tiles above 62

@@ -51,7 +51,7 @@ namespace AkaneTheKunoichi
             tile_ = 288; for (x = -((x_base * 0.2f) % tile_); x < 960; x += tile_) { Cx.DrawSprite(id_map_background + 2, x, 0, tile_, 540, color); }
             DrawMapBackground_5_DrawFog(x_base, 180, 0.4f, color, 0xD4BAA8FF, current_time);
             // This strip appears only while game_phase is −1.
-            if (game_phase == -1) { tile_ = 96; for (x = -((x_base * 0.3f) % tile_); x < 960; x += tile_) { Cx.DrawSprite(id_map_background + 3, x, 412, tile_, 160, color); } }
+            if (game_phase == NO_GAME) { tile_ = 96; for (x = -((x_base * 0.3f) % tile_); x < 960; x += tile_) { Cx.DrawSprite(id_map_background + 3, x, 412, tile_, 160, color); } }
         }
 
 
@@ -60,7 +60,7 @@ namespace AkaneTheKunoichi
             float camera_x_base, camera_y_base;
             uint color = uint.MaxValue;
 
-            if (game_phase == 2) // pan from game background
+            if (game_phase == GAME_NINJUTSU) // pan from game background
             {
                 int delta_start_scene_ms = (int)(current_time - game_phase_start_time);
                 uint c;
@@ -73,7 +73,7 @@ namespace AkaneTheKunoichi
                 // background pass and c for the foreground pass.
                 color = (c << 8) | (c << 16) | (c << 24) | (isDrawingForeground ? c : 0xFF);
             }
-            if (game_phase == -1)
+            if (game_phase == NO_GAME)
             {
                 // Advances once per call, and DrawScreen calls DrawMapBackground twice (behind and
                 // in front), so through DrawScreen the menu scroll moves 4 or 10 px per frame.
@@ -157,20 +157,20 @@ namespace AkaneTheKunoichi
             cy = c.y - 40;
 
             s = 1;
-            if (game_phase == 0) { // fade / zoom in effect          
+            if (game_phase == GAME_LEVEL_INTRO) { // fade / zoom in effect          
                 // percent stays 0 for the first 1000 ms, reaches 100 at 5000 ms, and is capped
                 // there by Math.Min.
                 float percent = Math.Max(((current_time - game_phase_start_time - 1000)) * 100 / 4000f, 0);                
                 s = blend(2, 1, Math.Min(percent, 100));
                 cx = c.x + 128;
             }
-            else if (game_phase == 2) // swing Akane Pt.1
+            else if (game_phase == GAME_NINJUTSU) // swing Akane Pt.1
             {
                 // Starts after 1500 ms and reaches 100 at 2000 ms.
                 float percent = Math.Max(((current_time - game_phase_start_time - 1500) / 5f), 0);
                 s = blend(2, 1, Math.Min(percent, 100));
                 cx = c.x + (DrawAkaneNinjutsu_isAkaneOnTheLeft ? 32:-32);
-            } else if (game_phase == 3) // cutscene
+            } else if (game_phase == GAME_CUTSCENE) // cutscene
             {
                 Update2dCamera_CutScene(ref cx, ref cy, ref s, current_time);
             }
@@ -268,7 +268,7 @@ namespace AkaneTheKunoichi
             Entity character = entity[MAIN_CHARACTER_INDEX];
             Entity boss;
 
-            if (game_phase == 6)
+            if (game_phase == GAME_LEVEL_COMPLETED)
             {
                 // On world 5 stage 3 the HUD disappears at once; elsewhere its alpha drops from
                 // 255 to 0 over 2550 ms.
@@ -435,7 +435,7 @@ namespace AkaneTheKunoichi
 
         void DrawAkaneNinjutsu(long current_time)
         {
-            if (game_phase != 2) return;
+            if (game_phase != GAME_NINJUTSU) return;
             {
                 int delta_start_scene_ms, i;
                 float c, ss, x, y, alpha;
@@ -474,7 +474,7 @@ namespace AkaneTheKunoichi
             int size_x = 832, size_y = 384;
             int i;
 
-            if (game_phase != 6) return;
+            if (game_phase != GAME_LEVEL_COMPLETED) return;
             int k = (int)(current_time - game_phase_start_time);
             for (y = 0; y < size_y; y++)
             {
@@ -499,7 +499,7 @@ namespace AkaneTheKunoichi
         {
             float t;   
 
-            if (game_phase != 4) return;
+            if (game_phase != GAME_LEVEL_FAILED) return;
             t = current_time-game_phase_start_time;
             // The white fade starts 2000 ms into the fail phase and is full at 4000 ms.
             t -= (4000)/2;
@@ -511,7 +511,7 @@ namespace AkaneTheKunoichi
         {            
             float k, x, y, d;
             const int MAX_T = 4000;
-            if (game_phase != 0) return;
+            if (game_phase != GAME_LEVEL_INTRO) return;
             k = (int)(current_time - game_phase_start_time);
 
             // The screen starts white and clears between 2000 and 2510 ms.

@@ -155,7 +155,7 @@ namespace AkaneTheKunoichi
 
             // In game phase 2 the heroine stays visible despite flickering.
             if (e.flickering_counter / 2 % 2 == 1
-                && game_phase != 2)
+                && game_phase != GAME_NINJUTSU)
             {
                 return;
             }
@@ -167,7 +167,7 @@ namespace AkaneTheKunoichi
                 j_state_fired = (current_time - e.firing_start_time) < 80 ? 0 : 1;
             }
 
-            if (game_phase == 2)
+            if (game_phase == GAME_NINJUTSU)
             {
                 // Phase 2 shows frame 26 while the phase counter is below 30, then frame 25.
                 j_id_bob = 25 + (game_phase_counter < 30 ? 1 : 0);
@@ -477,7 +477,7 @@ namespace AkaneTheKunoichi
 
             // After count 500 of this cut scene an arrow bobs above the boss; the angle advances 4
             // per count, wrapped into 0..359.
-            if (game_phase == 3
+            if (game_phase == GAME_CUTSCENE
                 && game_cut_scene == 2
                 && game_phase_counter > 500)
             {
@@ -569,7 +569,7 @@ namespace AkaneTheKunoichi
                                  270, 236, rgb, rotation,
                                  (e.isLeftFacing ? 0 : 1), ref DrawBoss_2_center);
             
-            if (game_phase == 3
+            if (game_phase == GAME_CUTSCENE
                 && game_cut_scene == 1
                 && game_phase_counter > 640)
             {
@@ -692,7 +692,7 @@ namespace AkaneTheKunoichi
             {
                 // In game phase 3 the counter is left alone as well, so any pending flicker
                 // resumes once the phase changes.
-                if (game_phase != 3) /* don't flicker at the first encounter */
+                if (game_phase != GAME_CUTSCENE) /* don't flicker at the first encounter */
                     {
                         e.flickering_counter -= 1;
                         rgb = 0xFF0000FF;
@@ -1276,7 +1276,7 @@ namespace AkaneTheKunoichi
             /* fade in, fade out of the 4th level when its boss fight begins */
             if (actual_world == 4 && actual_stage == 3)
             {
-                if (game_phase == 3)
+                if (game_phase == GAME_CUTSCENE)
                 {
                     if (game_cut_scene == 1)
                     {
@@ -1290,7 +1290,7 @@ namespace AkaneTheKunoichi
                     }
                 }
                 else if (GetUniqueEntityId(ENTITY_TYPE_BOSS) >= 0
-                    && game_phase != -1)
+                    && game_phase != NO_GAME)
                 {
                     a = 0;
                 }

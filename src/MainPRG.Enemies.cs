@@ -81,12 +81,12 @@ namespace AkaneTheKunoichi {
 				// squared and uses the halved speed: landing at 6 gives vy -3 and 9 particles.
 				if (Math.Abs(e.vy)>4.0) { // Bouncing
 					e.vy *= -0.5f;
-					sound.PlaySoundFX(11, false);
+					sound.PlaySoundFX(id_enemy_bounce_A_sound, false);
 					GenerateSmokeParticles(e.x, e.y, e.vy, current_time);
 					ActivateScreenShake(4);
 				} else {
 					if (e.vy>0.5f) {
-						sound.PlaySoundFX(12, false);
+						sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
 						GenerateSmokeParticles(e.x, e.y, e.vy, current_time);
 						ActivateScreenShake(4);
 					}
@@ -217,7 +217,7 @@ namespace AkaneTheKunoichi {
 					e.set_status(ENTITY_STATUS_HIT, current_time);
 				}
 				GenerateHitParticles(kunai.x, kunai.y, current_time);
-				sound.PlaySoundFX(19, false);
+				sound.PlaySoundFX(id_kunai_hitting, false);
 				kunai.type = 0;
 			}
 		}
@@ -362,7 +362,7 @@ namespace AkaneTheKunoichi {
 			if (id >= 0) {
 				entity[id].vx *= 3;
 				entity[id].set_cbox(-15, -20, 15, 0);
-				sound.PlaySoundFX(17, false);
+				sound.PlaySoundFX(id_dogs_barking_sound, false);
 			}
 			return id;
 		}
@@ -438,7 +438,7 @@ namespace AkaneTheKunoichi {
 					boss.y += boss.vy*2;
 					ActivateScreenShake(20);
 					for (i=0; i<4; i++) {
-						sound.PlaySoundFX(12, false);
+						sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
 					}
 				}
 				// After a rebound vx and facing disagree; the boss falls until grounded, then
@@ -482,7 +482,7 @@ namespace AkaneTheKunoichi {
 						boss.vx = (2.0f + (boss.max_hp - boss.hp)*1.5f/boss.max_hp)*(boss.x > akane.x ? -1 : 1);
 						boss.isLeftFacing = boss.vx<0.0f;
 					}
-					sound.PlaySoundFX(12, false);
+					sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
 					ActivateScreenShake(10);
 					boss.subtype *= -1;
 					// Landing frames return here, before the kunai test, so no kunai is checked on
@@ -503,7 +503,7 @@ namespace AkaneTheKunoichi {
 		private bool UpdateBoss_ProcessDamage(ref Entity e, ref Entity kunai, long current_time) {
 			e.hp -= kunai.damage;
 			GenerateHitParticles(kunai.x, kunai.y, current_time);
-			sound.PlaySoundFX(19, false);
+			sound.PlaySoundFX(id_kunai_hitting, false);
 			kunai.type = 0;
 			e.flickering_counter = 2;
 			if (e.hp<=0) {
@@ -605,8 +605,8 @@ namespace AkaneTheKunoichi {
 						if (boss.subtype>0) {
 							boss.set_status(16, current_time);
 							ActivateScreenShake(10);
-							sound.PlaySoundFX(12, false);
-							if (game_phase != 3) {
+							sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
+							if (game_phase != GAME_CUTSCENE) {
 								for (i=0; i<8; i++) {
 									GenerateStalactite((44 + Cx.Rand(24))*map.tile_size, 43*map.tile_size, current_time, false);
 								}
@@ -615,7 +615,7 @@ namespace AkaneTheKunoichi {
 							boss.set_status(256, current_time);
 							ActivateScreenShake(20);
 							for (i=0; i<4; i++) {
-								sound.PlaySoundFX(12, false);
+								sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
 							}
 							for (i=0; i<2000; i++) {
 								if (entity[i].type == ENTITY_TYPE_STALACTITE && entity[i].status == 16) {

@@ -130,7 +130,7 @@ namespace AkaneTheKunoichi
                 MenuMain_ProcessInput();
                 if (isActActivated(ACT_BACK, true))
                 {
-                    sound.PlaySoundFX(4);
+                    sound.PlaySoundFX(id_menu_BACK_sound);
                     SetMenuExitCode(1);
                 }
             }
@@ -164,7 +164,7 @@ namespace AkaneTheKunoichi
                 MenuMain_ProcessInput();
                 if (isActActivated(ACT_BACK, true))
                 {
-                    sound.PlaySoundFX(4);
+                    sound.PlaySoundFX(id_menu_BACK_sound);
                     SetMenuExitCode(1);
                 }
             }
@@ -249,7 +249,7 @@ namespace AkaneTheKunoichi
   
                 if (isActActivated(ACT_BACK, true))
                 { 
-                    sound.PlaySoundFX(4);                    
+                    sound.PlaySoundFX(id_menu_BACK_sound);                    
                     SetMenuExitCode(2);
                     // Leaving with escape stores the music and sound toggles.
                     RMS_UpdateSavedData();
@@ -296,7 +296,7 @@ namespace AkaneTheKunoichi
                 {
                     ApplyScreenSettingsFromSave();
 
-                    sound.PlaySoundFX(4);
+                    sound.PlaySoundFX(id_menu_BACK_sound);
                     //back to menu
                     SetMenuExitCode(2);
                 }
@@ -380,7 +380,7 @@ namespace AkaneTheKunoichi
 
                 if (isActActivated(ACT_BACK, true))
                 {
-                    sound.PlaySoundFX(4);
+                    sound.PlaySoundFX(id_menu_BACK_sound);
 
                     SetMenuExitCode(2);
 
@@ -583,7 +583,7 @@ namespace AkaneTheKunoichi
 
                     if (isActActivated(ACT_BACK, true))
                     {
-                        sound.PlaySoundFX(4);
+                        sound.PlaySoundFX(id_menu_BACK_sound);
 
                         //back to menu
                         SetMenuExitCode(2);
@@ -668,7 +668,7 @@ namespace AkaneTheKunoichi
             // and base.Update are skipped for the frame.
             if (!this.IsActive)
             {
-                if (game_phase > -1) CheckPause();
+                if (game_phase > NO_GAME) CheckPause();
                 return;
             }
 
@@ -680,7 +680,7 @@ namespace AkaneTheKunoichi
 
             sound.UpdateVolumeMusic();
 
-            if (game_phase > -1)
+            if (game_phase > NO_GAME)
             {
 
                 CheckPause();
@@ -1382,7 +1382,7 @@ namespace AkaneTheKunoichi
             }
             if (isActActivated(ACT_BACK, true))
             {
-                sound.PlaySoundFX(4);
+                sound.PlaySoundFX(id_menu_BACK_sound);
                 SetMenuExitCode(2);
 
             }

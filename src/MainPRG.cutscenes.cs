@@ -268,7 +268,7 @@ namespace AkaneTheKunoichi
 			}
 			// After frame 200 the player can skip the scene with act 5. Once the quit countdown
 			// starts it is never restarted.
-			if (this.game_phase_counter == 3350 || (this.game_phase_counter > 200 && this.isActActivated(5, true)))
+			if (this.game_phase_counter == 3350 || (this.game_phase_counter > 200 && this.isActActivated(ACT_OK, true)))
 			{
 				if (this.UpdateCutScene_1_0_1_start_quitting_counter < 0)
 				{
@@ -448,7 +448,7 @@ namespace AkaneTheKunoichi
 				int i;
 				for (i = 0; i < 2; i++)
 				{
-					this.sound.PlaySoundFX(12, false);
+					this.sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
 				}
 			}
 			if (this.game_phase_counter == 90)
@@ -457,7 +457,7 @@ namespace AkaneTheKunoichi
 				int i;
 				for (i = 0; i < 4; i++)
 				{
-					this.sound.PlaySoundFX(12, false);
+					this.sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
 				}
 			}
 
@@ -475,7 +475,7 @@ namespace AkaneTheKunoichi
 					int i;
 					for (i = 0; i < 4; i++)
 					{
-						this.sound.PlaySoundFX(12, false);
+						this.sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
 					}
 					this.game_phase_counter = 300;
 				}
@@ -560,7 +560,7 @@ namespace AkaneTheKunoichi
 					int i;
 					for (i = 0; i < 4; i++)
 					{
-						this.sound.PlaySoundFX(12, false);
+						this.sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
 					}
 					this.game_phase_counter = 500;
 				}
@@ -815,7 +815,7 @@ namespace AkaneTheKunoichi
 					int i1;
 					for (i1 = 0; i1 < 4; i1++)
 					{
-						this.sound.PlaySoundFX(12, false);
+						this.sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
 					}
 					this.game_phase_counter = 630;
 				}
