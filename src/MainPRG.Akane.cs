@@ -180,7 +180,7 @@ namespace AkaneTheKunoichi {
 			int n;
 			int first_free_entity = -1;
 			// find first free slot
-			for (n = 0; n < 2000 && first_free_entity < 0; n++) {
+			for (n = 0; n < MAX_ENTITIES && first_free_entity < 0; n++) {
 				if (entity[n].type == 0) {
 					first_free_entity = n;
 				}
@@ -229,7 +229,7 @@ namespace AkaneTheKunoichi {
 			// generate an Hat thrown by the Monk
 			Entity e = entity[n];
 			e.isLeftFacing = (vx < 0);
-			e.init(128, x, y, vx, vy, id_enemy_monk_hat, 0, 1, father);
+			e.init(ENTITY_TYPE_MONK_HAT, x, y, vx, vy, id_enemy_monk_hat, 0, 1, father);
 			e.set_cbox(-16, -16, 16, +0);
 			e.set_status(status, current_time);
 		}
@@ -249,7 +249,7 @@ namespace AkaneTheKunoichi {
 			return n;
 		}
 		void GenerateEnemyKunai(float x, float y, float vx, float vy, long current_time) {
-			GenerateEntityGeneric(8, 0, x, y, vx, vy, id_enemy_kunai, 8, 1, current_time);
+			GenerateEntityGeneric(ENTITY_TYPE_ENEMY_KUNAI, 0, x, y, vx, vy, id_enemy_kunai, 8, 1, current_time);
 		}
 		int GenerateEnemyGeneric(int type, int bob_id, float x, float y, long current_time, bool isAppearing) {
 			int n = FindFirstFreeEntity();
@@ -352,7 +352,7 @@ namespace AkaneTheKunoichi {
 			// drift in water (to the left or to the right)
 			Entity e2;
 			int n;
-			for (n = 0; n < 2000; n++) {
+			for (n = 0; n < MAX_ENTITIES; n++) {
 				e2 = entity[n];
 				// When several water areas overlap, the last one in the entity list decides the
 				// drift.
@@ -382,7 +382,7 @@ namespace AkaneTheKunoichi {
 			int bck_cbox_y2 = e.cbox_y2;
 			// partial box where to check on water: only the upper pixels
 			e.set_cbox(e.cbox_x1, e.cbox_y1, e.cbox_x2, e.cbox_y1 + 2);
-			for (n = 0; n < 2000; n++) {
+			for (n = 0; n < MAX_ENTITIES; n++) {
 				e2 = entity[n];
 				if (e2.type == ENTITY_TYPE_WATER && Entity.areColliding(ref e, ref e2) == true) {
 					int subtype = e2.subtype;
@@ -417,7 +417,7 @@ namespace AkaneTheKunoichi {
 			// moving platforms (horizontal or vertical)
 			int n;
 			Entity e2;
-			for (n = 0; n < 2000; n++) {
+			for (n = 0; n < MAX_ENTITIES; n++) {
 				e2 = entity[n];
 				// Counts as on a platform only if the feet are no more than half a tile below its
 				// top.
@@ -565,7 +565,7 @@ namespace AkaneTheKunoichi {
 				e.y++;
 			}
 			// manage enemies and enemy attacks: detect collision between Akane and enemies
-			for (n = 0; n < 2000; n++) {
+			for (n = 0; n < MAX_ENTITIES; n++) {
 				e2 = entity[n];
 				// Skips free slots and every type with any of its lowest three bits set.
 				if (e2.type != 0 && (e2.type & 7) == 0 && Entity.areColliding(ref e, ref e2) == true) {
@@ -585,7 +585,7 @@ namespace AkaneTheKunoichi {
 						// Knock-back sends Akane 3 pixels per frame away from the enemy.
 						e.vx = (e.isLeftFacing == true ? +1 : -1) * 3;
 						// enemy kunai is destroyed
-						if (e2.type == 8) {
+						if (e2.type == ENTITY_TYPE_ENEMY_KUNAI) {
 							e2.type = 0;
 						}
 						// degrade kunai power level by one if attacked
@@ -859,7 +859,7 @@ namespace AkaneTheKunoichi {
 			if (kunai.status != 1024) {
 				// detect if further going is disabled by moving platforms
 				kunai_supported = false;
-				for (i = 0; i < 2000; i++) {
+				for (i = 0; i < MAX_ENTITIES; i++) {
 					platform = entity[i];
 					if (i != id && (platform.type & ENTITY_TYPE_MOVING_PLATFORM) != 0 && Entity.areColliding(ref kunai, ref platform)) {
 						kunai_supported = true;
@@ -920,7 +920,7 @@ namespace AkaneTheKunoichi {
 				kunai.type = 0;
 			}
 			// check if enemy kunai collides with any of the moving platforms
-			for (i = 0; i < 2000; i++) {
+			for (i = 0; i < MAX_ENTITIES; i++) {
 				platform = entity[i];
 				if (i != id && (platform.type & ENTITY_TYPE_MOVING_PLATFORM) != 0 && Entity.areColliding(ref kunai, ref platform)) {
 					kunai.type = 0;

@@ -410,7 +410,7 @@ namespace AkaneTheKunoichi
             for (i = 0; i<MAX_ENTITIES; i++)
             {
                 e = entity[i];
-                if (e.type == 2)
+                if (e.type == ENTITY_TYPE_AKANE_KUNAI)
                 {
                     int elapsed_from_last_status, w, h;
                     uint color;

@@ -352,7 +352,7 @@ namespace AkaneTheKunoichi
             {
                 j_id_bob = 3;
                 
-                if (e.firing_start_time > -1 && e.type == 64)
+                if (e.firing_start_time > -1 && e.type == ENTITY_TYPE_MONK)
                 {
                     j_id_bob = 8;
                 }
@@ -747,7 +747,7 @@ namespace AkaneTheKunoichi
             Entity e;
             int j_id_entity = 0;
             
-            for (j_id_entity = 0; j_id_entity < 2000; j_id_entity++)
+            for (j_id_entity = 0; j_id_entity < MAX_ENTITIES; j_id_entity++)
             {
                 e = entity[j_id_entity];
                 // Each slot is tested against every category independently, so an entity whose
@@ -812,7 +812,7 @@ namespace AkaneTheKunoichi
         {
             int i = 0;
             
-            for (i = 0; i < 2000; i++)
+            for (i = 0; i < MAX_ENTITIES; i++)
             {
                 Entity e = entity[i];
 
@@ -876,7 +876,7 @@ namespace AkaneTheKunoichi
         {
             int i;
             
-            for (i = 0; i < 2000; i++)
+            for (i = 0; i < MAX_ENTITIES; i++)
             {
                 Entity e = entity[i];
 
@@ -898,7 +898,7 @@ namespace AkaneTheKunoichi
 
             Entity oe;
             
-            for (; i < 2000; i++)
+            for (; i < MAX_ENTITIES; i++)
             {
                 oe = entity[i];
 
@@ -909,7 +909,7 @@ namespace AkaneTheKunoichi
                     j_id_bob = 1;
                 }
 
-                if (oe.type == 8)
+                if (oe.type == ENTITY_TYPE_ENEMY_KUNAI)
                 {
                     w = 48;
                     h = 48;
@@ -925,7 +925,7 @@ namespace AkaneTheKunoichi
                                          ref DrawEnemyShotsAndParticles_center_enemy);
                 }
 
-                if (oe.type == 128)
+                if (oe.type == ENTITY_TYPE_MONK_HAT)
                     {
                         w = 80;
                         h = 80;
@@ -946,7 +946,7 @@ namespace AkaneTheKunoichi
             // Each particle kind has its own pass, so later kinds always draw over earlier ones
             // whatever their slot order.
             i = 0;
-            for (; i < 2000; i++)
+            for (; i < MAX_ENTITIES; i++)
             {
                 oe = entity[i];
                 if (oe.type == ENTITY_TYPE_PARTICLE_HIT)
@@ -969,7 +969,7 @@ namespace AkaneTheKunoichi
             }
             
             i = 0;
-            for (; i < 2000; i++)
+            for (; i < MAX_ENTITIES; i++)
             {
                 oe = entity[i];
                 if (oe.type == ENTITY_TYPE_PARTICLE_SMOKE)
@@ -987,7 +987,7 @@ namespace AkaneTheKunoichi
             }
             
             i = 0;
-            for (; i < 2000; i++)
+            for (; i < MAX_ENTITIES; i++)
             {
                 oe = entity[i];
                 if (oe.type == ENTITY_TYPE_PARTICLE_SNOW)
@@ -1003,7 +1003,7 @@ namespace AkaneTheKunoichi
             }
             
             i = 0;
-            for (; i < 2000; i++)
+            for (; i < MAX_ENTITIES; i++)
             {
                 oe = entity[i];
                 if (oe.type == ENTITY_TYPE_PARTICLE_WATER)
@@ -1038,7 +1038,7 @@ namespace AkaneTheKunoichi
             }
             
             i = 0;
-            for (; i < 2000; i++)
+            for (; i < MAX_ENTITIES; i++)
             {
                 oe = entity[i];
                 if ((oe.type & ENTITY_TYPE_MANEKINEKO_FRAGMENT) != 0)

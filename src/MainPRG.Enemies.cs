@@ -113,9 +113,9 @@ namespace AkaneTheKunoichi {
 		/// </summary>
 		private bool isCollidingAgainstAkaneKunai(ref Entity e, out Entity kunai) {
 			kunai = null;
-			for (int i=0; i<2000; i++) {
+			for (int i=0; i<MAX_ENTITIES; i++) {
 				kunai = entity[i];
-				if (kunai.type != 2) {
+				if (kunai.type != ENTITY_TYPE_AKANE_KUNAI) {
 					continue;
 				}
 				if (kunai.status == 1024) {
@@ -136,7 +136,7 @@ namespace AkaneTheKunoichi {
 			Entity kunai;
 			Entity akane = entity[0];
 
-			if (current_time-e.firing_start_time>2000 && e.type == 32) {
+			if (current_time-e.firing_start_time>2000 && e.type == ENTITY_TYPE_SHOOTING_NINJA) {
 				e.firing_start_time = -1;
 			}
 
@@ -144,7 +144,7 @@ namespace AkaneTheKunoichi {
 				e.set_status(64, current_time);
 			}
 			if (e.status == 64) {
-				if (e.type == 32 && e.firing_start_time == -1 && Math.Sign(akane.x-e.x) == Math.Sign(e.vx) && isOnscreen(e.x, e.y, 0) && e.status_counter>120 && isEntityVisible(ref e, ref akane)) {
+				if (e.type == ENTITY_TYPE_SHOOTING_NINJA && e.firing_start_time == -1 && Math.Sign(akane.x-e.x) == Math.Sign(e.vx) && isOnscreen(e.x, e.y, 0) && e.status_counter>120 && isEntityVisible(ref e, ref akane)) {
 					// Angle of the direction to Akane away from vertical: level with her gives
 					// pi/2, straight above gives 0. Throws only past 30 degrees (0.5236 rad).
 					angle = Math.Abs(Math.Abs((float)Math.Atan2(akane.y-e.y, akane.x-e.x)) - MathHelper.PiOver2);
@@ -153,7 +153,7 @@ namespace AkaneTheKunoichi {
 						e.isShotGenerated = false;
 					}
 				}
-				if (e.type == 64 && e.firing_start_time == -1 && Math.Sign(akane.x-e.x) == Math.Sign(e.vx) && Math.Abs(akane.y-e.y)<map.tile_size*5 && e.status_counter>60 && isEntityVisible(ref e, ref akane) && isOnscreen(e.x, e.y, 32)) {
+				if (e.type == ENTITY_TYPE_MONK && e.firing_start_time == -1 && Math.Sign(akane.x-e.x) == Math.Sign(e.vx) && Math.Abs(akane.y-e.y)<map.tile_size*5 && e.status_counter>60 && isEntityVisible(ref e, ref akane) && isOnscreen(e.x, e.y, 32)) {
 					angle = Math.Abs(Math.Abs((float)Math.Atan2(akane.y-e.y, akane.x-e.x)) - MathHelper.PiOver2);
 					if (angle>0.5235988f) {
 						e.firing_start_time = current_time;
@@ -172,14 +172,14 @@ namespace AkaneTheKunoichi {
 					// is -1 again.
 					if (current_time-e.firing_start_time>400 && !e.isShotGenerated) {
 						e.isShotGenerated = true;
-						if (e.type == 32) {
+						if (e.type == ENTITY_TYPE_SHOOTING_NINJA) {
 							angle = (float)Math.Atan2(akane.y-e.y, akane.x-e.x);
 							GenerateEnemyKunai(e.x, e.y-28, (float)Math.Cos(angle)*4.0f, (float)Math.Sin(angle)*4.0f, current_time);
 							if (e.status == 64) {
 								e.status_counter = 0;
 							}
 						}
-						if (e.type == 64) {
+						if (e.type == ENTITY_TYPE_MONK) {
 							GenerateEnemyMonkHat(e.x, e.y-38, (akane.x>e.x ? 1 : -1) * (8), 0, 64, id, current_time);
 						}
 					}
@@ -188,7 +188,7 @@ namespace AkaneTheKunoichi {
 			if (e.status == ENTITY_STATUS_HIT) {
 				if (current_time-e.start_time>100) {
 					e.set_status(64, current_time);
-					if (e.type == 16) {
+					if (e.type == ENTITY_TYPE_WALKING_NINJA) {
 						e.isLeftFacing = entity[0].x < e.x;
 					}
 					e.vx = Math.Abs(e.vx)*(e.isLeftFacing ? -1 : 1);
@@ -210,7 +210,7 @@ namespace AkaneTheKunoichi {
 					e.vx = Math.Sign(kunai.vx)*2;
 					e.vy = -6;
 					UnsetEntitySon(id);
-					if (e.type == 64 && e.firing_start_time == -1) {
+					if (e.type == ENTITY_TYPE_MONK && e.firing_start_time == -1) {
 						GenerateEnemyMonkHat(e.x, e.y-38, (e.isLeftFacing ? -1 : 1) * 2, -5, 8192, -1, current_time);
 					}
 				} else {
@@ -223,7 +223,7 @@ namespace AkaneTheKunoichi {
 		}
 
 		private void UnsetEntitySon(int id) {
-			for (int i=0; i<2000; i++) {
+			for (int i=0; i<MAX_ENTITIES; i++) {
 				if (entity[i].father == id) {
 					entity[i].father = -1;
 				}
@@ -346,15 +346,15 @@ namespace AkaneTheKunoichi {
 
 		#region Generate Entities Functions
 		private int GenerateWalkingNinja(float x, float y, long current_time, bool isAppearing) {
-			return GenerateEnemyGeneric(16, id_enemy_walking_ninja, x, y, current_time, isAppearing);
+			return GenerateEnemyGeneric(ENTITY_TYPE_WALKING_NINJA, id_enemy_walking_ninja, x, y, current_time, isAppearing);
 		}
 
 		private int GenerateShootingNinja(float x, float y, long current_time, bool isAppearing) {
-			return GenerateEnemyGeneric(32, id_enemy_shooting_ninja, x, y, current_time, isAppearing);
+			return GenerateEnemyGeneric(ENTITY_TYPE_SHOOTING_NINJA, id_enemy_shooting_ninja, x, y, current_time, isAppearing);
 		}
 
 		private int GenerateMonk(float x, float y, long current_time, bool isAppearing) {
-			return GenerateEnemyGeneric(64, id_enemy_monk, x, y, current_time, isAppearing);
+			return GenerateEnemyGeneric(ENTITY_TYPE_MONK, id_enemy_monk, x, y, current_time, isAppearing);
 		}
 
 		private int GenerateDog(float x, float y, long current_time, bool isAppearing) {
@@ -579,7 +579,7 @@ namespace AkaneTheKunoichi {
 			Entity kunai;
 			int i;
 			if ((boss.status & 8192) != 0) { // Boss defeated, He disappears after falling down
-				for (i=0; i<2000; i++) { // Destroy stalactites
+				for (i=0; i<MAX_ENTITIES; i++) { // Destroy stalactites
 					if (entity[i].type == ENTITY_TYPE_STALACTITE) {
 						entity[i].type = 0;
 					}
@@ -617,7 +617,7 @@ namespace AkaneTheKunoichi {
 							for (i=0; i<4; i++) {
 								sound.PlaySoundFX(id_enemy_bounce_B_sound, false);
 							}
-							for (i=0; i<2000; i++) {
+							for (i=0; i<MAX_ENTITIES; i++) {
 								if (entity[i].type == ENTITY_TYPE_STALACTITE && entity[i].status == 16) {
 									entity[i].set_status(1024, current_time);
 								}
@@ -659,7 +659,7 @@ namespace AkaneTheKunoichi {
 			Entity kunai;
 			int i;
 			if ((boss.status & 8192) != 0) { // Boss defeated, He disappears after falling down
-				for (i=0; i<2000; i++) { // Destroy stalactites/spikes
+				for (i=0; i<MAX_ENTITIES; i++) { // Destroy stalactites/spikes
 					if (entity[i].type == ENTITY_TYPE_STALACTITE) {
 						entity[i].type = 0;
 					}
