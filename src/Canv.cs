@@ -505,9 +505,9 @@ namespace AkaneTheKunoichi {
         }
 
         public void DrawFlatSquare(float x, float y, float width, float height, uint color_rgba) {
-            // Stretches the 8x8 region at (8, 8) of texture 15 over the rectangle. If slot 15 is
-            // not loaded, nothing is drawn.
-            DrawSpriteCropped(15, x, y, width, height, 8, 8, 8, 8, color_rgba, 0.0f, 0);
+            // Stretches the 8x8 region at (8, 8) of the base tile texture over the rectangle. If
+            // that slot is not loaded, nothing is drawn.
+            DrawSpriteCropped(MainPRG.id_base_tile, x, y, width, height, 8, 8, 8, 8, color_rgba, 0.0f, 0);
         }
 
         /// <summary>

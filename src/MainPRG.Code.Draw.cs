@@ -392,12 +392,12 @@ namespace AkaneTheKunoichi
                     tx = 320;
                     DrawTextWithBlackBorder(0, "Boss", x, y - 5, 0xffe404ff & final_alpha, 0);
                     x += 40;
-                    Cx.DrawSpriteCropped(4, x, y, tx + 4, 12, 0, 0, 32, 32, 0x000000ff & final_alpha);
+                    Cx.DrawSpriteCropped(id_info_bar, x, y, tx + 4, 12, 0, 0, 32, 32, 0x000000ff & final_alpha);
                     x += 2;
                     y += 2;
-                    Cx.DrawSpriteCropped(4, x, y, tx, 8, 0, 0, 32, 32, 0xd04050ff & final_alpha);
+                    Cx.DrawSpriteCropped(id_info_bar, x, y, tx, 8, 0, 0, 32, 32, 0xd04050ff & final_alpha);
                     // Width is proportional to hp: 5 of 20 hp fills 80 px of the 320 px track.
-                    Cx.DrawSpriteCropped(4, x, y, tx * boss.hp / boss.max_hp, 8, 0, 0, 32, 32, 0x343493ff & final_alpha);
+                    Cx.DrawSpriteCropped(id_info_bar, x, y, tx * boss.hp / boss.max_hp, 8, 0, 0, 32, 32, 0x343493ff & final_alpha);
                 }
             }
 
@@ -465,7 +465,7 @@ namespace AkaneTheKunoichi
             
             if (k == 0) return;
             alpha = 0xffffff00 | (uint)(k * 255);
-            Cx.DrawSpriteCropped(4, 0, 0, 960, 540, 0, 0, 32, 32, alpha);
+            Cx.DrawSpriteCropped(id_info_bar, 0, 0, 960, 540, 0, 0, 32, 32, alpha);
         }
 
         void DrawLevelCompleted(long current_time)
@@ -690,8 +690,8 @@ namespace AkaneTheKunoichi
             // draw
             if (DrawCurtain_value == 0) return;
             float heigth = (DrawCurtain_value * 50);
-            Cx.DrawSpriteCropped(4, 0, 0, 960, heigth, 0, 0, 32, 32, 0xff);
-            Cx.DrawSpriteCropped(4, 0, 540-heigth, 960, heigth, 0, 0, 32, 32, 0xff);
+            Cx.DrawSpriteCropped(id_info_bar, 0, 0, 960, heigth, 0, 0, 32, 32, 0xff);
+            Cx.DrawSpriteCropped(id_info_bar, 0, 540-heigth, 960, heigth, 0, 0, 32, 32, 0xff);
         }
         
 
@@ -777,7 +777,7 @@ namespace AkaneTheKunoichi
             h = blend(h, h * 0.7f, k);
             // Moves from centred to ending at x 864 while shrinking to 70%.
             x = blend((480 - t / 2), 864 - t, k);
-            Cx.DrawSprite(5, x, y, t, h, 0xffffff00|(uint)(k*2.55f));
+            Cx.DrawSprite(id_title, x, y, t, h, 0xffffff00|(uint)(k*2.55f));
         }
 
         void DrawLogoIntro(long current_time)
@@ -808,7 +808,7 @@ namespace AkaneTheKunoichi
 
             sx = 256 * zoom;
             sy = 350 * zoom;
-            Cx.DrawSprite(14, 480 - sx / 2, 270 - sy / 2, sx, sy, 0xffffff00 | color);
+            Cx.DrawSprite(id_mitavan_logo, 480 - sx / 2, 270 - sy / 2, sx, sy, 0xffffff00 | color);
         }
 
         void DrawIntro(long current_time)
@@ -823,7 +823,7 @@ namespace AkaneTheKunoichi
 
             x = -(Math.Min(14000, t) / 14000) * 420;
             y = 960;
-            Cx.DrawSpriteCropped(18, 480, x, y, y, 0, 0, 960, 960, 0xffffffff, 0, 0, ref DrawIntro_bk_center);
+            Cx.DrawSpriteCropped(id_intro_bk_A, 480, x, y, y, 0, 0, 960, 960, 0xffffffff, 0, 0, ref DrawIntro_bk_center);
 
             // Silhouette passes run at 3–4 s, 7–8 s and 10–11 s, each scaled
             // to its layer.
@@ -840,7 +840,7 @@ namespace AkaneTheKunoichi
 
             
             y = y * bk_zoom;
-            Cx.DrawSpriteCropped(19, 480, x, y, y, 0, 0, 960, 960, 0xffffffff, 0, 0, ref DrawIntro_bk_center);
+            Cx.DrawSpriteCropped(id_intro_bk_B, 480, x, y, y, 0, 0, 960, 960, 0xffffffff, 0, 0, ref DrawIntro_bk_center);
 
             if (t > 7000 && t < 8000)
             {
@@ -853,7 +853,7 @@ namespace AkaneTheKunoichi
                 }
             }
             y = y * bk_zoom;
-            Cx.DrawSpriteCropped(20, 480, x, y, y, 0, 0, 960, 960, 0xffffffff, 0, 0, ref DrawIntro_bk_center);
+            Cx.DrawSpriteCropped(id_intro_bk_C, 480, x, y, y, 0, 0, 960, 960, 0xffffffff, 0, 0, ref DrawIntro_bk_center);
 
             if (t > 10000 && t < 11000)
             {
@@ -884,7 +884,7 @@ namespace AkaneTheKunoichi
             if (t < 0) return;
             bk_zoom = Math.Min(1, t / 2500);
             y = (bk_zoom / 5 + 1.6f) * 258;
-            Cx.DrawSprite(5, 912 - y, 27, y, y / 1.82f, 0xffffff00 | (uint)(bk_zoom * 255));            
+            Cx.DrawSprite(id_title, 912 - y, 27, y, y / 1.82f, 0xffffff00 | (uint)(bk_zoom * 255));            
 
             t -= 2500;
             if (t < 0) return;

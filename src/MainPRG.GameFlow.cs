@@ -941,7 +941,7 @@ namespace AkaneTheKunoichi
 
             //Animated tiles
             Cx.LoadTexture(id_water, "image/water_1");
-            Cx.LoadTexture(85, "image/water_2");
+            Cx.LoadTexture(id_water + 1, "image/water_2");
             Cx.LoadTexture(id_lava, "image/lava");
 
             //Messages
@@ -1065,17 +1065,17 @@ namespace AkaneTheKunoichi
                 Cx.LoadTexture(id_level_intro_world + i-1, "image/level_intro_world_" + i);
 
             //XBOX Button supplies
-            Cx.LoadTexture(10, "image/button_A");
-            Cx.LoadTexture(11, "image/button_B");
-            Cx.LoadTexture(12, "image/button_X");
-            Cx.LoadTexture(13, "image/button_Y");
+            Cx.LoadTexture(id_button, "image/button_A");
+            Cx.LoadTexture(id_button + 1, "image/button_B");
+            Cx.LoadTexture(id_button + 2, "image/button_X");
+            Cx.LoadTexture(id_button + 3, "image/button_Y");
 
             for (int i = 0; i < 4; i++) Cx.LoadTexture(id_trial_promo + i, "image/trial_promo_" + (i + 1));
 
             //Trophy related data
-            Cx.LoadTexture(1, "image/trophy_info_plate");
-            Cx.LoadTexture(2, "image/trophy_taken");
-            Cx.LoadTexture(3, "image/trophy_untaken");
+            Cx.LoadTexture(id_trophy_info_plate, "image/trophy_info_plate");
+            Cx.LoadTexture(id_trophy_taken, "image/trophy_taken");
+            Cx.LoadTexture(id_trophy_untaken, "image/trophy_untaken");
 
             actual_world = 1;
             LoadMapBackground();

@@ -131,7 +131,7 @@ namespace AkaneTheKunoichi
                 if (isActActivated(ACT_BACK, true))
                 {
                     sound.PlaySoundFX(id_menu_BACK_sound);
-                    SetMenuExitCode(1);
+                    SetMenuExitCode(MENU_EXIT_OK);
                 }
             }
 
@@ -165,7 +165,7 @@ namespace AkaneTheKunoichi
                 if (isActActivated(ACT_BACK, true))
                 {
                     sound.PlaySoundFX(id_menu_BACK_sound);
-                    SetMenuExitCode(1);
+                    SetMenuExitCode(MENU_EXIT_OK);
                 }
             }
 
@@ -241,7 +241,7 @@ namespace AkaneTheKunoichi
 
                         default:
                             sound.PlaySoundFX(id_menu_OK_sound);
-                            SetMenuExitCode(1);
+                            SetMenuExitCode(MENU_EXIT_OK);
                             break;
                     }
                    
@@ -250,7 +250,7 @@ namespace AkaneTheKunoichi
                 if (isActActivated(ACT_BACK, true))
                 { 
                     sound.PlaySoundFX(id_menu_BACK_sound);                    
-                    SetMenuExitCode(2);
+                    SetMenuExitCode(MENU_EXIT_BACK);
                     // Leaving with escape stores the music and sound toggles.
                     RMS_UpdateSavedData();
             }
@@ -259,7 +259,7 @@ namespace AkaneTheKunoichi
 
             if (menu_exit_counter > 0 && menu_blend == 0.0f)
             {
-                if (menu_exit_code == 1)
+                if (menu_exit_code == MENU_EXIT_OK)
                 {
                     MenuOptions_ProcessCommand(current_time);
                 }
@@ -288,7 +288,7 @@ namespace AkaneTheKunoichi
                         MenuGraphics_isFiltered
                     );
                     sound.PlaySoundFX(id_menu_OK_sound);
-                    SetMenuExitCode(1);
+                    SetMenuExitCode(MENU_EXIT_OK);
                 }
                 // With no answer after 600 phase frames, about ten seconds, the saved settings are
                 // restored, as on cancel.
@@ -298,7 +298,7 @@ namespace AkaneTheKunoichi
 
                     sound.PlaySoundFX(id_menu_BACK_sound);
                     //back to menu
-                    SetMenuExitCode(2);
+                    SetMenuExitCode(MENU_EXIT_BACK);
                 }
             }
 
@@ -307,7 +307,7 @@ namespace AkaneTheKunoichi
             {
                 // A cancel goes back to the graphics menu, which reloads its choices from the
                 // restored device state.
-                if (menu_exit_code == 2)
+                if (menu_exit_code == MENU_EXIT_BACK)
                 {
                     SetMenuPhase(MENU_GRAPHICS);
                     MenuGraphics_SetItem(current_time);
@@ -373,7 +373,7 @@ namespace AkaneTheKunoichi
                     if (MenuGraphics_ProcessCommand())
                     {
                         sound.PlaySoundFX(id_menu_OK_sound);
-                        SetMenuExitCode(1);
+                        SetMenuExitCode(MENU_EXIT_OK);
                     }
 
                 }
@@ -382,7 +382,7 @@ namespace AkaneTheKunoichi
                 {
                     sound.PlaySoundFX(id_menu_BACK_sound);
 
-                    SetMenuExitCode(2);
+                    SetMenuExitCode(MENU_EXIT_BACK);
 
                 }
             }
@@ -390,7 +390,7 @@ namespace AkaneTheKunoichi
 
             if (menu_exit_counter > 0 && menu_blend == 0.0f)
             {
-                if (menu_exit_code == 1) //validate choice
+                if (menu_exit_code == MENU_EXIT_OK) //validate choice
                 {
                     SetMenuPhase(MENU_APPLY_CONFIRM);                 
                 }
@@ -445,7 +445,7 @@ namespace AkaneTheKunoichi
             {
                 return tab_keys[0];
             }
-            return (Microsoft.Xna.Framework.Input.Keys)0;
+            return Microsoft.Xna.Framework.Input.Keys.None;
         }
 
         /// <summary>
@@ -531,7 +531,7 @@ namespace AkaneTheKunoichi
                     {
                         //wait no touch to enter in binding mode
                         isKeyPressed =
-                            (GetFirstInputFromKeyboard() != (Microsoft.Xna.Framework.Input.Keys)0)
+                            (GetFirstInputFromKeyboard() != Microsoft.Xna.Framework.Input.Keys.None)
                             || (GetFirstInputFromJoystick() != JoystickButtons.None);
 
                         if (!isKeyPressed)
@@ -586,7 +586,7 @@ namespace AkaneTheKunoichi
                         sound.PlaySoundFX(id_menu_BACK_sound);
 
                         //back to menu
-                        SetMenuExitCode(2);
+                        SetMenuExitCode(MENU_EXIT_BACK);
 
                     }
                 }
@@ -603,7 +603,7 @@ namespace AkaneTheKunoichi
                         if (MenuControls_Update_isChangingAllowed)
                         {
                             //change the key
-                            if (k != (Microsoft.Xna.Framework.Input.Keys)0)
+                            if (k != Microsoft.Xna.Framework.Input.Keys.None)
                             {
                                 // Menu row i edits slot i+1; slot 0 has no row here. Clearing the
                                 // counter ends binding mode on the next frame.
@@ -614,7 +614,7 @@ namespace AkaneTheKunoichi
                         else
                         {
 
-                            if (k == (Microsoft.Xna.Framework.Input.Keys)0)
+                            if (k == Microsoft.Xna.Framework.Input.Keys.None)
                             {
                                 MenuControls_Update_isChangingAllowed = true;
                             }
@@ -1302,7 +1302,7 @@ namespace AkaneTheKunoichi
                 if (isActActivated(ACT_OK, true))
                 {
                     sound.PlaySoundFX(id_menu_OK_sound);
-                    SetMenuExitCode(1);
+                    SetMenuExitCode(MENU_EXIT_OK);
                 }
             }
 
@@ -1370,7 +1370,7 @@ namespace AkaneTheKunoichi
                 if (isLevelUnlocked(actual_world, actual_stage))
                 {
                     sound.PlaySoundFX(id_menu_OK_sound);
-                    SetMenuExitCode(1);
+                    SetMenuExitCode(MENU_EXIT_OK);
                 }
                 else
                 {
@@ -1383,7 +1383,7 @@ namespace AkaneTheKunoichi
             if (isActActivated(ACT_BACK, true))
             {
                 sound.PlaySoundFX(id_menu_BACK_sound);
-                SetMenuExitCode(2);
+                SetMenuExitCode(MENU_EXIT_BACK);
 
             }
 
@@ -1405,14 +1405,14 @@ namespace AkaneTheKunoichi
 
             if (menu_exit_counter > 0 && menu_blend == 0.0f)
             {
-                if (menu_exit_code == 1) //validate choice
+                if (menu_exit_code == MENU_EXIT_OK) //validate choice
                 {
                     // World 1 stage 1 starts with the intro map, stored as stage 0.
                     if (actual_world == 1 && actual_stage == 1) actual_stage = 0;
                     BeginGame(current_time);
                 }
 
-                if (menu_exit_code == 2) //cancel
+                if (menu_exit_code == MENU_EXIT_BACK) //cancel
                 {
                     //back to menu
                     MenuMain_SetItem();
