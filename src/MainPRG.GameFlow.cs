@@ -602,7 +602,7 @@ namespace AkaneTheKunoichi
                 delta = (int)(current_time - game_phase_start_time);
 
                 // The intro lasts 4000 ms of wall-clock time, not a number of frames.
-                if (delta > 4000)
+                if (delta > LEVEL_INTRO_DELAY)
                 {
                     SetGamePhase(GAME_LEVEL_MIDDLE, current_time);
                 }
@@ -667,7 +667,7 @@ namespace AkaneTheKunoichi
                 }
 
                 //runs NUNJUTSU's clock: see ninjutsu definition
-                if (delta > 2000)
+                if (delta > NINJUTSU_DELAY)
                 {
                     SetGamePhase(GAME_LEVEL_MIDDLE, current_time);
                     ResetEnemyShots();
@@ -723,8 +723,8 @@ namespace AkaneTheKunoichi
                 {
                     // Stages 1 and 2 lead to the next stage, and stage 3 leads to stage 1 of the
                     // next world. World 5 stage 3 leaves both unchanged.
-                    if (actual_stage < 3) actual_stage++;
-                    else if (actual_world < 5)
+                    if (actual_stage < MAX_STAGES) actual_stage++;
+                    else if (actual_world < MAX_WORLDS)
                     {
                         actual_world++;
                         actual_stage = 1;
@@ -738,7 +738,7 @@ namespace AkaneTheKunoichi
                 delta = (int)(current_time - game_phase_start_time);
 
                 // The game-over screen is shown for 4000 ms before control is returned.
-                if (delta > 4000)
+                if (delta > LEVEL_FAILED_DELAY)
                 {
                     return false;
                 }
@@ -767,7 +767,7 @@ namespace AkaneTheKunoichi
         //  SAVE/LOAD
         private Boolean isLevelUnlocked(int world, int stage)
         {
-            if (stage == 1 && world == 1) return true;
+            if (stage == LEVEL_1 && world == WORLD_1) return true;
             if (world > 1 && isDemoMode) return false;
             // Stage 1 looks back to stage 3 of the previous world. Example: world 2 stage 1 checks
             // index 1*8+2 = 10.
@@ -798,8 +798,8 @@ namespace AkaneTheKunoichi
         private Boolean wasAllKimonoPiecesTaken()
         {
             int i, j;
-            for (j=1;j<=5;j++)
-                for (i=1;i<=3;i++)
+            for (j=1;j<=MAX_WORLDS;j++)
+                for (i=1;i<=MAX_STAGES;i++)
                     for (int n_piece=0;n_piece<3;n_piece++)
                         if (!wasKimonoPieceTaken(j, i, n_piece )) return false;
 
@@ -1219,8 +1219,8 @@ namespace AkaneTheKunoichi
         private void MenuShowTrophies_SetItem(long current_time)
         {
             // The trophy names are every other string from 66 to 78.
-            for (int i = 0; i < 7; i++) menu_item[i] = language.Item(66 + i*2);
-            menu_n_item = 7;
+            for (int i = 0; i < MAX_TROPHIES; i++) menu_item[i] = language.Item(66 + i*2);
+            menu_n_item = MAX_TROPHIES;
         }
         #endregion
         //Control binding section: this is where you SET the menu items on the screen

@@ -96,12 +96,12 @@ namespace AkaneTheKunoichi
         private void MenuGraphics_SetItem(long current_time)
         {
             int i;
-            for (i = 0; i < 4; i++)
+            for (i = 0; i < MAX_GRAPHICS_SETTINGS; i++)
             {
                 menu_item[i] = language.Item(30 + i); 
             }
 
-            menu_n_item = 4;
+            menu_n_item = MAX_GRAPHICS_SETTINGS;
 
             MenuGraphics_isFullscreen = Cx.graphics.IsFullScreen;
             MenuGraphics_isFiltered = Cx.isUsingBilinearFiltering;
@@ -476,7 +476,7 @@ namespace AkaneTheKunoichi
         private void MenuControls_Update_AssignKeyToTempControlMap(int idx, Microsoft.Xna.Framework.Input.Keys k)
         {
             int i;
-            for (i = 0; i < 12; i++)
+            for (i = 0; i < MAX_ACT; i++)
             {
                 if (temp_control_map_keyboard[i] == k)
                 {
@@ -490,7 +490,7 @@ namespace AkaneTheKunoichi
         {
             int i;
 
-            for (i = 0; i < 12; i++)
+            for (i = 0; i < MAX_ACT; i++)
             {
                 if (temp_control_map_joystick[i] == jb)
                 {
@@ -506,7 +506,7 @@ namespace AkaneTheKunoichi
         private bool MenuControls_Update_AreControlsValid()
         {
             int i;
-            for (i = 1; i < 12; i++)
+            for (i = 1; i < MAX_ACT; i++)
             {
                 if (temp_control_map_joystick[i] == JoystickButtons.None || temp_control_map_keyboard[i] == 0)
                 {
