@@ -305,7 +305,7 @@ namespace AkaneTheKunoichi {
             // 57.2958 is about 180 / PI.
             return rad*57.2958f;
         }
-        public float ToRadiants(float degrees) {
+        public float ToRadians(float degrees) {
             return degrees / 57.2958f;
         }
 

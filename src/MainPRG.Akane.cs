@@ -188,7 +188,7 @@ namespace AkaneTheKunoichi {
 			return first_free_entity;
 		}
 		void GenerateAkaneKunai(long current_time) {
-			int i;
+			int damage;
 			float kunai_x, kunai_y, kunai_vx;
 			Entity player = entity[0];
 			bool isFiringLeft = player.isLeftFacing;
@@ -203,19 +203,19 @@ namespace AkaneTheKunoichi {
 			kunai_x = player.x + (isFiringLeft == true ? -8 : 8);
 			kunai_y = player.y - (player.status == 256 ? 6 : 28);
 			kunai_vx = isFiringLeft == true ? -10.0f : 10.0f;
-			i = 2;
-			GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, 0, i, current_time);
+			damage = 2;
+			GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, 0, damage, current_time);
 			// Power level 1 throws one kunai, level 2 throws three and level 3 throws five, each
 			// with its own spread value.
 			if (kunai_power_level == 2) {
-				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, -3, i, current_time);
-				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, +3, i, current_time);
+				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, -3, damage, current_time);
+				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, +3, damage, current_time);
 			}
 			if (kunai_power_level == 3) {
-				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, -2, i, current_time);
-				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, -4, i, current_time);
-				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, +2, i, current_time);
-				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, +4, i, current_time);
+				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, -2, damage, current_time);
+				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, -4, damage, current_time);
+				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, +2, damage, current_time);
+				GenerateAkaneKunai_Single(kunai_x, kunai_y, kunai_vx, +4, damage, current_time);
 			}
 			sound.PlaySoundFX(id_shuriken_launch_sound, false);
 		}
@@ -441,11 +441,11 @@ namespace AkaneTheKunoichi {
 
 			// change selected ninjutsu?
 			if (isActActivated(ACT_NEXT_NINJUTSU, true) == true) {
-				// Adding 2 modulo 3 steps back by one without going negative: 0 becomes 2.
 				ninjutsu_selected = (ninjutsu_selected + 1) % 3;
 				sound.PlaySoundFX(id_menu_move_sound);
 			}
 			if (isActActivated(ACT_PREV_NINJUTSU, true) == true) {
+				// Adding 2 modulo 3 steps back by one without going negative: 0 becomes 2.
 				ninjutsu_selected = (ninjutsu_selected + 2) % 3;
 				sound.PlaySoundFX(id_menu_move_sound);
 			}

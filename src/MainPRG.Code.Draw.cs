@@ -426,7 +426,7 @@ namespace AkaneTheKunoichi
                     DrawEnemyShotsAndParticles_center.Y = h;
                     // Falling kunai (status 1024) tilt by sign(vx) × max(0, vy / 5) instead of
                     // following the velocity angle.
-                    aspect_ang = (e.status != 1024) ? Cx.ToRadiants(Cx.aTan(e.vx, e.vy)) + (e.isLeftFacing ? (float)Math.PI : 0) : Math.Sign(e.vx) * Math.Max(0, e.vy / 5);
+                    aspect_ang = (e.status != 1024) ? Cx.ToRadians(Cx.aTan(e.vx, e.vy)) + (e.isLeftFacing ? (float)Math.PI : 0) : Math.Sign(e.vx) * Math.Max(0, e.vy / 5);
                     Cx.DrawSpriteCropped(e.bob_id, e.x, e.y, w, h, 0, 0, w, h, color, aspect_ang, e.isLeftFacing ? 0 : 1, ref DrawEnemyShotsAndParticles_center);
                 }
             }
@@ -897,9 +897,9 @@ namespace AkaneTheKunoichi
             int i;
             for (i = 0; i < menu_n_item; i++)
             {
-                // Unselected items add flag 4 and the selected item adds flag 8; blend is passed
+                // Unselected items are darkened and the selected item evidenced; blend is passed
                 // as a percent of MAX_MENU_BLEND.
-                DrawMenuItem(3, menu_item[i], y_base + (i * y_offset), (int)(blend * 100 / MAX_MENU_BLEND), 1 | (i == menu_item_selected ? 0 : 4) | (i == menu_item_selected ? 8 : 0));
+                DrawMenuItem(3, menu_item[i], y_base + (i * y_offset), (int)(blend * 100 / MAX_MENU_BLEND), ITEM_LEFT_ALIGNED | (i == menu_item_selected ? 0 : ITEM_DARKENED) | (i == menu_item_selected ? ITEM_EVIDENCED : 0));
             }
         }
 
@@ -917,7 +917,7 @@ namespace AkaneTheKunoichi
 
         void DrawMenuTitle(string text, float y, float blend)
         {
-            DrawMenuItem(3, text, y, 100, 8);
+            DrawMenuItem(3, text, y, 100, ITEM_EVIDENCED);
         }
 
         #endregion

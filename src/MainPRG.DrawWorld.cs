@@ -68,11 +68,11 @@ namespace AkaneTheKunoichi
                 {
                     // Integer average over 60 frames: 60 frames in 1000 ms gives 60, in 1200 ms
                     // gives 50. Zero elapsed gives 0 instead of dividing by zero.
-                    fps_per_frame = 1000 * FPS_AVERAGE / elapsed_time;
+                    fps = 1000 * FPS_AVERAGE / elapsed_time;
                 }
                 else
                 {
-                    fps_per_frame = 0;
+                    fps = 0;
                 }
                 
                 // The time is read again here so the next window starts at this frame.

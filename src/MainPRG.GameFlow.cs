@@ -781,12 +781,7 @@ namespace AkaneTheKunoichi
         /// </summary>
         private Boolean wasKimonoPieceTaken(int world, int stage, int n_piece)
         {
-            byte this_saved_byte;
-            int i = world * 8 + (stage - 1);
-
-            this_saved_byte=saved_data_bytes[i];
-
-            this_saved_byte = (byte)(this_saved_byte & 0xF);//only half byte is right
+            byte this_saved_byte = (byte)(saved_data_bytes[world * 8 + (stage - 1)] & 0xF);//only half byte is right
             // Shift binds tighter than &, so this reads bit n_piece.
             return (this_saved_byte >> n_piece & 1) != 0;
         }

@@ -1453,8 +1453,8 @@ namespace AkaneTheKunoichi
 
             text = text.ToUpper();
 
-            // Bit 8 of flag picks the highlight colour.
-            DrawTextWithBlackBorder(nfont, text, x, y, (uint)((flag & 8) != 0 ? 0xffe400ff : 0xa0a0a0ff), angle);
+            // ITEM_EVIDENCED in flag picks the highlight colour.
+            DrawTextWithBlackBorder(nfont, text, x, y, (flag & ITEM_EVIDENCED) != 0 ? 0xffe400ff : 0xa0a0a0ff, angle);
         }
 
 

@@ -207,7 +207,7 @@ namespace AkaneTheKunoichi
             {
                 y = 110 + i * 27;
                 isSelected = (i == menu_item_selected);
-                DrawMenuItem(id_FONT_WHITE, menu_item[i], y, 100, isSelected ? 8 : 4);
+                DrawMenuItem(id_FONT_WHITE, menu_item[i], y, 100, isSelected ? ITEM_EVIDENCED : ITEM_DARKENED);
                 if (i >= menu_n_item - 2) continue;
                 DrawTextRightWithBlackBorder(id_FONT_WHITE, Cx.Key2String(temp_control_map_keyboard[i + 1]), 640, y + 22, (isSelected && MenuControls_Update_isSelectingKeyboard) ? 0xffe400ff : 0xa0a0a0ff);
                 DrawTextRightWithBlackBorder(id_FONT_WHITE, Cx.JoystickButtons2String(temp_control_map_joystick[i + 1], isUsing360Pad), Canv.MaxXSafe, y + 22, (isSelected && !MenuControls_Update_isSelectingKeyboard) ? 0xffe400ff : 0xa0a0a0ff);

@@ -289,7 +289,7 @@ namespace AkaneTheKunoichi {
             return (from * (100.0f - blend_factor) + to * blend_factor) / 100.0f;
         }
         long fps_last_frame_time = 0;
-        int fps_per_frame = 0;
+        int fps = 0;
         int n_frame_processed = 0;
         Boolean isDemoMode = false;
         string APP_VERSION;
